@@ -44,7 +44,7 @@ namespace JaldeTra.Controllers
                 agentModel.EerrorMessage = WebSitMessage.WriteErrorMessage_Text("验证码不正确。");
                 return View(agentModel);
             }
-            if (agentModel.AgentName.Length == 0 || agentModel.AgentPwd.Length == 0)
+            if (string.IsNullOrEmpty(agentModel.AgentName) || string.IsNullOrEmpty(agentModel.AgentPwd))
             {
                 agentModel.EerrorMessage = WebSitMessage.WriteErrorMessage_Text("信息填写不正确");
                 return View(agentModel);
