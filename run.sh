@@ -9,10 +9,12 @@ state=$root/.run
 SITE_PORT=${SITE_PORT:-8080}
 FCGI_PORT=${FCGI_PORT:-9000}
 SQL_PORT=14330
+GATEWAY_PORT=18080   # the gateway addresses in src/Web.config name this port
 export MONO_IOMAP=all
 
 build() {
     dotnet build "$root/src/JaldeTra.csproj" -nologo -v q
+    dotnet build "$root/stubs/Gateway/Gateway.csproj" -nologo -v q
 }
 
 wait_port() {
@@ -26,19 +28,22 @@ wait_port() {
 
 start() {
     mkdir -p "$state" "$root/src/App_Data/Logs"
+    dotnet "$root/stubs/Gateway/bin/Debug/net10.0/Gateway.dll" --port "$GATEWAY_PORT" > "$state/gateway.log" 2>&1 &
+    echo $! > "$state/gateway.pid"
     fastcgi-mono-server4 /applications=/:"$root/src" /socket=tcp:127.0.0.1:"$FCGI_PORT" > "$state/fastcgi.log" 2>&1 &
     echo $! > "$state/fastcgi.pid"
     sed -e "s|@STATE@|$state|g" -e "s|@ROOT@|$root|g" -e "s|@SITE_PORT@|$SITE_PORT|g" -e "s|@FCGI_PORT@|$FCGI_PORT|g" \
         "$root/host/nginx.conf" > "$state/nginx.conf"
     nginx -c "$state/nginx.conf" -p "$state"
     wait_port "$FCGI_PORT"
+    wait_port "$GATEWAY_PORT"
     curl -s -o /dev/null --max-time 120 "http://127.0.0.1:$SITE_PORT/CustomerService/FAQ" || true
     echo "Site: http://127.0.0.1:$SITE_PORT/"
 }
 
 stop() {
     [ -f "$state/nginx.pid" ] && nginx -c "$state/nginx.conf" -p "$state" -s quit 2>/dev/null || true
-    for name in fastcgi sqlserver; do
+    for name in fastcgi sqlserver gateway; do
         [ -f "$state/$name.pid" ] && kill "$(cat "$state/$name.pid")" 2>/dev/null || true
         rm -f "$state/$name.pid"
     done
