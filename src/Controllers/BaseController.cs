@@ -27,7 +27,7 @@ namespace JaldeTra.Controllers
         /// </summary>
         /// <param name="cTypeAbbr"></param>
         /// <returns></returns>
-        public static Model.CXGameUserDB.RechargeConfig GetRechargeConfig(string cTypeAbbr, int rechargeType)
+        public static Model.CXGameUserDB.RechargeConfig GetRechargeConfig(string cTypeAbbr, int rechargeType = 0)
         {
             Model.CXGameUserDB.RechargeConfig config = new Model.CXGameUserDB.RechargeConfig();
             string strQuery = "";
@@ -298,6 +298,12 @@ namespace JaldeTra.Controllers
             message = Convert.ToString(parameters[1].Value);
 
             return Convert.ToInt32(parameters[0].Value);
+        }
+
+        /// <summary>Writes a gateway's notice about an order to the site's log.</summary>
+        protected void RecordChargeLog(string payFrom, string orderId, string status, string message)
+        {
+            CoSysLog.WriteInfoLog(string.Format("{0} order {1}: {2} ({3})", payFrom, orderId, status, message));
         }
 
         //金币兑换比获取

@@ -2,7 +2,7 @@ using _5dd.MerPay.Util;
 using com.jubaopay.Util;
 using DBUtility;
 using IPSVERIFYLib;
-using Model.LanmeNo;
+using Model.CXGameUserDB;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -75,7 +75,7 @@ namespace JaldeTra.Controllers
                 }
                 string data = Request.Form["data"].ToString();
                 string encryptkey = Request.Form["encryptkey"].ToString();                
-                string result = YeepayHelper.YJPayUtil.checkYbCallbackResult(data, encryptkey);                
+                string result = JaldeTra.Models.PayForm.YeepayHelper.YJPayUtil.checkYbCallbackResult(data, encryptkey);                
                 if (result != "验签未通过")
                 {
                     JavaScriptSerializer serializer = new JavaScriptSerializer();
@@ -318,10 +318,10 @@ namespace JaldeTra.Controllers
                 RecordChargeLog(JaldeTra.Models.PayForm.PayFrom.QW.ToString(), orderid, "supplied success", "nofind query order");
             }
 
-            Model.LanmeNo.RechargeConfig _info = GetRechargeConfig(JaldeTra.Models.PayForm.PayFrom.QW.ToString());
+            Model.CXGameUserDB.RechargeConfig _info = GetRechargeConfig(JaldeTra.Models.PayForm.PayFrom.QW.ToString());
             //商户在平台的key，该字段由平台给出，平台和商户交涉后提供
             string keyvalue = _info.KeyValue;
-            string UPASSWORD = _info.UPASSWORD;
+            string UPASSWORD = _info.Password;
 
 
             string query = string.Format("/interface/query_api.aspx?userid={0}&orderid={1}", userid, orderid);
