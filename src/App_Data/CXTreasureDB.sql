@@ -29,7 +29,7 @@ CREATE TABLE ONLINEORDER (OrderID nvarchar(32) NOT NULL PRIMARY KEY, OperUserID 
 GO
 CREATE TABLE globalshareinfo (ShareID int NOT NULL PRIMARY KEY, ShareName nvarchar(32));
 GO
--- Manual bank-transfer requests (fields of the YB_Remittance model; no SQL for it is in the repository).
+-- Manual bank-transfer requests, written by YB_RemittanceService.AddRemittance (Common/YB_Remittance.cs).
 CREATE TABLE YB_Remittance (OrderID nvarchar(32) NOT NULL, RName nvarchar(32), RType nvarchar(50), RBank nvarchar(64), RDate nvarchar(32), RSite nvarchar(128), CheckCode nvarchar(16));
 GO
 -- Gold sales of the trade mall, written by YB_SellScore.
