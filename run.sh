@@ -8,13 +8,14 @@ root=$(cd "$(dirname "$0")" && pwd)
 state=$root/.run
 SITE_PORT=${SITE_PORT:-8080}
 FCGI_PORT=${FCGI_PORT:-9000}
-SQL_PORT=14330
+SQL_PORT=$(grep -oP 'Data Source=127\.0\.0\.1,\K[0-9]+' "$root/src/Web.config" | head -1)
 GATEWAY_PORT=18080   # the gateway addresses in src/Web.config name this port
 export MONO_IOMAP=all
 
 build() {
     dotnet build "$root/src/JaldeTra.csproj" -nologo -v q
     dotnet build "$root/stubs/Gateway/Gateway.csproj" -nologo -v q
+    dotnet build "$root/stubs/SqlServer/SqlServer.csproj" -nologo -v q
 }
 
 wait_port() {
@@ -28,6 +29,8 @@ wait_port() {
 
 start() {
     mkdir -p "$state" "$root/src/App_Data/Logs"
+    dotnet "$root/stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll" --port "$SQL_PORT" --data "$root/src/App_Data" > "$state/sqlserver.log" 2>&1 &
+    echo $! > "$state/sqlserver.pid"
     dotnet "$root/stubs/Gateway/bin/Debug/net10.0/Gateway.dll" --port "$GATEWAY_PORT" > "$state/gateway.log" 2>&1 &
     echo $! > "$state/gateway.pid"
     fastcgi-mono-server4 /applications=/:"$root/src" /socket=tcp:127.0.0.1:"$FCGI_PORT" > "$state/fastcgi.log" 2>&1 &
@@ -37,6 +40,7 @@ start() {
     nginx -c "$state/nginx.conf" -p "$state"
     wait_port "$FCGI_PORT"
     wait_port "$GATEWAY_PORT"
+    wait_port "$SQL_PORT"
     curl -s -o /dev/null --max-time 120 "http://127.0.0.1:$SITE_PORT/CustomerService/FAQ" || true
     echo "Site: http://127.0.0.1:$SITE_PORT/"
 }
@@ -56,7 +60,7 @@ case "${1:-}" in
         build
         trap stop EXIT
         start
-        SITE_URL="http://127.0.0.1:$SITE_PORT" SQL_PORT="$SQL_PORT" dotnet test "$root/tests/Tests.csproj" -nologo
+        SITE_URL="http://127.0.0.1:$SITE_PORT" SQL_PORT="$SQL_PORT" SITE_LOG="$root/src/App_Data/Logs/site.log" dotnet test "$root/tests/Tests.csproj" -nologo
         ;;
     *) echo "usage: $0 start|stop|test" >&2; exit 2 ;;
 esac

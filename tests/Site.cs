@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -15,11 +16,13 @@ namespace Tests
     public class Site
     {
         public static readonly string Url = Environment.GetEnvironmentVariable("SITE_URL") ?? "http://127.0.0.1:8080";
+        private static readonly string Log = Environment.GetEnvironmentVariable("SITE_LOG");
+        private readonly CookieContainer cookies = new CookieContainer();
         private readonly HttpClient client;
 
         public Site()
         {
-            client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false })
+            client = new HttpClient(new HttpClientHandler { CookieContainer = cookies, AllowAutoRedirect = false })
             {
                 BaseAddress = new Uri(Url),
                 Timeout = TimeSpan.FromMinutes(3),
@@ -39,6 +42,30 @@ namespace Tests
                 fields.Add(new KeyValuePair<string, string>(name, value));
             using var response = await client.PostAsync(path, new FormUrlEncodedContent(fields));
             return (response.StatusCode, await response.Content.ReadAsStringAsync(), response.Headers.Location?.ToString());
+        }
+
+        /// <summary>
+        /// Asks for a captcha image, as a browser does, and returns the code drawn on it: the site
+        /// logs each code at DEBUG with the session it belongs to.
+        /// </summary>
+        public async Task<string> Captcha()
+        {
+            var (status, _, _) = await Get("/VerificationCode/VerifCodeImg");
+            Assert.Equal(HttpStatusCode.OK, status);
+            string session = cookies.GetCookies(new Uri(Url))["ASP.NET_SessionId"].Value;
+            string code = null;
+            using (var reader = new StreamReader(new FileStream(Log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                string line;
+                while ((line = reader.ReadLine()) != null)
+                {
+                    int at = line.IndexOf($"VerifCode {session} ");
+                    if (at >= 0)
+                        code = line.Substring(at + session.Length + 11).Trim();
+                }
+            }
+            Assert.NotNull(code);
+            return code;
         }
 
         /// <summary>GET that must answer 200; returns the page.</summary>
