@@ -68,6 +68,14 @@ namespace Tests
             return code;
         }
 
+        /// <summary>Logs in through UserCenter/AjaxLogin, with the captcha that the site asks for after failed logins.</summary>
+        public async Task Login(string account, string password)
+        {
+            string captcha = await Captcha();
+            var (_, body, _) = await Post("/UserCenter/AjaxLogin", ("login_username", account), ("login_password", password), ("login_captcha", captcha));
+            Assert.Contains("\"status\":1", body);
+        }
+
         /// <summary>GET that must answer 200; returns the page.</summary>
         public async Task<string> Page(string path)
         {
@@ -80,6 +88,23 @@ namespace Tests
     /// <summary>Rows put in and read back through the SQL Server stand-in.</summary>
     public static class Db
     {
+        /// <summary>The hash that the site keeps for a password: upper-case hex MD5 of its UTF-8 bytes.</summary>
+        public static string Md5(string text) =>
+            Convert.ToHexString(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(text)));
+
+        /// <summary>A new player with a unique account name, password "pass123" and safe password "safe123".</summary>
+        public static (int UserId, string Account) NewPlayer(long score = 0, long insureScore = 0)
+        {
+            string account = "t" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            long now = DateTimeOffset.Now.ToUnixTimeSeconds();
+            Exec("CXGameUserDB", "INSERT INTO AccountsInfo (Accounts, LogonPass, InsurePass, Gender, Score, InsureScore, RegisterDate, LastLogonDate) " +
+                "VALUES (@a, @p, @i, 1, @s, @is, @now, @now)", ("@a", account), ("@p", Md5("pass123")), ("@i", Md5("safe123")),
+                ("@s", score), ("@is", insureScore), ("@now", now));
+            int userId = Convert.ToInt32(Scalar("CXGameUserDB", "SELECT UserID FROM AccountsInfo WHERE Accounts = @a", ("@a", account)));
+            Exec("CXGameUserDB", "INSERT INTO IndividualDatum (UserID) VALUES (@u)", ("@u", userId));
+            return (userId, account);
+        }
+
         private static readonly string Port = Environment.GetEnvironmentVariable("SQL_PORT") ?? "14330";
 
         public static SqlConnection Open(string database)
