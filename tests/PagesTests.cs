@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Jobs P1-P4: the pages that need no database.</summary>
+    /// <summary>Jobs P1-P4 and C1: the pages that need no database.</summary>
     public class PagesTests
     {
         private static async Task Renders(params (string Path, string Title)[] pages)
@@ -28,6 +28,9 @@ namespace Tests
 
         [Fact]
         public Task P3_Downloads() => Renders(("/DownLoad/DL", "游戏下载"), ("/DownLoad/dl", "游戏下载"), ("/DownLoad/APP", "手机APP下载"));
+
+        [Fact]
+        public Task C1_HomePage() => Renders(("/", "首页"), ("/Index/Index", "首页"));
 
         [Fact]
         public Task P4_HeaderFrame() => Renders(("/Iframe/Head", "头部框架"));

@@ -29,18 +29,25 @@ namespace Tests
             };
         }
 
-        public async Task<(HttpStatusCode Status, string Body, string Location)> Get(string path)
-        {
-            using var response = await client.GetAsync(path);
-            return (response.StatusCode, await response.Content.ReadAsStringAsync(), response.Headers.Location?.ToString());
-        }
+        /// <summary>The host name the requests name (an agent's sub-domain, say); the site's own by default.</summary>
+        public string Host { get; set; }
 
-        public async Task<(HttpStatusCode Status, string Body, string Location)> Post(string path, params (string Name, string Value)[] form)
+        public Task<(HttpStatusCode Status, string Body, string Location)> Get(string path) =>
+            Send(new HttpRequestMessage(HttpMethod.Get, path));
+
+        public Task<(HttpStatusCode Status, string Body, string Location)> Post(string path, params (string Name, string Value)[] form)
         {
             var fields = new List<KeyValuePair<string, string>>();
             foreach (var (name, value) in form)
                 fields.Add(new KeyValuePair<string, string>(name, value));
-            using var response = await client.PostAsync(path, new FormUrlEncodedContent(fields));
+            return Send(new HttpRequestMessage(HttpMethod.Post, path) { Content = new FormUrlEncodedContent(fields) });
+        }
+
+        private async Task<(HttpStatusCode Status, string Body, string Location)> Send(HttpRequestMessage request)
+        {
+            if (Host != null)
+                request.Headers.Host = Host;
+            using var response = await client.SendAsync(request);
             return (response.StatusCode, await response.Content.ReadAsStringAsync(), response.Headers.Location?.ToString());
         }
 

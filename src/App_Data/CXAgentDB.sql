@@ -7,3 +7,6 @@ CREATE TABLE AgentDomain (AgentID int NOT NULL, AgentDomain nvarchar(100) NOT NU
 GO
 CREATE TABLE AgentBaseURL (tgURL nvarchar(100), tgURL2 nvarchar(100), tgURL3 nvarchar(100));
 GO
+-- The base domains of the agents' promotion links ({agent}.{base}); *.localhost reaches this machine.
+INSERT INTO AgentBaseURL (tgURL, tgURL2, tgURL3) VALUES (N'jaldetra.localhost:8080', N'', N'');
+GO
