@@ -27,4 +27,28 @@ public static partial class Procedures
                      @dcOrderAmount, 0, 0, @strIPAddress, GETDATE())", ("@UserID", userId));
         return 0;
     }
+
+    /// <summary>Settles an online order that a gateway reports paid: the unpaid order @strOrdersID becomes paid
+    /// (OrderStatus 1) with the amount paid, and its gold (CardGold) goes to the player's Score, once.
+    /// Caller: PayCallBackController.FillTxtOnLine (@isVB and @intCzType 0), which reads nothing back; a missing
+    /// or already settled order changes nothing.</summary>
+    [Database("CXTreasureDB")]
+    public static int NET_PW_FillTxtOnLine_YS(ProcContext p)
+    {
+        Row order = p.QueryRow("SELECT UserID, CardGold FROM ONLINEORDER WHERE OrderID = @strOrdersID");
+        if (order == null)
+        {
+            p.Out("@strErrorDescribe", "订单不存在！");
+            return 1;
+        }
+        if (p.Exec("UPDATE ONLINEORDER SET OrderStatus = 1, PayAmount = @strOrderAmount WHERE OrderID = @strOrdersID AND OrderStatus = 0") == 0)
+        {
+            p.Out("@strErrorDescribe", "订单已处理！");
+            return 2;
+        }
+        p.Exec("UPDATE CXGameUserDB..AccountsInfo SET Score = Score + @gold WHERE UserID = @UserID",
+            ("@gold", order["CardGold"]), ("@UserID", order["UserID"]));
+        p.Out("@strErrorDescribe", "充值成功！");
+        return 0;
+    }
 }
