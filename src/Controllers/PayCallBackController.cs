@@ -309,8 +309,8 @@ namespace JaldeTra.Controllers
             string realmoney = Request.QueryString["realmoney"].ToString().Trim().ToLower();
             string cardstatus = Request.QueryString["cardstatus"].ToString().Trim().ToLower();
             string sign = Request.QueryString["sign"].ToString().Trim().ToLower();
-            string ext = Request.QueryString["ext"].ToString().Trim().ToLower();
-            string errtype = Request.QueryString["errtype"].ToString().Trim();
+            string ext = (Request.QueryString["ext"] ?? "").Trim().ToLower();
+            string errtype = (Request.QueryString["errtype"] ?? "").Trim();
 
             _5dd.MerPay.Cache.T_WithdrawalsOrder info = _5dd.MerPay.Service.PayWithdrawalsOrderService.Instance.GetWithdrawalsOrderInfo(orderid);
             if (info == null)
@@ -1097,12 +1097,12 @@ namespace JaldeTra.Controllers
                     }
                     else
                     {
-                        return RedirectToAction("BiBiZhiFuPayResult", "UserCenter", new { Code = 1, TradeNo = p3_xn, Amount = p4_amt });
+                        return RedirectToAction("BiBiZhiFuPayResult", "UserCenter", new { s = 1, orderId = p3_xn, amount = p4_amt });
                     }
                 }
                 else
                 {
-                    return RedirectToAction("BiBiZhiFuPayResult", "UserCenter", new { Code = 0, TradeNo = p3_xn, Amount = p4_amt });
+                    return RedirectToAction("BiBiZhiFuPayResult", "UserCenter", new { s = 0, orderId = p3_xn, amount = p4_amt });
                 }
 
             }
@@ -1156,12 +1156,12 @@ namespace JaldeTra.Controllers
                     }
                     else
                     {
-                        return RedirectToAction("BiBiZhiFuPayResult", "UserCenter", new { Code = 1, TradeNo = p3_xn, Amount = p4_amt });
+                        return RedirectToAction("BiBiZhiFuPayResult", "UserCenter", new { s = 1, orderId = p3_xn, amount = p4_amt });
                     }
                 }
                 else
                 {
-                    return RedirectToAction("BiBiZhiFuPayResult", "UserCenter", new { Code = 0, TradeNo = p3_xn, Amount = p4_amt });
+                    return RedirectToAction("BiBiZhiFuPayResult", "UserCenter", new { s = 0, orderId = p3_xn, amount = p4_amt });
                 }
 
             }
@@ -1209,7 +1209,7 @@ namespace JaldeTra.Controllers
             string signature = Request["signature"];
             if (message != null)
             {
-                JubaoPay jb = new JubaoPay(RechargeConfig.PfxFile);
+                JubaoPay jb = new JubaoPay(ConfigurationManager.AppSettings["JB_KeyFolder"]);
                 jb.decrypt(message);
                 if (!jb.verify(signature))
                 {
@@ -1313,7 +1313,7 @@ namespace JaldeTra.Controllers
             string signature = Request["signature"];
             if (message != null)
             {
-                JubaoPay jb = new JubaoPay(RechargeConfig.PfxFile);
+                JubaoPay jb = new JubaoPay(ConfigurationManager.AppSettings["JB_KeyFolder"]);
                 jb.decrypt(message);
                 if (!jb.verify(signature))
                 {
