@@ -365,9 +365,9 @@ namespace JaldeTra.Controllers
                                             MyExtend.ToOutDecimalStr(Convert.ToDecimal(dr["AwardValue"])),
                                             Convert.ToString(dr["TaskCounts"]),
                                             MyExtend.ToDate(Convert.ToInt64(dr["StartDate"])).ToShortDateString(),
-                                            dr["Progress"] == DBNull.Value ? "0" : Convert.ToString(dr["UserCount"]),
+                                            dr["Progress"] == DBNull.Value ? "0" : Convert.ToString(dr["Progress"]),
                                             taskId.ToString(),
-                                            dr["UserCount"] == DBNull.Value ? "0" : Convert.ToString(dr["Progress"])
+                                            dr["UserCount"] == DBNull.Value ? "0" : Convert.ToString(dr["UserCount"])
                                         );
                             // The string grows per row, so an existing entry has to be
                             // overwritten. Calling Add on an existing key would throw.

@@ -1347,7 +1347,7 @@ namespace JaldeTra.Controllers
                                 Status = "jiangli1";
                                 buttonClick = string.Empty;
                             }
-                            createHtml += string.Format(html, Status, TaskID, buttonClick, dr["TaskName"], dr["Complete"], Convert.ToDecimal(dr["AwardValue"]).ToOutDecimalStr(), dr["TaskCounts"], Convert.ToInt64(dr["StartDate"]).ToDate().ToShortDateString(), dr["Progress"] == DBNull.Value ? "0" : dr["UserCount"], TaskID, dr["UserCount"] == DBNull.Value ? "0" : dr["Progress"]);
+                            createHtml += string.Format(html, Status, TaskID, buttonClick, dr["TaskName"], dr["Complete"], Convert.ToDecimal(dr["AwardValue"]).ToOutDecimalStr(), dr["TaskCounts"], Convert.ToInt64(dr["StartDate"]).ToDate().ToShortDateString(), dr["Progress"] == DBNull.Value ? "0" : dr["Progress"], TaskID, dr["UserCount"] == DBNull.Value ? "0" : dr["UserCount"]);
                             if (hasGame)
                             {
                                 sbGame[KindID] = createHtml;
