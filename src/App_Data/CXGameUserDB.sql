@@ -43,3 +43,13 @@ INSERT INTO RechargeConfig (Name, MerNo, KeyValue, AuthorizationURL, TransferURL
 INSERT INTO RechargeConfig (Name, MerNo, KeyValue, AuthorizationURL, TransferURL, TerminalID, ReturnURL, PayBackURL, WapReturnURL, Isable, Types) VALUES (N'GFB', N'10015', N'gfb2-example-key', N'http://127.0.0.1:18080/gfb/pay', N'http://127.0.0.1:18080/transfer', N'10001', N'', N'http://127.0.0.1:8080/PayCallBack/GuoFuBaoBankWapCallBack', N'http://127.0.0.1:8080/Wap/PayResult', 0, 2);
 INSERT INTO RechargeConfig (Name, MerNo, KeyValue, AuthorizationURL, TransferURL, TerminalID, ReturnURL, PayBackURL, WapReturnURL, Isable, Types) VALUES (N'BF', N'10016', N'bf2-example-key', N'http://127.0.0.1:18080/bf/pay', N'http://127.0.0.1:18080/transfer', N'10001', N'http://127.0.0.1:8080/UserCenter/BaoFuCardPayResult', N'http://127.0.0.1:8080/PayCallBack/BaoFuCardCallBack', N'', 0, 2);
 GO
+-- ActivityCenter
+INSERT INTO YB_SignActivityConfig (ID, Award) VALUES (1, 10000);
+INSERT INTO YB_SignActivityConfig (ID, Award) VALUES (2, 10000);
+INSERT INTO YB_SignActivityConfig (ID, Award) VALUES (3, 10000);
+INSERT INTO YB_SignActivityConfig (ID, Award) VALUES (4, 10000);
+INSERT INTO YB_SignActivityConfig (ID, Award) VALUES (5, 10000);
+INSERT INTO YB_SignActivityConfig (ID, Award) VALUES (6, 10000);
+INSERT INTO YB_SignActivityConfig (ID, Award) VALUES (7, 20000);
+INSERT INTO YB_BindingActiveCfg (Award) VALUES (100000);
+GO

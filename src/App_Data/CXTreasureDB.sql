@@ -67,3 +67,6 @@ GO
 -- PlayTime in seconds.
 CREATE TABLE YB_TrialActivityConfig (Award bigint NOT NULL DEFAULT (0), PlayTime int NOT NULL DEFAULT (0));
 GO
+-- ActivityCenter
+INSERT INTO YB_TrialActivityConfig (Award, PlayTime) VALUES (50000, 3600);
+GO
