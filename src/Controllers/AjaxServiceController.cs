@@ -390,7 +390,7 @@ namespace JaldeTra.Controllers
             {
                 if (iRoomID != -1)
                 {
-                    strWhere = " and GR.ServerID = " + iRoomID;
+                    strWhere += " and GR.ServerID = " + iRoomID;
                 }
             }
             var list = new List<JaldeTra.Models.CXTreasureDB.RecordUserGameInfo>();
@@ -422,8 +422,6 @@ namespace JaldeTra.Controllers
                 {
                     
                     // A gameid of "null" or "-1" clears the filter, even a room filter set above.
-                    // The room filter replaces the game filter rather than adding to it, so when
-                    // both are given only ServerID applies.
                     if (gameid == "null")
                     {
                         strWhere = "";
@@ -590,7 +588,7 @@ RU.userid = " + UserCenterManage.GetUserID() + " and LeaveTime>= " + stime + " a
         }
 
         [CheckUserLogon]
-        public List<string> GetGameInfoByID(int userid)
+        public ActionResult GetGameInfoByID(int userid)
         {
             var list = new List<string>();
 
@@ -622,7 +620,7 @@ RU.userid = " + UserCenterManage.GetUserID() + " and LeaveTime>= " + stime + " a
                 CoSysLog.WriteErrorLog("AjaxServiceController-GetGameInfoByID", ex);
             }
 
-            return list;
+            return Json(list, JsonRequestBehavior.AllowGet);
         }
 
         /// <summary>
@@ -852,10 +850,7 @@ RU.userid = " + UserCenterManage.GetUserID() + " and LeaveTime>= " + stime + " a
             DateTime currTime = DateTime.Now;
             DateTime currDate = currTime.Date;
             int time = 0;
-            string str = "select count(1) from SystemAward WHERE userid={0} and Reason='充值活动奖励'";
-            // Only the first placeholder appears in the query text. The date arguments are
-            // ignored, so the count covers every recharge award this user has ever received, not
-            // just today's.
+            string str = "select count(1) from SystemAward WHERE userid={0} and Reason='充值活动奖励' and CollectDate>='{1}' and CollectDate<'{2}'";
             str = string.Format(str, UserCenterManage.GetUserID(), currDate.ToShortDateString(), currDate.AddDays(1).ToShortDateString());
             try
             {

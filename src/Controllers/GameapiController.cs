@@ -382,7 +382,7 @@ namespace JaldeTra.Controllers
 
 
 
-            return this.Json(new DataList<string>(r, message), JsonRequestBehavior.AllowGet);
+            return this.Json(new DataList<string>(r, message, null), JsonRequestBehavior.AllowGet);
         }
         #endregion
 
