@@ -22,6 +22,9 @@ CREATE TABLE YB_VerifyPhone (Userid int NOT NULL, PhoneNum nvarchar(16) NOT NULL
 GO
 CREATE TABLE RecordMACCount (mac nvarchar(64) NOT NULL PRIMARY KEY, mspreader nvarchar(31), mlastlogintime datetime, mlastendtime datetime);
 GO
+-- Private (room-card) tables that players opened, read by YB_CustomGameRoomInfo; STime/ETime are long time numbers.
+CREATE TABLE YB_CustomRoomRecord (CCID int IDENTITY(1,1) PRIMARY KEY, KindID int NOT NULL, ServerID int NOT NULL, Prot int NOT NULL DEFAULT (0), ReScore bigint NOT NULL DEFAULT (0), PlayerCount int NOT NULL DEFAULT (0), RuleNum nvarchar(64), RoomID nvarchar(16), Userid int NOT NULL, STime bigint NOT NULL DEFAULT (0), ETime bigint NOT NULL DEFAULT (0));
+GO
 -- Example payment gateways (one row per gateway and use: Types 0 web online banking, 1 card, 2 mobile site).
 -- GetRechargeConfig(types) takes the first usable row (Isable 0), so one web gateway at a time is switched on.
 -- The gateways themselves are the stand-in on 127.0.0.1:18080; the return addresses are this site.

@@ -32,6 +32,9 @@ GO
 -- Manual bank-transfer requests, written by YB_RemittanceService.AddRemittance (Common/YB_Remittance.cs).
 CREATE TABLE YB_Remittance (OrderID nvarchar(32) NOT NULL, RName nvarchar(32), RType nvarchar(50), RBank nvarchar(64), RDate nvarchar(32), RSite nvarchar(128), CheckCode nvarchar(16));
 GO
+-- The ways of a manual transfer that the recharge page offers (AjaxService/GetRemittanceType); the name chosen becomes YB_Remittance.RType.
+CREATE TABLE RemittanceType (ID int IDENTITY(1,1) PRIMARY KEY, TypeName nvarchar(50) NOT NULL);
+GO
 -- Gold sales of the trade mall, written by YB_SellScore.
 CREATE TABLE Trade (DJM nvarchar(50) NOT NULL, Userid int NOT NULL, ScoreSell bigint NOT NULL DEFAULT (0), GoldSell decimal(18,2) NOT NULL DEFAULT (0), ServerCharge decimal(18,2) NOT NULL DEFAULT (0), ReGold decimal(18,2) NOT NULL DEFAULT (0), SellType int, UserIP nvarchar(15), SaleDate datetime NOT NULL DEFAULT (getdate()), State int NOT NULL DEFAULT (0), RefuseReason nvarchar(200));
 GO
@@ -41,6 +44,9 @@ GO
 CREATE TABLE RechargeSetting (ZhuanZhangZengSong int, WangYinZengSong int, ZengSongZhouQi int, LiuShuiBeiShu int, IsEnable int, StartTime datetime, MaxGetRechargeTimes int);
 GO
 CREATE TABLE SystemAward (ID int IDENTITY(1,1) PRIMARY KEY, UserID int NOT NULL, Reason nvarchar(100), Score bigint NOT NULL DEFAULT (0), PayAmount decimal(18,2), CollectDate datetime DEFAULT (getdate()));
+GO
+-- A player's gold before (Re...) and after a change that the site made, written by InsertScoreLog; TypeID 7 = recharge reward.
+CREATE TABLE ScoreLog (ID int IDENTITY(1,1) PRIMARY KEY, OperateAdminID int NOT NULL DEFAULT (0), TypeID int NOT NULL, ReUserID int NOT NULL, ReScore bigint NOT NULL DEFAULT (0), Score bigint NOT NULL DEFAULT (0), ReInsureScore bigint NOT NULL DEFAULT (0), InsureScore bigint NOT NULL DEFAULT (0), Reason nvarchar(100), CreateIP nvarchar(15), CollectDate datetime DEFAULT (getdate()));
 GO
 -- LeaveTime and EnterTime hold the site's long time numbers (MyExtend.ToLongTime).
 CREATE TABLE RecordUserGameInfo (RecordID int IDENTITY(1,1) PRIMARY KEY, UserID int NOT NULL, KindID int NOT NULL, ServerID int NOT NULL, wTableID int NOT NULL DEFAULT (0), EnterScore bigint NOT NULL DEFAULT (0), GameScore bigint NOT NULL DEFAULT (0), Revenue bigint NOT NULL DEFAULT (0), PlayTimeCount int, EnterTime bigint NOT NULL DEFAULT (0), LeaveTime bigint NOT NULL DEFAULT (0));
@@ -69,4 +75,9 @@ CREATE TABLE YB_TrialActivityConfig (Award bigint NOT NULL DEFAULT (0), PlayTime
 GO
 -- ActivityCenter
 INSERT INTO YB_TrialActivityConfig (Award, PlayTime) VALUES (50000, 3600);
+GO
+-- AjaxService and Gameapi
+INSERT INTO RemittanceType (TypeName) VALUES (N'网银转账');
+INSERT INTO RemittanceType (TypeName) VALUES (N'ATM转账');
+INSERT INTO RemittanceType (TypeName) VALUES (N'银行柜台转账');
 GO

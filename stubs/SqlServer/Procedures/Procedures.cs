@@ -95,6 +95,19 @@ public sealed class ProcContext
     /// <summary>Runs INSERT/UPDATE/DELETE statements; returns the rows they affected.</summary>
     public int Exec(string sql, params (string Name, object Value)[] args) => Run(sql, args).Sum(o => o.Count);
 
+    /// <summary>Like Exec, and tells the client each statement's rows, as a procedure without SET NOCOUNT ON does
+    /// (ExecuteNonQuery then answers their sum).</summary>
+    public int ExecCounted(string sql, params (string Name, object Value)[] args)
+    {
+        int rows = 0;
+        foreach (var o in Run(sql, args).Where(o => o.Verb is "INSERT" or "UPDATE" or "DELETE"))
+        {
+            reply.Done(Reply.DONEINPROC, Reply.Count, o.Verb == "INSERT" ? (ushort)0xC3 : o.Verb == "UPDATE" ? (ushort)0xC5 : (ushort)0xC4, o.Count);
+            rows += o.Count;
+        }
+        return rows;
+    }
+
     /// <summary>Sends the rows of each SELECT in the SQL to the client as a result set.</summary>
     public void Select(string sql, params (string Name, object Value)[] args)
     {
