@@ -48,6 +48,9 @@ GO
 -- Per-player game counters; Score and InsureScore live in CXGameUserDB..AccountsInfo.
 CREATE TABLE GameScoreInfo (UserID int NOT NULL PRIMARY KEY, WinCount int NOT NULL DEFAULT (0), LostCount int NOT NULL DEFAULT (0), DrawCount int NOT NULL DEFAULT (0), FleeCount int NOT NULL DEFAULT (0), Revenue bigint NOT NULL DEFAULT (0));
 GO
+-- A player who sits in a game: his gold and safe are locked (YB_SaveInsureScore, YB_GetInsureScore_YS, YB_SellScore).
+CREATE TABLE GameScoreLocker (UserID int NOT NULL PRIMARY KEY, KindID int NOT NULL DEFAULT (0), ServerID int NOT NULL DEFAULT (0), CollectDate datetime DEFAULT (getdate()));
+GO
 CREATE TABLE usercheatList (id int IDENTITY(1,1) PRIMARY KEY, userId int NOT NULL, usetime datetime NOT NULL DEFAULT (getdate()));
 GO
 -- TaskType 1 = match, 2 = card-hand task, 3 = daily rounds, 4 = recharge; StartDate/EndDate are long time numbers.
@@ -66,4 +69,10 @@ CREATE TABLE TaskUserPay (ID int IDENTITY(1,1) PRIMARY KEY, TaskID int NOT NULL,
 GO
 -- PlayTime in seconds.
 CREATE TABLE YB_TrialActivityConfig (Award bigint NOT NULL DEFAULT (0), PlayTime int NOT NULL DEFAULT (0));
+GO
+-- UserCenter accounts
+-- The trade mall: open 0-23 h, 3 sales a day, at least 100 gold (1000000 in the database's units), 2% charge.
+INSERT INTO TradeSet (State, OpenDate, OpenTime, SaleTimes, Ratio, LeastScore, ServerChargeRatio, LeastCharge, LeastPower, LeastCount, IsEnable) VALUES (1, N'', N'0-23', 3, 1, 1000000, 2, 0, 0, 0, 1);
+-- The first recharge of a 7-day cycle is rewarded; gold can be sold only after turnover of 3 times it within the cycle.
+INSERT INTO RechargeSetting (ZhuanZhangZengSong, WangYinZengSong, ZengSongZhouQi, LiuShuiBeiShu, IsEnable, StartTime, MaxGetRechargeTimes) VALUES (0, 0, 7, 3, 1, NULL, 1);
 GO
