@@ -78,10 +78,10 @@ namespace JaldeTra.Controllers
                                 redirectResult = RedirectToAction("Center", "UserCenter");
                                 break;
                             case 2:
-                                redirectResult = RedirectToAction("LoginRoute", "UserCenter", new { target = "PayTotal" });
+                                redirectResult = RedirectToAction("LoginRoute", "UserCenter", new { tag = "PayTotal" });
                                 break;
                             case 3:
-                                redirectResult = RedirectToAction("LoginRoute", "UserCenter", new { target = "TradeMall" });
+                                redirectResult = RedirectToAction("LoginRoute", "UserCenter", new { tag = "TradeMall" });
                                 break;
                             case 4:    //优惠活动 		 类型[ 0:新手指引 1:新手体验 2:签到有礼 3:天天有任务 4:天天领取 5：充值达标送元宝 6:斯卡卡排行榜 7：绑定有礼 8:分享有礼 ]
                                 string activtype = Request.QueryString["activtype"];

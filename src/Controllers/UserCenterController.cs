@@ -647,12 +647,12 @@ namespace JaldeTra.Controllers
                 if (string.IsNullOrEmpty(newpwd1) || newpwd1.Length < 6)
                 {
                     exModel.EerrorMessage = "密码不能少于6位";
-                    return PartialView("_ULogonPass", exModel);
+                    return PartialView("_UInInsurePass", exModel);
                 }
                 if (string.IsNullOrEmpty(newpwd2) || newpwd2 != newpwd1)
                 {
                     exModel.EerrorMessage = "两次输入的密码不一致";
-                    return PartialView("_ULogonPass", exModel);
+                    return PartialView("_UInInsurePass", exModel);
                 }
                 SqlParameter[] parameters = {
 				        new SqlParameter("@return",SqlDbType.Int),
