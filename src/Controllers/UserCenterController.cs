@@ -931,7 +931,7 @@ namespace JaldeTra.Controllers
                 }
                 else
                 {
-                    return PartialView("_PayTotal", null);
+                    return PartialView("_PayTotal", exModel);
                 }
             }
             else
@@ -1994,7 +1994,7 @@ namespace JaldeTra.Controllers
                 bankdf.p1_usercode = System.Configuration.ConfigurationManager.AppSettings["JunFuTong_MerNo"];
                 bankdf.p2_order = oLineOrder.OrderID;
                 bankdf.p3_money = oLineOrder.OrderAmount.ToString("f2");
-                bankdf.p6_ordertime = DateTime.Now.ToString("yyyyMMddhhmmss");
+                bankdf.p6_ordertime = DateTime.Now.ToString("yyyyMMddHHmmss");
                 bankdf.p4_returnurl = string.Format("http://{0}/{1}", HttpContext.Request.Url.Authority, "UserCenter/JunFuTongResult");//同步充值前台URL
                 bankdf.p5_notifyurl = payback_url + "/PayCallBack/JunFuTongBankCallBack";//异步充值后台URL
                 bankdf.p9_paymethod = jft_paymethod;
