@@ -749,7 +749,7 @@ namespace JaldeTra.Controllers
                     junFuTong.p1_usercode = System.Configuration.ConfigurationManager.AppSettings["JunFuTong_MerNo"];
                     junFuTong.p2_order = Order.OrderID;
                     junFuTong.p3_money = Order.OrderAmount.ToString("f2");
-                    junFuTong.p6_ordertime = DateTime.Now.ToString("yyyyMMddhhmmss");
+                    junFuTong.p6_ordertime = DateTime.Now.ToString("yyyyMMddHHmmss");
                     junFuTong.p4_returnurl = System.Configuration.ConfigurationManager.AppSettings["JunFuTong_WapReturnUrl"] + "/Wap/JunFuTongResult";
                     junFuTong.p5_notifyurl = paybackurl + "/PayCallBack/JunFuTongBankCallBack";
                     junFuTong.p9_paymethod = jft_paymethod;
@@ -784,7 +784,7 @@ namespace JaldeTra.Controllers
 
         public ActionResult JunFuTongResult()
         {
-            string out_trade_no = Request.Params["out_trade_no"] as string;
+            string out_trade_no = Request.Params["p2_order"] as string;
             string p3_money = Request.Params["p3_money"] as string;
             string p4_status = Request.Params["p4_status"] as string;
             if (p4_status == "1")
@@ -1621,7 +1621,7 @@ namespace JaldeTra.Controllers
                             if (liushui < desedsongjifn) //兑换未达到双倍流水要求
                             {
                                 model.EerrorMessage = string.Format("流水({0}金币)未达到兑换要求({1}金币),请您继续游戏", liushui, desedsongjifn);
-                                return PartialView("_TradeMall", model);
+                                return View(model);
                             }
                         }
                     }
