@@ -60,7 +60,7 @@ namespace Tests
 
         private static string LowerMd5(string text) => Db.Md5(text).ToLowerInvariant();
 
-        /// <summary>"k=v&amp;" of the non-empty values in name order, then "key=KEY" (ZhiFu's and Alipay's signing).</summary>
+        /// <summary>The non-empty values but sign and sign_type as "k=v" in name order (what ZhiFu and Alipay sign).</summary>
         private static string SortedPairs(IEnumerable<KeyValuePair<string, string>> values, string separator) =>
             string.Join(separator, values.Where(v => !string.IsNullOrEmpty(v.Value) && v.Key != "sign" && v.Key != "sign_type")
                 .OrderBy(v => v.Key, StringComparer.Ordinal).Select(v => v.Key + "=" + v.Value));
