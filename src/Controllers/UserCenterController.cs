@@ -647,12 +647,12 @@ namespace JaldeTra.Controllers
                 if (string.IsNullOrEmpty(newpwd1) || newpwd1.Length < 6)
                 {
                     exModel.EerrorMessage = "密码不能少于6位";
-                    return PartialView("_ULogonPass", exModel);
+                    return PartialView("_UInInsurePass", exModel);
                 }
                 if (string.IsNullOrEmpty(newpwd2) || newpwd2 != newpwd1)
                 {
                     exModel.EerrorMessage = "两次输入的密码不一致";
-                    return PartialView("_ULogonPass", exModel);
+                    return PartialView("_UInInsurePass", exModel);
                 }
                 SqlParameter[] parameters = {
 				        new SqlParameter("@return",SqlDbType.Int),
@@ -931,7 +931,7 @@ namespace JaldeTra.Controllers
                 }
                 else
                 {
-                    return PartialView("_PayTotal", null);
+                    return PartialView("_PayTotal", exModel);
                 }
             }
             else
@@ -1994,7 +1994,7 @@ namespace JaldeTra.Controllers
                 bankdf.p1_usercode = System.Configuration.ConfigurationManager.AppSettings["JunFuTong_MerNo"];
                 bankdf.p2_order = oLineOrder.OrderID;
                 bankdf.p3_money = oLineOrder.OrderAmount.ToString("f2");
-                bankdf.p6_ordertime = DateTime.Now.ToString("yyyyMMddhhmmss");
+                bankdf.p6_ordertime = DateTime.Now.ToString("yyyyMMddHHmmss");
                 bankdf.p4_returnurl = string.Format("http://{0}/{1}", HttpContext.Request.Url.Authority, "UserCenter/JunFuTongResult");//同步充值前台URL
                 bankdf.p5_notifyurl = payback_url + "/PayCallBack/JunFuTongBankCallBack";//异步充值后台URL
                 bankdf.p9_paymethod = jft_paymethod;
