@@ -142,6 +142,9 @@ namespace Tests
                 Assert.Matches("name=\"recharge_zz_checkcode\" value=\"[1-9A-Y]{4}\"", page);
             });
             Assert.Contains("<title>在线充值</title>", await site.Page("/UserCenter/Payment"));
+            var (infoStatus, info, _) = await site.Post("/UserCenter/PartialPayInfo");
+            Assert.Equal(HttpStatusCode.OK, infoStatus);
+            Assert.Contains("/AjaxService/GetPayInfo", info);
         }
 
         [Fact]
