@@ -41,13 +41,6 @@ namespace Tests
 
         private static string Gold(long value) => (value / 10000m).ToString("f4", CultureInfo.InvariantCulture);
 
-        private static async Task<Site> LoggedIn(string account)
-        {
-            var site = new Site();
-            await site.Login(account, "pass123");
-            return site;
-        }
-
         [Fact]
         public async Task E1_IndexListsShownActivitiesAndImgServesTheirImages()
         {
@@ -84,7 +77,7 @@ namespace Tests
             UserTask(userId, done, 1, 10, 0);
             UserTask(userId, claimed, 2, 10, 1);
 
-            var site = await LoggedIn(account);
+            var site = await Site.LoggedIn(account);
             string page = await site.Page("/ActivityCenter/PaiXing");
             Assert.Contains("room-" + tag, page);
             string row = Row(page, "fresh-" + tag);
@@ -112,7 +105,7 @@ namespace Tests
             int untouched = NewTask(3, room, "untouched-" + tag, complete: 20);
             UserTask(userId, started, 1, 7, 2);
 
-            string page = await (await LoggedIn(account)).Page("/ActivityCenter/DayTask");
+            string page = await (await Site.LoggedIn(account)).Page("/ActivityCenter/DayTask");
             string row = Row(page, "started-" + tag);
             Assert.Contains("满 20 局，奖励 3.0000 金币，每天奖励 5 次", row);
             Assert.Contains($"onclick=\"DrawDayTask({started})\" id=\"drawButton_{started}\"><img src=\"/images/jiangli.png\"", row);
@@ -131,7 +124,7 @@ namespace Tests
             void Play(int seconds) => Db.Exec("CXTreasureDB", "INSERT INTO RecordUserGameInfo (UserID, KindID, ServerID, PlayTimeCount) VALUES (@u, 1, 1, @s)",
                 ("@u", userId), ("@s", seconds));
             string Time(int seconds) => $"{seconds / 3600}小时{seconds / 60 % 60}分钟{seconds % 60}秒";
-            var site = await LoggedIn(account);
+            var site = await Site.LoggedIn(account);
 
             Play(playTime - 1);
             string page = await site.Page("/ActivityCenter/TrialActivity");
@@ -168,7 +161,7 @@ namespace Tests
             Pay(67.89m, DateTime.Now.Date.AddHours(-1), 1);
             Pay(45.67m, DateTime.Now, 2);
 
-            string page = await (await LoggedIn(account)).Page("/ActivityCenter/RechargeAward");
+            string page = await (await Site.LoggedIn(account)).Page("/ActivityCenter/RechargeAward");
             Assert.Contains("<span id=\"flor\">100.01</span> - <span id=\"up\">499.99</span> 元，奖励 <span id=\"awardValue\">30000</span>", page);
             Assert.Contains($"id=\"li_{today}\"", page);
             Assert.Contains("您成功充值了 123.45  元", page);
@@ -177,7 +170,7 @@ namespace Tests
             Assert.DoesNotContain("45.67", page);
 
             var (_, other) = Db.NewPlayer();
-            Assert.Contains("您没有要领取的充值奖励！", await (await LoggedIn(other)).Page("/ActivityCenter/RechargeAward"));
+            Assert.Contains("您没有要领取的充值奖励！", await (await Site.LoggedIn(other)).Page("/ActivityCenter/RechargeAward"));
         }
 
         [Fact]
@@ -198,7 +191,7 @@ namespace Tests
             Db.Exec("CXGameUserDB", "UPDATE AccountsInfo SET MoorMachine = 1, MachineSerial = @m WHERE UserID = @u", ("@m", serial), ("@u", userId));
             Db.Exec("CXGameUserDB", "UPDATE IndividualDatum SET EMail = 'mail', BankName = 'bank', BankNum = '6222', BankAddress = 'addr', Compellation = 'name', MobilePhone = '' WHERE UserID = @u",
                 ("@u", userId));
-            var site = await LoggedIn(account);
+            var site = await Site.LoggedIn(account);
 
             string page = await site.Page("/ActivityCenter/BindingActive");
             Assert.Contains($"<span id=\"award\">{Gold(award)}</span>", page);

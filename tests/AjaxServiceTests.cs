@@ -13,13 +13,6 @@ namespace Tests
     {
         private static readonly Random random = new Random();
 
-        private static async Task<Site> LoggedIn(string account)
-        {
-            var site = new Site();
-            await site.Login(account, "pass123");
-            return site;
-        }
-
         private static JsonElement Json(string body) => JsonDocument.Parse(body).RootElement;
 
         /// <summary>A phone number no other test uses.</summary>
@@ -27,8 +20,6 @@ namespace Tests
 
         /// <summary>The site's time numbers: seconds since 1970-01-01 in local time.</summary>
         private static long LongTime(DateTime time) => (long)(time - new DateTime(1970, 1, 1)).TotalSeconds;
-
-        private static long Score(int userId) => Convert.ToInt64(Db.Scalar("CXGameUserDB", "SELECT Score FROM AccountsInfo WHERE UserID = @u", ("@u", userId)));
 
         /// <summary>A new game kind with one room of it; returns both ids.</summary>
         public static (int Kind, int Room) NewRoom(string name, long cellScore = 0)
@@ -106,7 +97,7 @@ namespace Tests
         public async Task A7_SaveUserBankInfoBindsTheCardOnce()
         {
             var (userId, account) = Db.NewPlayer();
-            var site = await LoggedIn(account);
+            var site = await Site.LoggedIn(account);
             string phone = NewPhone();
             var (_, body, _) = await site.Post("/AjaxService/SaveUserBankInfo", ("name_bankName", "工商银行"), ("name_bankNum", "6222000011112222"),
                 ("name_bankOpenAddress", "北京"), ("hide_bankaccount", "张三"), ("qq", "12345"), ("mobile", phone));
@@ -124,7 +115,7 @@ namespace Tests
         public async Task A12_SaveUserPhoneBindsAValidNumberOnce()
         {
             var (userId, account) = Db.NewPlayer();
-            var site = await LoggedIn(account);
+            var site = await Site.LoggedIn(account);
             var (_, body, _) = await site.Post("/AjaxService/SaveUserPhone", ("phone", "1380000"));
             Assert.Equal("手机号格式不正确，应为11位数字", Json(body).GetProperty("m").GetString());
             string phone = NewPhone();
@@ -140,7 +131,7 @@ namespace Tests
         public async Task A12_SaveUserEmailBindsAValidAddressOnce()
         {
             var (userId, account) = Db.NewPlayer();
-            var site = await LoggedIn(account);
+            var site = await Site.LoggedIn(account);
             var (_, body, _) = await site.Post("/AjaxService/SaveUserEmail", ("email", "not-an-address"));
             Assert.Equal("邮箱格式不正确", Json(body).GetProperty("m").GetString());
             string email = account + "@example.com";
@@ -165,7 +156,7 @@ namespace Tests
             var (userId, account) = Db.NewPlayer();
             string phone = NewPhone();
             Assert.Equal("{\"e\":0}", (await new Site().Get("/AjaxService/SendSMS?tel=" + phone)).Body);
-            var site = await LoggedIn(account);
+            var site = await Site.LoggedIn(account);
             Assert.Equal("{\"e\":3}", (await site.Get("/AjaxService/SendSMS?tel=" + phone)).Body);
             Db.Exec("CXGameUserDB", "UPDATE IndividualDatum SET MobilePhone = @p WHERE UserID = @u", ("@p", phone), ("@u", userId));
             Assert.Equal("{\"e\":4}", (await site.Get("/AjaxService/SendSMS?tel=" + NewPhone())).Body);
@@ -192,7 +183,7 @@ namespace Tests
             string tag = Guid.NewGuid().ToString("N").Substring(0, 10);
             Order("HK" + tag, 19, 0, DateTime.Now.AddDays(-10));
             Order("YB" + tag, 3, 1, DateTime.Now);
-            var site = await LoggedIn(account);
+            var site = await Site.LoggedIn(account);
 
             var all = Json((await site.Post("/AjaxService/GetPayRecord")).Body);
             Assert.Equal(2, all.GetProperty("RecordCount").GetInt32());
@@ -219,7 +210,7 @@ namespace Tests
                 ("@d", "old" + tag), ("@u", userId), ("@t", DateTime.Now.AddHours(-2)));
             Db.Exec("CXTreasureDB", "INSERT INTO Trade (DJM, Userid, ScoreSell, GoldSell, SaleDate, State, RefuseReason) VALUES (@d, @u, 1000000, 100, @t, 1, N'资料不符')",
                 ("@d", "new" + tag), ("@u", userId), ("@t", DateTime.Now));
-            var site = await LoggedIn(account);
+            var site = await Site.LoggedIn(account);
 
             var page = Json((await site.Post("/AjaxService/GetTranRecord", ("currPage", "1"))).Body);
             Assert.Equal(2, page.GetProperty("RecordCount").GetInt32());
@@ -241,7 +232,7 @@ namespace Tests
             foreach (var (kind, room) in new[] { (kind1, room1), (kind2, room2) })
                 Db.Exec("CXTreasureDB", "INSERT INTO RecordUserGameInfo (UserID, KindID, ServerID, EnterScore, GameScore, Revenue, PlayTimeCount, EnterTime, LeaveTime) " +
                     "VALUES (@u, @k, @r, 50000, 20000, 1000, 120, @t, @t)", ("@u", userId), ("@k", kind), ("@r", room), ("@t", hourAgo));
-            var site = await LoggedIn(account);
+            var site = await Site.LoggedIn(account);
             string from = Uri.EscapeDataString(DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd HH:mm:ss")), to = Uri.EscapeDataString(DateTime.Now.AddDays(1).ToString("yyyy-MM-dd HH:mm:ss"));
             async Task<JsonElement> List(int game, int room) =>
                 Json((await site.Get($"/AjaxService/GetUserGameRecordList?sTime={from}&eTime={to}&gameid={game}&roomid={room}")).Body);
@@ -264,7 +255,7 @@ namespace Tests
             Game(20000, 60, DateTime.Now.AddHours(-1));
             Game(-10000, 30, DateTime.Now.AddHours(-2));
             Game(90000, 3600, DateTime.Now.AddDays(-10));
-            var site = await LoggedIn(account);
+            var site = await Site.LoggedIn(account);
 
             var (_, body, _) = await site.Post("/AjaxService/GetNunCount", ("gameid", kind.ToString()), ("roomid", room.ToString()));
             Assert.Equal(new[] { "0小时1分钟30秒", "3", "2", "2.0000", "-1.0000" }, Json(body).EnumerateArray().Select(x => x.GetString()).ToArray());
@@ -275,7 +266,7 @@ namespace Tests
         {
             var (_, account) = Db.NewPlayer();
             var (kind, room) = NewRoom("room-list", 20000);
-            var site = await LoggedIn(account);
+            var site = await Site.LoggedIn(account);
             var kinds = Json((await site.Get("/AjaxService/UGRList")).Body).EnumerateArray();
             Assert.Contains(kinds, k => k.GetProperty("RecordID").GetInt32() == kind && k.GetProperty("ServerName").GetString() == "kind-room-list");
             var rooms = Json((await site.Get("/AjaxService/UGRList2?kindId=" + kind)).Body);
@@ -289,7 +280,7 @@ namespace Tests
         {
             var (userId, account) = Db.NewPlayer(150000, 20000);
             Db.Exec("CXTreasureDB", "INSERT INTO GameScoreInfo (UserID, WinCount, LostCount, DrawCount, FleeCount, Revenue) VALUES (@u, 5, 4, 3, 2, 10000)", ("@u", userId));
-            var site = await LoggedIn(account);
+            var site = await Site.LoggedIn(account);
             var (_, body, _) = await site.Get("/AjaxService/GetGameInfoByID?userid=" + userId);
             Assert.Equal(new[] { account, "15.0000", "2.0000", "1.0000", "5", "4", "3", "2" }, Json(body).EnumerateArray().Select(x => x.GetString()).ToArray());
         }
@@ -313,16 +304,16 @@ namespace Tests
         {
             var (userId, account) = Db.NewPlayer(10000);
             int task = NewTask(2, "paixing-" + Guid.NewGuid().ToString("N"), 30000);
-            var site = await LoggedIn(account);
+            var site = await Site.LoggedIn(account);
             Assert.Equal("1", (await site.Post("/AjaxService/GetPaiXing", ("taskid", task.ToString()))).Body);
             Assert.Equal("0", (await site.Post("/AjaxService/GetPaiXing", ("taskid", task.ToString()))).Body);
             Assert.Equal("0", (await site.Post("/AjaxService/GetPaiXingAward", ("taskid", task.ToString()))).Body);
 
             Db.Exec("CXTreasureDB", "UPDATE GameUserTask SET Status = 1 WHERE UserID = @u AND TaskID = @t", ("@u", userId), ("@t", task));
             Assert.Equal("1", (await site.Post("/AjaxService/GetPaiXingAward", ("taskid", task.ToString()))).Body);
-            Assert.Equal(40000, Score(userId));
+            Assert.Equal(40000, Db.Score(userId));
             Assert.Equal("0", (await site.Post("/AjaxService/GetPaiXingAward", ("taskid", task.ToString()))).Body);
-            Assert.Equal(40000, Score(userId));
+            Assert.Equal(40000, Db.Score(userId));
         }
 
         [Fact]
@@ -331,7 +322,7 @@ namespace Tests
             var (userId, account) = Db.NewPlayer();
             int task = NewTask(3, "day-" + Guid.NewGuid().ToString("N"), 20000, counts: 2);
             Db.Exec("CXTreasureDB", "INSERT INTO GameUserTask (UserID, TaskID, Status, Progress, Counts) VALUES (@u, @t, 1, 5, 0)", ("@u", userId), ("@t", task));
-            var site = await LoggedIn(account);
+            var site = await Site.LoggedIn(account);
             async Task<JsonElement> Draw(int id) => Json((await site.Post("/AjaxService/GetDayTask", ("taskid", id.ToString()))).Body);
 
             Assert.Equal(-1, (await Draw(0)).GetProperty("status").GetInt32());
@@ -339,11 +330,11 @@ namespace Tests
             Assert.Equal(103, (await Draw(task)).GetProperty("status").GetInt32());
             Db.Exec("CXGameUserDB", "UPDATE IndividualDatum SET MobilePhone = @p WHERE UserID = @u", ("@p", NewPhone()), ("@u", userId));
             Assert.Equal("活动奖励领取成功！", (await Draw(task)).GetProperty("message").GetString());
-            Assert.Equal(20000, Score(userId));
+            Assert.Equal(20000, Db.Score(userId));
             Assert.Equal("0|1|0", Db.Scalar("CXTreasureDB", "SELECT CONVERT(varchar(5), Status) + '|' + CONVERT(varchar(5), Counts) + '|' + CONVERT(varchar(5), Progress) FROM GameUserTask WHERE UserID = @u AND TaskID = @t",
                 ("@u", userId), ("@t", task)));
             Assert.Equal("没有达到领取奖励条件！", (await Draw(task)).GetProperty("message").GetString());
-            Assert.Equal(20000, Score(userId));
+            Assert.Equal(20000, Db.Score(userId));
         }
 
         [Fact]
@@ -353,7 +344,7 @@ namespace Tests
             long award = Convert.ToInt64(Db.Scalar("CXTreasureDB", "SELECT TOP 1 Award FROM YB_TrialActivityConfig"));
             int playTime = Convert.ToInt32(Db.Scalar("CXTreasureDB", "SELECT TOP 1 PlayTime FROM YB_TrialActivityConfig"));
             void Play(int seconds) => Db.Exec("CXTreasureDB", "INSERT INTO RecordUserGameInfo (UserID, KindID, ServerID, PlayTimeCount) VALUES (@u, 1, 1, @s)", ("@u", userId), ("@s", seconds));
-            var site = await LoggedIn(account);
+            var site = await Site.LoggedIn(account);
             async Task<JsonElement> Claim() => Json((await site.Post("/AjaxService/GetTrialActivity")).Body);
 
             Play(playTime - 1);
@@ -362,9 +353,9 @@ namespace Tests
             Assert.Equal(103, (await Claim()).GetProperty("status").GetInt32());
             Db.Exec("CXGameUserDB", "UPDATE IndividualDatum SET MobilePhone = @p WHERE UserID = @u", ("@p", NewPhone()), ("@u", userId));
             Assert.Equal("恭喜您 试玩时长奖励领取成功！", (await Claim()).GetProperty("message").GetString());
-            Assert.Equal(award, Score(userId));
+            Assert.Equal(award, Db.Score(userId));
             Assert.Equal("您已经领取过奖励 无法重复领取!", (await Claim()).GetProperty("message").GetString());
-            Assert.Equal(award, Score(userId));
+            Assert.Equal(award, Db.Score(userId));
         }
 
         [Fact]
@@ -376,7 +367,7 @@ namespace Tests
             var (userId, account) = Db.NewPlayer(5000, 700);
             int Draw() => Convert.ToInt32(Db.Scalar("CXTreasureDB", "INSERT INTO TaskUserPay (TaskID, UserID, Accounts, RandomNu, PayAmount, Status) VALUES (1, @u, @a, 30000, 100, 1); SELECT @@IDENTITY",
                 ("@u", userId), ("@a", account)));
-            var site = await LoggedIn(account);
+            var site = await Site.LoggedIn(account);
             async Task<JsonElement> Claim(string id) => Json((await site.Post("/AjaxService/GetRechargeAward", ("id", id))).Body);
 
             Assert.Equal("领奖错误!", (await Claim("x")).GetProperty("message").GetString());
@@ -386,7 +377,7 @@ namespace Tests
                 Assert.Equal("领取成功！", paid.GetProperty("message").GetString());
                 Assert.Equal(3m, paid.GetProperty("status").GetDecimal());
             }
-            Assert.Equal(5000 + max * 30000L, Score(userId));
+            Assert.Equal(5000 + max * 30000L, Db.Score(userId));
             int last = Draw();
             Assert.Equal($"每日最多领取{max}次，您已经达到领取次数，不能再次领取", (await Claim(last.ToString())).GetProperty("message").GetString());
 
@@ -395,7 +386,7 @@ namespace Tests
             Assert.Equal("领取成功！", (await Claim(last.ToString())).GetProperty("message").GetString());
             Db.Exec("CXTreasureDB", "UPDATE SystemAward SET CollectDate = DATEADD(day, -1, GETDATE()) WHERE UserID = @u", ("@u", userId));
             Assert.Equal("领奖错误", (await Claim(last.ToString())).GetProperty("message").GetString());
-            Assert.Equal(5000 + (max + 1) * 30000L, Score(userId));
+            Assert.Equal(5000 + (max + 1) * 30000L, Db.Score(userId));
             Assert.Equal(5000 + max * 30000L, Convert.ToInt64(Db.Scalar("CXTreasureDB", "SELECT MAX(ReScore) FROM ScoreLog WHERE ReUserID = @u AND TypeID = 7", ("@u", userId))));
         }
 
@@ -404,16 +395,16 @@ namespace Tests
         {
             var (userId, account) = Db.NewPlayer();
             long award = Convert.ToInt64(Db.Scalar("CXGameUserDB", "SELECT TOP 1 Award FROM YB_BindingActiveCfg"));
-            var site = await LoggedIn(account);
+            var site = await Site.LoggedIn(account);
             Assert.Equal("{\"d\":\"您还没有绑定完成。\"}", (await site.Post("/AjaxService/GetBindingAward")).Body);
 
             Db.Exec("CXGameUserDB", "UPDATE AccountsInfo SET MoorMachine = 1, MachineSerial = @m WHERE UserID = @u", ("@m", Guid.NewGuid().ToString("N")), ("@u", userId));
             Db.Exec("CXGameUserDB", "UPDATE IndividualDatum SET EMail = 'mail', BankName = 'bank', BankNum = '6222', BankAddress = 'addr', Compellation = 'name', MobilePhone = @p WHERE UserID = @u",
                 ("@p", NewPhone()), ("@u", userId));
             Assert.Equal("{\"d\":\"绑定奖励领取成功。\"}", (await site.Post("/AjaxService/GetBindingAward")).Body);
-            Assert.Equal(award, Score(userId));
+            Assert.Equal(award, Db.Score(userId));
             Assert.Equal("{\"d\":\"已经领取过奖励。\"}", (await site.Post("/AjaxService/GetBindingAward")).Body);
-            Assert.Equal(award, Score(userId));
+            Assert.Equal(award, Db.Score(userId));
         }
 
         [Fact]

@@ -14,11 +14,15 @@ namespace Tests
         }
 
         [Fact]
-        public Task P1_HelpAndContactPages() => Renders(
-            ("/Agreement/Index", "用户协议"), ("/Contact/index", "联系我们"), ("/Customer/Index", "客户服务"),
-            ("/Phone/index", "手机版"), ("/CustomerService/Index", "客服中心"), ("/CustomerService/FAQ", "常见问题"),
-            ("/CustomerService/OnlineServer", "在线客服"), ("/CustomerService/CunKuan", "存款帮助"),
-            ("/CustomerService/QuKuan", "取款帮助"));
+        public async Task P1_HelpAndContactPages()
+        {
+            await Renders(
+                ("/Agreement/Index", "用户协议"), ("/Contact/index", "联系我们"), ("/Customer/Index", "客户服务"),
+                ("/Phone/index", "手机版"), ("/CustomerService/Index", "客服中心"), ("/CustomerService/FAQ", "常见问题"),
+                ("/CustomerService/OnlineServer", "在线客服"), ("/CustomerService/CunKuan", "存款帮助"),
+                ("/CustomerService/QuKuan", "取款帮助"));
+            Assert.Equal("/Contact", (await new Site().Get("/Spread/contact")).Location);
+        }
 
         [Fact]
         public Task P2_GamePages() => Renders(

@@ -22,9 +22,7 @@ namespace Tests
         private static async Task<(Site Site, string Account)> Player()
         {
             var (_, account) = Db.NewPlayer();
-            var site = new Site();
-            await site.Login(account, "pass123");
-            return (site, account);
+            return (await Site.LoggedIn(account), account);
         }
 
         /// <summary>An appSettings value of the site's src/Web.config.</summary>

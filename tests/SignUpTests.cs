@@ -115,13 +115,7 @@ namespace Tests
             Assert.Equal("/", (await stranger.Get("/Spread/game")).Location);
         }
 
-        private static async Task<Site> LoggedIn()
-        {
-            var (_, account) = Db.NewPlayer();
-            var site = new Site();
-            await site.Login(account, "pass123");
-            return site;
-        }
+        private static Task<Site> LoggedIn() => Site.LoggedIn(Db.NewPlayer().Account);
 
         private static async Task<(HttpStatusCode Status, string Body, string Location)> ApplyAgent(Site site, string name, string trueName, string qq) =>
             await site.Post("/Spread/game", ("AgentName", name), ("AgentPwd", "agentpw"), ("AgentTrueName", trueName), ("QQ", qq),

@@ -75,6 +75,14 @@ namespace Tests
             return code;
         }
 
+        /// <summary>A new browser, logged in as the player (password "pass123").</summary>
+        public static async Task<Site> LoggedIn(string account)
+        {
+            var site = new Site();
+            await site.Login(account, "pass123");
+            return site;
+        }
+
         /// <summary>Logs in through UserCenter/AjaxLogin, with the captcha that the site asks for after failed logins.</summary>
         public async Task Login(string account, string password)
         {
@@ -100,6 +108,10 @@ namespace Tests
             Convert.ToHexString(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(text)));
 
         /// <summary>A new player with a unique account name, password "pass123" and safe password "safe123".</summary>
+        /// <summary>A player's gold, in the database's units.</summary>
+        public static long Score(int userId) =>
+            Convert.ToInt64(Scalar("CXGameUserDB", "SELECT Score FROM AccountsInfo WHERE UserID = @u", ("@u", userId)));
+
         public static (int UserId, string Account) NewPlayer(long score = 0, long insureScore = 0)
         {
             string account = "t" + Guid.NewGuid().ToString("N").Substring(0, 12);

@@ -14,9 +14,7 @@ namespace Tests
         private static async Task<(Site Site, int UserId, string Account)> LoggedIn(long score = 0, long insureScore = 0)
         {
             var (userId, account) = Db.NewPlayer(score, insureScore);
-            var site = new Site();
-            await site.Login(account, "pass123");
-            return (site, userId, account);
+            return (await Site.LoggedIn(account), userId, account);
         }
 
         private static async Task<string> Partial(Site site, string action, params (string, string)[] form)

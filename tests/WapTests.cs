@@ -595,7 +595,6 @@ namespace Tests
 
         private static string OpenTime(string page) => Regex.Match(page, "name=\"opentime\" value=\"([^\"]*)\"").Groups[1].Value;
 
-        private static long Score(int userId) => Convert.ToInt64(Db.Scalar("CXGameUserDB", "SELECT Score FROM AccountsInfo WHERE UserID = @u", ("@u", userId)));
 
         [Fact]
         public async Task A13_WapTradeMallSellsGoldWithBothPasswords()
@@ -613,10 +612,10 @@ namespace Tests
             Assert.Contains("出售金额不正确。", await Sell((least / unit - 1).ToString()));
             Assert.Contains("出售金额不正确。", await Sell("many"));
             Assert.Contains("登录密码不正确。", await Sell((least / unit).ToString(), "wrong12"));
-            Assert.Equal(score, Score(userId));
+            Assert.Equal(score, Db.Score(userId));
 
             Assert.Contains("出售成功。", await Sell((least / unit).ToString()));
-            Assert.Equal(score - least, Score(userId));
+            Assert.Equal(score - least, Db.Score(userId));
             Assert.Equal(least, Convert.ToInt64(Db.Scalar("CXTreasureDB", "SELECT ScoreSell FROM Trade WHERE Userid = @u", ("@u", userId))));
         }
 
@@ -630,7 +629,7 @@ namespace Tests
             var (_, body, _) = await site.Post("/Wap/TradeMall", ("amount", (least / unit).ToString()), ("login_pwd", "pass123"), ("account_pwd", "safe123"), ("opentime", OpenTime(page)));
             Assert.Contains($"流水(0金币)未达到兑换要求({(50 + 10) * times}金币),请您继续游戏", body);
             Assert.Contains("<title>交易平台</title>", body);
-            Assert.Equal(least * 3, Score(userId));
+            Assert.Equal(least * 3, Db.Score(userId));
         }
     }
 }
