@@ -52,12 +52,10 @@ public sealed class ProcContext
 
     /// <summary>An input parameter's value, or null if it is NULL or was not sent.</summary>
     public object this[string name] => Param(name)?.Value;
-    public bool Has(string name) => Param(name) != null;
     public string Str(string name) => this[name] is { } v ? SqlType.ToText(v) : null;
     public int Int(string name) => this[name] is { } v ? (int)SqlType.ToLong(v) : 0;
     public long Long(string name) => this[name] is { } v ? SqlType.ToLong(v) : 0;
     public decimal Decimal(string name) => this[name] is { } v ? SqlType.ToDecimal(v) : 0m;
-    public DateTime? Date(string name) => this[name] is { } v ? SqlType.ToDate(v) : null;
 
     /// <summary>Sets an output parameter; it goes back to the client when the procedure returns.</summary>
     public void Out(string name, object value) => Outputs[Engine.ParamKey(name)] = value;
