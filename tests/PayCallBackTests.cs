@@ -206,18 +206,18 @@ namespace Tests
             return Post(action, fields.Append(("Md5Sign", Md5Lower(text))).ToArray());
         }, "OK", "Md5CheckFail");
 
-        /// <summary>Both GFB notices use the web row; the answer sends the payer to its return address.</summary>
+        /// <summary>Both GFB notices use the web row; the answer sends the payer to the site's return page.</summary>
         [Theory]
-        [InlineData("GuoFuBaoBankCallBack", "ReturnURL")]
-        [InlineData("GuoFuBaoBankWapCallBack", "WapReturnURL")]
-        public Task N1_GuoFuBao(string action, string returnColumn) => CreditsOnce((order, forged) =>
+        [InlineData("GuoFuBaoBankCallBack", "http://127.0.0.1:8080/UserCenter/GuoFuBaoPayResult")]
+        [InlineData("GuoFuBaoBankWapCallBack", "http://127.0.0.1:8080/Wap/PayResult")]
+        public Task N1_GuoFuBao(string action, string returnUrl) => CreditsOnce((order, forged) =>
         {
             var signed = new[] { ("version", "2.1"), ("tranCode", "8888"), ("merchantID", Config("MerNo", "GFB", 0)), ("merOrderNum", order),
                 ("tranAmt", "50.00"), ("feeAmt", "0"), ("tranDateTime", "20260101120000"), ("frontMerUrl", ""), ("backgroundMerUrl", ""),
                 ("orderId", "G" + order), ("gopayOutOrderId", "O" + order), ("tranIP", "127.0.0.1"), ("respCode", "0000") };
             string text = string.Concat(signed.Select(f => f.Item1 + "=[" + f.Item2 + "]")) + "gopayServerTime=[]VerficationCode=[" + Key("GFB", 0, forged) + "]";
             return Post(action, signed.Append(("signValue", Md5Lower(text))).ToArray());
-        }, "RespCode=0000|JumpURL=" + Config(returnColumn, "GFB", 0) + "?r=1", "RespCode=9999|JumpURL=");
+        }, "RespCode=0000|JumpURL=" + returnUrl + "?r=1", "RespCode=9999|JumpURL=");
 
         [Fact]
         public Task N1_SQBankCallBack() => CreditsOnce((order, forged) => Post("SQBankCallBack", ("BillNo", order), ("Amount", "50.00"), ("Succeed", "88"),

@@ -41,10 +41,8 @@ namespace Tests
         private static Dictionary<string, string> Gateway(string name)
         {
             using var connection = Db.Open("CXGameUserDB");
-            using var command = new System.Data.SqlClient.SqlCommand(name == null
-                ? "SELECT TOP 1 * FROM RechargeConfig WHERE Isable = 0 AND Types = 2"
-                : "SELECT * FROM RechargeConfig WHERE Types = 2 AND Name = @n", connection);
-            command.Parameters.AddWithValue("@n", name ?? "");
+            using var command = new System.Data.SqlClient.SqlCommand("SELECT * FROM RechargeConfig WHERE Types = 2 AND Name = @n", connection);
+            command.Parameters.AddWithValue("@n", name);
             using var reader = command.ExecuteReader();
             Assert.True(reader.Read());
             return Enumerable.Range(0, reader.FieldCount).ToDictionary(reader.GetName, i => Convert.ToString(reader[i]));
@@ -242,7 +240,7 @@ namespace Tests
         public async Task W1_BiBi_OrderAndTheSignedTransfer()
         {
             var (userId, _, _, _, location) = await Deposit("/Wap/BankPayFormBiBiZhiFu", "", "30");
-            var row = Gateway(null);
+            var row = Gateway("BB");
             Assert.StartsWith(row["TransferURL"] + "/PayTransferBank.aspx?", location);
             var q = Query(location);
             Assert.Equal((30m, userId), Order(q["p2_xn"]));
@@ -256,7 +254,7 @@ namespace Tests
         public async Task W1_ZhiFu_OrderAndTheSignedTransfer()
         {
             var (userId, _, _, _, location) = await Deposit("/Wap/BankPayFormZhiFu", "", "40");
-            var row = Gateway(null);
+            var row = Gateway("ZF");
             Assert.StartsWith(row["TransferURL"] + "/PayTransferBank.aspx?", location);
             var q = Query(location);
             Assert.StartsWith("ZFM", q["order_no"]);

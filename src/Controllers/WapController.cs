@@ -351,7 +351,7 @@ namespace JaldeTra.Controllers
                 int result = AddOrder(Order, out recordNO, false);
                 if (result == 0)
                 {
-                    var mMode = GetRechargeConfig(2);
+                    var mMode = GetRechargeConfig("BB", 2);
                     if (mMode == null || string.IsNullOrEmpty(mMode.Name))
                     {
                         return RedirectToAction("BankPay", new { userid = puserid.Value, account = accounts_input, error = "不支持币付宝支付" });
@@ -457,7 +457,7 @@ namespace JaldeTra.Controllers
                 return RedirectToAction("BankPay", new { userid = puserid.Value, account = accounts_input, error = "充值金额不能少于" + ProcessManage.BanktransferMin });
             }
 
-            var mMode = GetRechargeConfig(2);
+            var mMode = GetRechargeConfig("ZF", 2);
             if (mMode == null || string.IsNullOrEmpty(mMode.Name))
             {
                 return RedirectToAction("BankPay", new { userid = puserid.Value, account = accounts_input, error = "不支持智付支付" });
