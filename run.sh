@@ -10,7 +10,7 @@ SITE_PORT=${SITE_PORT:-8080}
 FCGI_PORT=${FCGI_PORT:-9000}
 SQL_PORT=$(grep -oP 'Data Source=127\.0\.0\.1,\K[0-9]+' "$root/src/Web.config" | head -1)
 GATEWAY_PORT=18080   # the gateway addresses in src/Web.config name this port
-export MONO_IOMAP=all
+export MONO_IOMAP=all   # needed beside the provider in Global.asax: without it a view asked as "dl" (DL.cshtml) fails to compile
 
 build() {
     dotnet build "$root/src/JaldeTra.csproj" -nologo -v q

@@ -331,7 +331,7 @@ namespace Tests
             Db.Exec("CXGameUserDB", "UPDATE IndividualDatum SET MobilePhone = @p WHERE UserID = @u", ("@p", NewPhone()), ("@u", userId));
             Assert.Equal("活动奖励领取成功！", (await Draw(task)).GetProperty("message").GetString());
             Assert.Equal(20000, Db.Score(userId));
-            Assert.Equal("0|1|0", Db.Scalar("CXTreasureDB", "SELECT CONVERT(varchar(5), Status) + '|' + CONVERT(varchar(5), Counts) + '|' + CONVERT(varchar(5), Progress) FROM GameUserTask WHERE UserID = @u AND TaskID = @t",
+            Assert.Equal("0|1|0", Db.Row("CXTreasureDB", "SELECT Status, Counts, Progress FROM GameUserTask WHERE UserID = @u AND TaskID = @t",
                 ("@u", userId), ("@t", task)));
             Assert.Equal("没有达到领取奖励条件！", (await Draw(task)).GetProperty("message").GetString());
             Assert.Equal(20000, Db.Score(userId));
@@ -365,7 +365,7 @@ namespace Tests
                 Db.Exec("CXTreasureDB", "INSERT INTO RechargeSetting (IsEnable, MaxGetRechargeTimes) VALUES (1, 1)");
             int max = Convert.ToInt32(Db.Scalar("CXTreasureDB", "SELECT TOP 1 MaxGetRechargeTimes FROM RechargeSetting"));
             var (userId, account) = Db.NewPlayer(5000, 700);
-            int Draw() => Convert.ToInt32(Db.Scalar("CXTreasureDB", "INSERT INTO TaskUserPay (TaskID, UserID, Accounts, RandomNu, PayAmount, Status) VALUES (1, @u, @a, 30000, 100, 1); SELECT @@IDENTITY",
+            int Draw() => Convert.ToInt32(Db.Scalar("CXTreasureDB", "INSERT INTO TaskUserPay (TaskID, UserID, Accounts, RandomNu, PayAmount, Status) VALUES (1, @u, @a, 30000, 100, 1); SELECT MAX(ID) FROM TaskUserPay WHERE UserID = @u",
                 ("@u", userId), ("@a", account)));
             var site = await Site.LoggedIn(account);
             async Task<JsonElement> Claim(string id) => Json((await site.Post("/AjaxService/GetRechargeAward", ("id", id))).Body);
@@ -382,9 +382,9 @@ namespace Tests
             Assert.Equal($"每日最多领取{max}次，您已经达到领取次数，不能再次领取", (await Claim(last.ToString())).GetProperty("message").GetString());
 
             // Awards of other days don't count against today's limit; a draw is paid only once.
-            Db.Exec("CXTreasureDB", "UPDATE SystemAward SET CollectDate = DATEADD(day, -1, GETDATE()) WHERE UserID = @u", ("@u", userId));
+            Db.Exec("CXTreasureDB", "UPDATE SystemAward SET CollectDate = @d WHERE UserID = @u", ("@d", DateTime.Now.AddDays(-1)), ("@u", userId));
             Assert.Equal("领取成功！", (await Claim(last.ToString())).GetProperty("message").GetString());
-            Db.Exec("CXTreasureDB", "UPDATE SystemAward SET CollectDate = DATEADD(day, -1, GETDATE()) WHERE UserID = @u", ("@u", userId));
+            Db.Exec("CXTreasureDB", "UPDATE SystemAward SET CollectDate = @d WHERE UserID = @u", ("@d", DateTime.Now.AddDays(-1)), ("@u", userId));
             Assert.Equal("领奖错误", (await Claim(last.ToString())).GetProperty("message").GetString());
             Assert.Equal(5000 + (max + 1) * 30000L, Db.Score(userId));
             Assert.Equal(5000 + max * 30000L, Convert.ToInt64(Db.Scalar("CXTreasureDB", "SELECT MAX(ReScore) FROM ScoreLog WHERE ReUserID = @u AND TypeID = 7", ("@u", userId))));

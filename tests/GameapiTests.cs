@@ -113,10 +113,10 @@ namespace Tests
             Assert.Equal("parms fail", (await site.Get("/Gameapi/WapRecordExitTime")).Body);
 
             Assert.Equal("succeed", (await site.Get($"/Gameapi/WapRecordMAC?machineSerial={mac}&spreader=agent1")).Body);
-            Assert.Equal("agent1|0|0", Db.Scalar("CXGameUserDB", "SELECT mspreader + '|' + CONVERT(varchar(1), COUNT(mlastlogintime)) + '|' + CONVERT(varchar(1), COUNT(mlastendtime)) FROM RecordMACCount WHERE mac = @m GROUP BY mspreader", ("@m", mac)));
+            Assert.Equal("agent1|0|0", Db.Row("CXGameUserDB", "SELECT mspreader, COUNT(mlastlogintime), COUNT(mlastendtime) FROM RecordMACCount WHERE mac = @m GROUP BY mspreader", ("@m", mac)));
             Assert.Equal("succeed", (await site.Get($"/Gameapi/WapRecordMAC?machineSerial={mac}&spreader=agent2")).Body);
             Assert.Equal("succeed", (await site.Get($"/Gameapi/WapRecordExitTime?machineSerial={mac}")).Body);
-            Assert.Equal("agent1|1|1", Db.Scalar("CXGameUserDB", "SELECT mspreader + '|' + CONVERT(varchar(1), COUNT(mlastlogintime)) + '|' + CONVERT(varchar(1), COUNT(mlastendtime)) FROM RecordMACCount WHERE mac = @m GROUP BY mspreader", ("@m", mac)));
+            Assert.Equal("agent1|1|1", Db.Row("CXGameUserDB", "SELECT mspreader, COUNT(mlastlogintime), COUNT(mlastendtime) FROM RecordMACCount WHERE mac = @m GROUP BY mspreader", ("@m", mac)));
         }
 
         [Fact]

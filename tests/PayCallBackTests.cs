@@ -130,7 +130,7 @@ namespace Tests
             // and the AES key is RSA-encrypted for the merchant.
             var values = new SortedDictionary<string, string>(StringComparer.Ordinal)
                 { ["amount"] = "5000", ["orderid"] = order, ["status"] = "1", ["yborderid"] = "Y" + order };
-            using RSA gateway = PemKey("stubs/Gateway/Keys/yeepay_gateway_private.pem", forged);
+            using RSA gateway = PemKey("tests/Keys/yeepay_gateway_private.pem", forged);
             string sign = Convert.ToBase64String(gateway.SignData(Encoding.UTF8.GetBytes(string.Concat(values.Values)), HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1));
             string json = $"{{\"amount\":5000,\"orderid\":\"{order}\",\"status\":1,\"yborderid\":\"Y{order}\",\"sign\":\"{sign}\"}}";
             string aesKey = Guid.NewGuid().ToString("N").Substring(0, 16);
@@ -177,7 +177,7 @@ namespace Tests
         public Task N1_HXBankCallBack(string retencodetype) => CreditsOnce((order, forged) =>
         {
             string text = $"billno{order}currencytypeRMBamount50.00date20260101succYipsbillnoI{order}retencodetype{retencodetype}";
-            using RSA ips = PemKey("stubs/Gateway/Keys/ips_private.pem", forged);
+            using RSA ips = PemKey("tests/Keys/ips_private.pem", forged);
             string signature = retencodetype == "16"
                 ? Convert.ToBase64String(ips.SignData(Encoding.UTF8.GetBytes(text), HashAlgorithmName.MD5, RSASignaturePadding.Pkcs1))
                 : Md5Lower(text + Key("HX", 0, forged));
@@ -267,13 +267,13 @@ namespace Tests
         public Task N1_JuBao(string action) => CreditsOnce((order, forged) =>
         {
             byte[] text = Encoding.UTF8.GetBytes($"payid={order}&amount=50.00&state=2&payMethod=WANGYIN");
-            using RSA merchant = X509CertificateLoader.LoadCertificateFromFile(Path.Combine(Root, "stubs/Gateway/Keys/JubaoPay/merchant.cer")).GetRSAPublicKey();
+            using RSA merchant = X509CertificateLoader.LoadCertificateFromFile(Path.Combine(Root, "tests/Keys/JubaoPay/merchant.cer")).GetRSAPublicKey();
             using Aes aes = Aes.Create();
             aes.KeySize = 256;
             byte[] head = merchant.Encrypt(aes.Key.Concat(aes.IV).ToArray(), RSAEncryptionPadding.Pkcs1);
             string message = Convert.ToBase64String(head.Concat(aes.EncryptCbc(text, aes.IV)).ToArray());
             using RSA gateway = forged ? RSA.Create(2048)
-                : X509CertificateLoader.LoadPkcs12FromFile(Path.Combine(Root, "stubs/Gateway/Keys/JubaoPay/jubaopay.pfx"), "").GetRSAPrivateKey();
+                : X509CertificateLoader.LoadPkcs12FromFile(Path.Combine(Root, "tests/Keys/JubaoPay/jubaopay.pfx"), "").GetRSAPrivateKey();
             string signature = Convert.ToBase64String(gateway.SignData(text, HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1));
             return Post(action, ("message", message), ("signature", signature));
         }, "success", "接收到的消息不是来自聚宝支付的");

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -133,21 +134,34 @@ namespace Tests
             return connection;
         }
 
+        private static SqlCommand Command(SqlConnection connection, string sql, (string Name, object Value)[] parameters)
+        {
+            var command = new SqlCommand(sql, connection);
+            foreach (var (name, value) in parameters)
+                command.Parameters.AddWithValue(name, value ?? DBNull.Value);
+            return command;
+        }
+
         public static object Scalar(string database, string sql, params (string Name, object Value)[] parameters)
         {
             using var connection = Open(database);
-            using var command = new SqlCommand(sql, connection);
-            foreach (var (name, value) in parameters)
-                command.Parameters.AddWithValue(name, value ?? DBNull.Value);
+            using var command = Command(connection, sql, parameters);
             return command.ExecuteScalar();
+        }
+
+        /// <summary>The first row's values joined with "|", or null if there is no row.</summary>
+        public static string Row(string database, string sql, params (string Name, object Value)[] parameters)
+        {
+            using var connection = Open(database);
+            using var command = Command(connection, sql, parameters);
+            using var reader = command.ExecuteReader();
+            return reader.Read() ? string.Join("|", Enumerable.Range(0, reader.FieldCount).Select(i => Convert.ToString(reader[i]))) : null;
         }
 
         public static int Exec(string database, string sql, params (string Name, object Value)[] parameters)
         {
             using var connection = Open(database);
-            using var command = new SqlCommand(sql, connection);
-            foreach (var (name, value) in parameters)
-                command.Parameters.AddWithValue(name, value ?? DBNull.Value);
+            using var command = Command(connection, sql, parameters);
             return command.ExecuteNonQuery();
         }
     }

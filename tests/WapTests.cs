@@ -77,10 +77,10 @@ namespace Tests
                 .Select(p => p.Value.ValueKind switch { JsonValueKind.String => p.Value.GetString(), JsonValueKind.Null => "", _ => p.Value.GetRawText() }));
 
         private static RSA JbGatewayKey() =>
-            X509CertificateLoader.LoadPkcs12FromFile(Path.Combine(Root, "stubs/Gateway/Keys/JubaoPay/jubaopay.pfx"), "").GetRSAPrivateKey();
+            X509CertificateLoader.LoadPkcs12FromFile(Path.Combine(Root, "tests/Keys/JubaoPay/jubaopay.pfx"), "").GetRSAPrivateKey();
 
         private static RSA JbMerchantCert() =>
-            X509CertificateLoader.LoadCertificateFromFile(Path.Combine(Root, "stubs/Gateway/Keys/JubaoPay/merchant.cer")).GetRSAPublicKey();
+            X509CertificateLoader.LoadCertificateFromFile(Path.Combine(Root, "tests/Keys/JubaoPay/merchant.cer")).GetRSAPublicKey();
 
         /// <summary>Posts a deposit form of the Pay page for a new player; gives the player and the answer.</summary>
         private static async Task<(int UserId, string Account, HttpStatusCode Status, string Body, string Location)> Deposit(
@@ -140,7 +140,7 @@ namespace Tests
             var q = Query(location);
             Assert.Equal(Setting("YB_MerchantAccount"), q["merchantaccount"]);
 
-            using RSA gateway = Pem("stubs/Gateway/Keys/yeepay_gateway_private.pem");
+            using RSA gateway = Pem("tests/Keys/yeepay_gateway_private.pem");
             using Aes aes = Aes.Create();
             aes.Key = gateway.Decrypt(Convert.FromBase64String(q["encryptkey"]), RSAEncryptionPadding.Pkcs1);
             JsonElement json = JsonDocument.Parse(aes.DecryptEcb(Convert.FromBase64String(q["data"]), PaddingMode.PKCS7)).RootElement;
@@ -160,7 +160,7 @@ namespace Tests
         private static string YbReturn(Dictionary<string, object> values, bool signRight)
         {
             JsonElement unsigned = JsonSerializer.SerializeToElement(values);
-            using RSA gateway = Pem("stubs/Gateway/Keys/yeepay_gateway_private.pem");
+            using RSA gateway = Pem("tests/Keys/yeepay_gateway_private.pem");
             values["sign"] = Convert.ToBase64String(gateway.SignData(Encoding.UTF8.GetBytes(Ordered(unsigned) + (signRight ? "" : "x")), HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1));
             string key = Guid.NewGuid().ToString("N").Substring(0, 16);
             using Aes aes = Aes.Create();

@@ -1,4 +1,3 @@
-using System;
 using System.Data;
 using System.Data.SqlClient;
 using DBUtility;
@@ -27,19 +26,14 @@ namespace Common
         {
             string strQuery = "INSERT INTO YB_Remittance (OrderID, RName, RType, RBank, RDate, RSite, CheckCode) VALUES (@OrderID, @RName, @RType, @RBank, @RDate, @RSite, @CheckCode)";
             SqlParameter[] parameters = {
-                new SqlParameter("@OrderID", Value(remittance.OrderID)),
-                new SqlParameter("@RName", Value(remittance.RName)),
-                new SqlParameter("@RType", Value(remittance.RType)),
-                new SqlParameter("@RBank", Value(remittance.RBank)),
-                new SqlParameter("@RDate", Value(remittance.RDate)),
-                new SqlParameter("@RSite", Value(remittance.RSite)),
-                new SqlParameter("@CheckCode", Value(remittance.CheckCode)) };
+                new SqlParameter("@OrderID", remittance.OrderID),
+                new SqlParameter("@RName", remittance.RName),
+                new SqlParameter("@RType", remittance.RType),
+                new SqlParameter("@RBank", remittance.RBank),
+                new SqlParameter("@RDate", remittance.RDate),
+                new SqlParameter("@RSite", remittance.RSite),
+                new SqlParameter("@CheckCode", remittance.CheckCode) };
             return DBHelper.ExecuteNonQuery(DBHelper.TreasureDBConnStr, CommandType.Text, strQuery, parameters);
-        }
-
-        private static object Value(string text)
-        {
-            return (object)text ?? DBNull.Value;
         }
     }
 }

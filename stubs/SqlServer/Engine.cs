@@ -1,12 +1,12 @@
 // Engine.cs: part of a stand-in for Microsoft SQL Server, for the site's development and tests.
 // Holds the one in-memory SQLite database (each SQL Server database ATTACHed under its own name) and runs
-// T-SQL statements there: results with SQL Server's column types, row counts, USE, errors like SQL Server's.
+// T-SQL statements there: results with SQL Server's column types, row counts, errors.
 using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 
 namespace SqlServerStandIn;
 
-/// <summary>Where statements run: the current database (USE changes it).</summary>
+/// <summary>Where statements run: the current database.</summary>
 public sealed class Scope { public string Database; }
 
 /// <summary>A result set: column names and types, rows of .NET values.</summary>
@@ -23,7 +23,6 @@ public sealed class Outcome
     public string Verb;
     public ResultSet Result;
     public int Count;
-    public string OldDb, NewDb;
 }
 
 public sealed class Engine
@@ -38,7 +37,7 @@ public sealed class Engine
         Sqlite = new SqliteConnection("Data Source=:memory:");
         Sqlite.Open();
         Functions.Register(Sqlite);
-        foreach (var db in databases.Distinct(StringComparer.OrdinalIgnoreCase))
+        foreach (var db in databases)
         {
             Raw($"ATTACH DATABASE ':memory:' AS [{db}]");
             Catalog.AddDatabase(db);
@@ -93,10 +92,6 @@ public sealed class Engine
                     case "INSERT": reply.Done(doneToken, Reply.Count, 0xC3, o.Count); break;
                     case "UPDATE": reply.Done(doneToken, Reply.Count, 0xC5, o.Count); break;
                     case "DELETE": reply.Done(doneToken, Reply.Count, 0xC4, o.Count); break;
-                    case "USE":
-                        reply.EnvChange(1, o.NewDb, o.OldDb);
-                        reply.Done(doneToken, 0);
-                        break;
                     default: reply.Done(doneToken, 0); break;
                 }
             }
@@ -115,22 +110,13 @@ public sealed class Engine
     {
         var st = Translator.Translate(tokens, scope.Database, Catalog);
         var o = new Outcome { Verb = st.Verb };
-        if (tokens.FirstOrDefault(x => x.Kind == Tk.Var && !x.Text.StartsWith("@@") && !args.ContainsKey(ParamKey(x.Text))) is { } v)
+        if (tokens.FirstOrDefault(x => x.Kind == Tk.Var && !args.ContainsKey(ParamKey(x.Text))) is { } v)
             throw new SqlError($"Must declare the scalar variable \"{v.Text}\".", 137, 15);
         switch (st.Verb)
         {
-            case "NOOP": break;
-            case "USE":
-                o.NewDb = Catalog.Canonical(st.UseDb)
-                    ?? throw new SqlError($"Database '{st.UseDb}' does not exist. Make sure that the name is entered correctly.", 911);
-                o.OldDb = scope.Database;
-                scope.Database = o.NewDb;
-                break;
             case "CREATE":
                 Raw(st.Sql);
                 Catalog.Add(st.Created);
-                if (st.Created.IdentitySeed != 1)
-                    Raw($"INSERT INTO [{st.Created.Db}].sqlite_sequence (name, seq) VALUES ('{st.Created.Name}', {st.Created.IdentitySeed - 1})");
                 break;
             case "SELECT": o.Result = Query(st, args); break;
             default:
@@ -193,27 +179,6 @@ public sealed class Engine
         return rs;
     }
 
-    /// <summary>Any failure as the error SQL Server would have sent.</summary>
-    public static SqlError ToSqlError(Exception e)
-    {
-        switch (e)
-        {
-            case SqlError s: return s;
-            case SqliteException q:
-                string m = Regex.Match(q.Message, @"'(.*)'\.?$", RegexOptions.Singleline) is { Success: true } g ? g.Groups[1].Value : q.Message;
-                Match x;
-                if ((x = Regex.Match(m, @"no such table: (?:\S+\.)?(\S+)")).Success) return new SqlError($"Invalid object name '{x.Groups[1].Value}'.", 208);
-                if ((x = Regex.Match(m, @"no such column: (?:\S+\.)?(\S+)")).Success) return new SqlError($"Invalid column name '{x.Groups[1].Value}'.", 207);
-                if ((x = Regex.Match(m, @"ambiguous column name: (?:\S+\.)?(\S+)")).Success) return new SqlError($"Ambiguous column name '{x.Groups[1].Value}'.", 209);
-                if ((x = Regex.Match(m, @"UNIQUE constraint failed: (\S+?)\.")).Success)
-                    return new SqlError($"Violation of PRIMARY KEY constraint. Cannot insert duplicate key in object 'dbo.{x.Groups[1].Value}'.", 2627, 14);
-                if ((x = Regex.Match(m, @"NOT NULL constraint failed: (\S+?)\.(\S+)")).Success)
-                    return new SqlError($"Cannot insert the value NULL into column '{x.Groups[2].Value}', table '{x.Groups[1].Value}'; column does not allow nulls. INSERT fails.", 515);
-                if ((x = Regex.Match(m, "near \"(.*)\": syntax error")).Success) return new SqlError($"Incorrect syntax near '{x.Groups[1].Value}'.", 102, 15);
-                return new SqlError(m, 50000);
-            case OverflowException: return new SqlError("Arithmetic overflow error converting expression to data type int.", 8115);
-            case FormatException or InvalidCastException: return new SqlError("Conversion failed: " + e.Message, 245);
-            default: return new SqlError(e.Message, 50000);
-        }
-    }
+    /// <summary>Any failure as an error for the client, with its message.</summary>
+    public static SqlError ToSqlError(Exception e) => e as SqlError ?? new SqlError(e.Message);
 }

@@ -3,42 +3,27 @@
 // in-memory SQLite database (Microsoft.Data.Sqlite), loaded afresh at each start from the <Database>.sql files.
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 
 namespace SqlServerStandIn;
 
 static class Program
 {
-    /// <summary>The databases of the site's server (more come from any other .sql file in the data folder).</summary>
-    static readonly string[] Databases = { "CXTreasureDB", "CXGameUserDB", "CXServerInfoDB", "CXMessageDB", "CXAgentDB" };
-
     static int Main(string[] args)
     {
-        string projectDir = typeof(Program).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
-            .First(a => a.Key == "ProjectDir").Value;
-        string defaultData = Path.GetFullPath(Path.Combine(projectDir, "..", "..", "src", "App_Data"));
-        string usage = "usage: dotnet run --project stubs/SqlServer -- --port <N> [--data <folder>]\n"
-            + "  --port <N>        TCP port to listen on, on 127.0.0.1 (required)\n"
-            + "  --data <folder>   folder of <Database>.sql files to load at start\n"
-            + $"                    (default: src/App_Data of this repository, {defaultData})";
         int port = 0;
-        string data = defaultData;
-        for (int i = 0; i < args.Length; i++)
+        string data = null;
+        for (int i = 0; i + 1 < args.Length; i += 2)
         {
-            if (args[i] == "--port" && i + 1 < args.Length && int.TryParse(args[++i], out port)) continue;
-            if (args[i] == "--data" && i + 1 < args.Length) { data = Path.GetFullPath(args[++i]); continue; }
-            Console.Error.WriteLine(usage);
-            return 2;
+            if (args[i] == "--port") int.TryParse(args[i + 1], out port);
+            else if (args[i] == "--data") data = Path.GetFullPath(args[i + 1]);
         }
         if (port <= 0 || !Directory.Exists(data))
         {
-            Console.Error.WriteLine(port <= 0 ? "--port is required" : $"no such folder: {data}");
-            Console.Error.WriteLine(usage);
+            Console.Error.WriteLine("usage: SqlServer --port <N> --data <folder of <Database>.sql files>");
             return 2;
         }
 
-        var names = Databases.Concat(Directory.GetFiles(data, "*.sql").Select(f => Path.GetFileNameWithoutExtension(f)));
-        var engine = new Engine(names);
+        var engine = new Engine(Directory.GetFiles(data, "*.sql").Select(Path.GetFileNameWithoutExtension));
         engine.Load(data);
 
         var listener = new TcpListener(IPAddress.Loopback, port);

@@ -1,6 +1,6 @@
 // Tds.cs: part of a stand-in for Microsoft SQL Server, for the site's development and tests.
 // The TDS 7.4 side, as Mono's managed SqlClient speaks it: packets, PRELOGIN (no TLS), LOGIN7, SQL batches,
-// RPC calls (sp_executesql and stored procedures), transaction requests, attention, and the reply tokens.
+// RPC calls (sp_executesql and stored procedures), attention, and the reply tokens.
 using System.Net.Sockets;
 using System.Text;
 
@@ -167,7 +167,6 @@ public sealed class Session
                             lock (engine.Lock) engine.RunBatch(scope, sql, new(), reply, Reply.DONE);
                             break;
                         case 0x03: lock (engine.Lock) Rpc(data, reply); break;
-                        case 0x0E: Transaction(data, reply); break;
                         case 0x06: reply.Done(Reply.DONE, Reply.Attention); break;
                         default: return;
                     }
@@ -259,18 +258,6 @@ public sealed class Session
         reply.EnvChange(4, size.ToString(), "4096");
         reply.Done(Reply.DONE, 0);
         return size;
-    }
-
-    void Transaction(byte[] d, Reply reply)
-    {
-        // begin (5), commit (7), rollback (8): the stand-in has no transactions across requests; the client
-        // gets the transaction descriptor it waits for and nothing else happens.
-        ushort request = BitConverter.ToUInt16(d, Headers(d));
-        byte[] descriptor = BitConverter.GetBytes(1L);
-        if (request == 5) reply.EnvChange(8, descriptor, Array.Empty<byte>());
-        else if (request == 7) reply.EnvChange(9, Array.Empty<byte>(), descriptor);
-        else if (request == 8) reply.EnvChange(10, Array.Empty<byte>(), descriptor);
-        reply.Done(Reply.DONE, 0);
     }
 
     void Rpc(byte[] d, Reply reply)

@@ -1,7 +1,6 @@
 // Translator.cs: part of a stand-in for Microsoft SQL Server, for the site's development and tests.
 // Turns the T-SQL that the site sends into SQLite SQL: tokens, statements, table names qualified with their
 // database, TOP, table hints, T-SQL functions, CREATE TABLE; and works out the SQL Server type of result columns.
-using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -39,10 +38,9 @@ public sealed class SelectItem
 /// <summary>One translated statement.</summary>
 public sealed class Statement
 {
-    public string Verb;            // SELECT INSERT UPDATE DELETE CREATE DROP USE NOOP
+    public string Verb;            // SELECT INSERT UPDATE DELETE CREATE
     public string Sql;             // the SQLite text
     public string Source;          // the T-SQL text, for messages
-    public string UseDb;
     public TableInfo Created;
     public readonly List<(string Db, string Table)> Tables = new();
     public List<SelectItem> Outer;                       // the outermost SELECT list
@@ -112,7 +110,6 @@ public static class Translator
             if (c == '@')
             {
                 i++;
-                if (i < n && s[i] == '@') i++;
                 while (i < n && IsWordChar(s[i])) i++;
                 list.Add(new Token(Tk.Var, s[start..i]));
                 continue;
@@ -151,30 +148,22 @@ public static class Translator
         var all = new List<List<Token>>();
         var cur = new List<Token>();
         int depth = 0;
-        bool sawSet = false, sawSource = false;
+        bool sawSource = false;
         foreach (var t in tokens)
         {
             if (depth == 0 && t.IsSym(";")) { if (cur.Count > 0) all.Add(cur); cur = new List<Token>(); continue; }
             if (depth == 0 && t.Kind == Tk.Word && cur.Count > 0)
             {
                 string first = cur[0].Text.ToUpperInvariant(), u = t.Text.ToUpperInvariant();
-                Token prev = cur[^1];
                 bool starts = u switch
                 {
-                    "INSERT" or "UPDATE" or "DELETE" or "USE" or "EXEC" or "EXECUTE" or "CREATE" or "DROP" or "ALTER"
-                        or "DECLARE" or "TRUNCATE" or "PRINT" or "BEGIN" or "COMMIT" or "ROLLBACK" => true,
-                    "SELECT" => !(prev.Is("UNION") || prev.Is("ALL") || prev.Is("EXCEPT") || prev.Is("INTERSECT"))
-                                && !(first == "INSERT" && !sawSource) && first != "WITH",
-                    "SET" => !(first == "UPDATE" && !sawSet),
+                    "INSERT" or "UPDATE" or "DELETE" or "CREATE" => true,
+                    "SELECT" => !(first == "INSERT" && !sawSource),
                     _ => false,
                 };
-                if (starts) { all.Add(cur); cur = new List<Token>(); sawSet = sawSource = false; }
+                if (starts) { all.Add(cur); cur = new List<Token>(); sawSource = false; }
             }
-            if (depth == 0 && cur.Count > 0)
-            {
-                if (t.Is("SET")) sawSet = true;
-                if (t.Is("SELECT") || t.Is("VALUES")) sawSource = true;
-            }
+            if (depth == 0 && cur.Count > 0 && (t.Is("SELECT") || t.Is("VALUES"))) sawSource = true;
             if (t.IsSym("(")) depth++;
             if (t.IsSym(")")) depth--;
             cur.Add(t);
@@ -192,18 +181,8 @@ public static class Translator
         string verb = t[0].Kind == Tk.Word ? t[0].Text.ToUpperInvariant() : "";
         switch (verb)
         {
-            case "USE":
-                st.Verb = "USE"; st.UseDb = t.Count > 1 ? t[1].Text : "";
-                return st;
-            case "SET": case "BEGIN": case "COMMIT": case "ROLLBACK": case "PRINT":
-                st.Verb = "NOOP";
-                return st;
-            case "CREATE":
-                if (t.Count > 1 && t[1].Is("TABLE")) return CreateTable(t, db, cat, st);
-                st.Verb = "NOOP";   // indexes and the like: not needed in memory
-                return st;
-            case "SELECT": case "WITH": st.Verb = "SELECT"; break;
-            case "INSERT": case "UPDATE": case "DELETE": case "DROP": st.Verb = verb; break;
+            case "CREATE" when t.Count > 1 && t[1].Is("TABLE"): return CreateTable(t, db, cat, st);
+            case "SELECT": case "INSERT": case "UPDATE": case "DELETE": st.Verb = verb; break;
             default: throw new SqlError($"The SQL Server stand-in does not support this statement: {st.Source}", 102, 15);
         }
         CollectSelectItems(t, st);
@@ -215,26 +194,14 @@ public static class Translator
         return st;
     }
 
-    static readonly HashSet<string> Hints = new(StringComparer.OrdinalIgnoreCase)
-        { "NOLOCK", "READPAST", "ROWLOCK", "UPDLOCK", "HOLDLOCK", "TABLOCK", "TABLOCKX", "XLOCK", "PAGLOCK", "READUNCOMMITTED", "READCOMMITTED", "NOWAIT", "SERIALIZABLE" };
-
-    /// <summary>Drops table hints: (NOLOCK), WITH(NOLOCK), WITH (NOLOCK, READPAST).</summary>
+    /// <summary>Drops the table hint (NOLOCK).</summary>
     static List<Token> RemoveHints(List<Token> t)
     {
         var o = new List<Token>();
         for (int i = 0; i < t.Count; i++)
         {
-            if (t[i].IsSym("("))
-            {
-                int j = i + 1; bool any = false;
-                while (j < t.Count && ((t[j].Kind == Tk.Word && Hints.Contains(t[j].Text)) || t[j].IsSym(","))) { any |= t[j].Kind == Tk.Word; j++; }
-                if (any && j < t.Count && t[j].IsSym(")"))
-                {
-                    if (o.Count > 0 && o[^1].Is("WITH")) o.RemoveAt(o.Count - 1);
-                    i = j; continue;
-                }
-            }
-            o.Add(t[i]);
+            if (t[i].IsSym("(") && i + 2 < t.Count && t[i + 1].Is("NOLOCK") && t[i + 2].IsSym(")")) i += 2;
+            else o.Add(t[i]);
         }
         return o;
     }
@@ -303,7 +270,7 @@ public static class Translator
             Token k = t[i];
             o.Add(k); i++;
             bool next = i < t.Count;
-            if (!(k.Is("FROM") || k.Is("JOIN") || k.Is("INTO") || k.Is("UPDATE") || (k.Is("TABLE") && i >= 2 && t[i - 2].Is("DROP"))
+            if (!(k.Is("FROM") || k.Is("JOIN") || k.Is("INTO") || k.Is("UPDATE")
                   || (k.Is("DELETE") && next && !t[i].Is("FROM")) || (k.Is("INSERT") && next && !t[i].Is("INTO"))))
                 continue;
             while (true)
@@ -331,25 +298,21 @@ public static class Translator
         return o;
     }
 
-    /// <summary>SELECT [DISTINCT] TOP n / TOP (n) ... becomes SELECT ... LIMIT n at the end of that SELECT.</summary>
+    /// <summary>SELECT TOP n ... becomes SELECT ... LIMIT n at the end of that SELECT.</summary>
     static List<Token> RewriteTop(List<Token> t)
     {
         var o = new List<Token>(t);
         for (int i = o.Count - 1; i > 0; i--)
         {
-            if (!o[i].Is("TOP") || !(o[i - 1].Is("SELECT") || o[i - 1].Is("DISTINCT") || o[i - 1].Is("ALL"))) continue;
-            int k = i + 1;
-            List<Token> count;
-            if (o[k].IsSym("(")) { int c = Close(o, k); count = o.GetRange(k + 1, c - k - 1); k = c + 1; }
-            else count = new List<Token> { o[k++] };
-            int end = k, depth = 0;
+            if (!o[i].Is("TOP") || !o[i - 1].Is("SELECT")) continue;
+            int end = i + 2, depth = 0;
             for (; end < o.Count; end++)
             {
                 if (o[end].IsSym("(")) depth++;
                 else if (o[end].IsSym(")") && depth-- == 0) break;
             }
-            o.InsertRange(end, new[] { new Token(Tk.Word, "LIMIT") }.Concat(count));
-            o.RemoveRange(i, k - i);
+            o.InsertRange(end, new[] { new Token(Tk.Word, "LIMIT"), o[i + 1] });
+            o.RemoveRange(i, 2);
         }
         return o;
     }
@@ -370,28 +333,8 @@ public static class Translator
     static readonly Regex UsDate = new(@"^\d{1,2}/\d{1,2}/\d{4}( \d{1,2}:\d{2}(:\d{2}(\.\d{1,3})?)?( ?[AP]M)?)?$", RegexOptions.IgnoreCase);
 
     /// <summary>T-SQL functions and literals in SQLite's terms (the rest are registered functions, see Functions.cs).</summary>
-    public static List<Token> RewriteFunctions(List<Token> src)
+    public static List<Token> RewriteFunctions(List<Token> t)
     {
-        var t = new List<Token>(src);
-        // CAST(x AS type) becomes CONVERT(type, x), innermost first.
-        for (int i = t.Count - 2; i >= 0; i--)
-        {
-            if (!t[i].Is("CAST") || !t[i + 1].IsSym("(")) continue;
-            int c = Close(t, i + 1), depth = 0, asAt = -1;
-            for (int j = i + 2; j < c; j++)
-            {
-                if (t[j].IsSym("(")) depth++; else if (t[j].IsSym(")")) depth--;
-                else if (depth == 0 && t[j].Is("AS")) asAt = j;
-            }
-            if (asAt < 0) continue;
-            var conv = new List<Token> { new(Tk.Word, "CONVERT"), new(Tk.Sym, "(") };
-            conv.AddRange(t.GetRange(asAt + 1, c - asAt - 1));
-            conv.Add(new Token(Tk.Sym, ","));
-            conv.AddRange(t.GetRange(i + 2, asAt - i - 2));
-            conv.Add(new Token(Tk.Sym, ")"));
-            t.RemoveRange(i, c - i + 1);
-            t.InsertRange(i, conv);
-        }
         var o = new List<Token>();
         for (int i = 0; i < t.Count; i++)
         {
@@ -399,9 +342,7 @@ public static class Translator
             bool call = i + 1 < t.Count && t[i + 1].IsSym("(");
             if (k.Kind == Tk.Var)
             {
-                if (k.Text.Equals("@@IDENTITY", StringComparison.OrdinalIgnoreCase))
-                    o.AddRange(new[] { new Token(Tk.Word, "last_insert_rowid"), new Token(Tk.Sym, "("), new Token(Tk.Sym, ")") });
-                else o.Add(new Token(Tk.Var, k.Text.ToLowerInvariant()));
+                o.Add(new Token(Tk.Var, k.Text.ToLowerInvariant()));
                 continue;
             }
             if (k.Kind == Tk.Str && (IsoDate.IsMatch(k.Text) || UsDate.IsMatch(k.Text)) && SqlType.TryDate(k.Text, out var d))
@@ -415,35 +356,15 @@ public static class Translator
                 o.Add(new Token(Tk.Sym, "||"));   // 'text' + x: string concatenation
                 continue;
             }
-            if (k.Kind != Tk.Word || !call) { o.Add(k); continue; }
-            switch (k.Text.ToUpperInvariant())
+            if (call && k.Is("ISNULL")) o.Add(new Token(Tk.Word, "ifnull"));
+            else if (call && k.Is("DATEDIFF"))
             {
-                case "ISNULL": o.Add(new Token(Tk.Word, "ifnull")); break;
-                case "LEFT": o.Add(new Token(Tk.Word, "tsql_left")); break;
-                case "RIGHT": o.Add(new Token(Tk.Word, "tsql_right")); break;
-                case "SCOPE_IDENTITY": case "IDENT_CURRENT": o.Add(new Token(Tk.Word, "last_insert_rowid")); break;
-                case "DATEDIFF": case "DATEADD": case "DATEPART": case "DATENAME":
-                    // the date part is a keyword in T-SQL: pass it as text
-                    o.Add(k); o.Add(t[i + 1]);
-                    o.Add(new Token(Tk.Str, t[i + 2].Text.ToLowerInvariant()));
-                    i += 2;
-                    break;
-                case "CONVERT":
-                {
-                    int j = i + 2, depth = 0;
-                    var type = new StringBuilder();
-                    for (; j < t.Count && !(depth == 0 && t[j].IsSym(",")); j++)
-                    {
-                        if (t[j].IsSym("(")) depth++; else if (t[j].IsSym(")")) depth--;
-                        type.Append(t[j].Kind == Tk.Quoted ? t[j].Text : t[j].ToString());
-                    }
-                    o.Add(new Token(Tk.Word, "tsql_convert")); o.Add(new Token(Tk.Sym, "("));
-                    o.Add(new Token(Tk.Str, type.ToString()));
-                    i = j - 1;   // the comma comes next
-                    break;
-                }
-                default: o.Add(k); break;
+                // the date part is a keyword in T-SQL: pass it as text
+                o.Add(k); o.Add(t[i + 1]);
+                o.Add(new Token(Tk.Str, t[i + 2].Text.ToLowerInvariant()));
+                i += 2;
             }
+            else o.Add(k);
         }
         return o;
     }
@@ -463,13 +384,8 @@ public static class Translator
             if (depth == 0 && t[j].IsSym(",")) defs.Add(new List<Token>()); else defs[^1].Add(t[j]);
         }
         var cols = new List<string>();
-        var constraints = new List<List<Token>>();
-        string identity = null;
         foreach (var def in defs.Where(x => x.Count > 0))
         {
-            if (def[0].Kind == Tk.Word && (def[0].Is("CONSTRAINT") || def[0].Is("PRIMARY") || def[0].Is("UNIQUE")
-                || def[0].Is("FOREIGN") || def[0].Is("CHECK") || def[0].Is("INDEX")))
-            { constraints.Add(def); continue; }
             string name = def[0].Text;
             int k = 2;
             string declared = def[1].Text;
@@ -477,49 +393,27 @@ public static class Translator
             var type = SqlType.Parse(declared) ?? throw new SqlError($"Column, parameter, or variable #{cols.Count + 1}: Cannot find data type {declared}.", 2715);
             info.Columns.Add((name, type));
             var sb = new StringBuilder($"[{name}] ");
-            bool isIdentity = false, notNull = false, pk = false, unique = false;
+            bool isIdentity = false, notNull = false, pk = false;
             string dflt = null;
             for (; k < def.Count; k++)
             {
                 Token x = def[k];
-                if (x.Is("IDENTITY"))
-                {
-                    isIdentity = true;
-                    if (k + 1 < def.Count && def[k + 1].IsSym("("))
-                    {
-                        int c = Close(def, k + 1);
-                        if (def[k + 2].Kind == Tk.Num) info.IdentitySeed = long.Parse(def[k + 2].Text, CultureInfo.InvariantCulture);
-                        k = c;
-                    }
-                }
+                if (x.Is("IDENTITY")) { isIdentity = true; k = Close(def, k + 1); }   // IDENTITY(1,1)
                 else if (x.Is("NOT") && k + 1 < def.Count && def[k + 1].Is("NULL")) { notNull = true; k++; }
                 else if (x.Is("PRIMARY")) { pk = true; k++; }
-                else if (x.Is("UNIQUE")) unique = true;
-                else if (x.Is("CONSTRAINT") || x.Is("COLLATE")) k++;
                 else if (x.Is("DEFAULT"))
                 {
-                    int end = def[k + 1].IsSym("(") ? Close(def, k + 1) : def[k + 1].IsSym("-") ? k + 2 : k + 1;
+                    int end = Close(def, k + 1);
                     dflt = Emit(RewriteFunctions(def.GetRange(k + 1, end - k)));
                     k = end;
                 }
-                else if (x.Is("REFERENCES") || x.Is("CHECK")) break;   // foreign keys and checks are not kept
             }
-            if (isIdentity) { identity = name; sb.Append("INTEGER PRIMARY KEY AUTOINCREMENT"); }
-            else sb.Append(Regex.Replace(declared, @"\(max\)", "", RegexOptions.IgnoreCase)).Append(pk ? " PRIMARY KEY" : "").Append(unique ? " UNIQUE" : "");
+            if (isIdentity) sb.Append("INTEGER PRIMARY KEY AUTOINCREMENT");
+            else sb.Append(Regex.Replace(declared, @"\(max\)", "", RegexOptions.IgnoreCase)).Append(pk ? " PRIMARY KEY" : "");
             if (notNull) sb.Append(" NOT NULL");
             if (dflt != null) sb.Append(" DEFAULT (").Append(dflt).Append(')');
             if (type.IsText) sb.Append(" COLLATE TSQL");
             cols.Add(sb.ToString());
-        }
-        foreach (var c in constraints)
-        {
-            var x = c[0].Is("CONSTRAINT") ? c.Skip(2).ToList() : c;
-            if (!(x[0].Is("PRIMARY") || x[0].Is("UNIQUE"))) continue;
-            int open = x.FindIndex(y => y.IsSym("("));
-            var names = x.GetRange(open + 1, Close(x, open) - open - 1).Where(y => y.IsName && !y.Is("ASC") && !y.Is("DESC")).Select(y => $"[{y.Text}]").ToList();
-            bool primary = x[0].Is("PRIMARY");
-            if (primary && identity != null && names.Count == 1 && names[0].Equals($"[{identity}]", StringComparison.OrdinalIgnoreCase)) continue;
-            cols.Add((primary && identity == null ? "PRIMARY KEY (" : "UNIQUE (") + string.Join(", ", names) + ")");
         }
         st.Verb = "CREATE";
         st.Created = info;
@@ -538,8 +432,7 @@ public static class Translator
             else if (t[i].IsSym(")")) depth--;
             if (!t[i].Is("SELECT")) continue;
             int k = i + 1;
-            if (k < t.Count && (t[k].Is("DISTINCT") || t[k].Is("ALL"))) k++;
-            if (k < t.Count && t[k].Is("TOP")) { k++; k = k < t.Count && t[k].IsSym("(") ? Close(t, k) + 1 : k + 1; }
+            if (k < t.Count && t[k].Is("TOP")) k += 2;
             var items = new List<SelectItem>();
             var cur = new List<Token>();
             for (int d = 0; k < t.Count; k++)
@@ -583,7 +476,6 @@ public static class Translator
             return long.TryParse(t0.Text, out long v) && v <= int.MaxValue ? SqlType.Int : SqlType.Decimal(Math.Max(t0.Text.Length, 19), 0);
         }
         if (t0.Kind == Tk.Str) return e.Count == 1 ? SqlType.Text : null;
-        if (t0.Kind == Tk.Var && t0.Text.Equals("@@IDENTITY", StringComparison.OrdinalIgnoreCase)) return SqlType.Decimal(38, 0);
         if (!t0.IsName) return null;
         if (t0.Is("CASE"))
         {
@@ -609,19 +501,8 @@ public static class Translator
             switch (t0.Text.ToUpperInvariant())
             {
                 case "COUNT": return SqlType.Int;
-                case "COUNT_BIG": case "ROW_NUMBER": case "RANK": case "DENSE_RANK": return SqlType.BigInt;
-                case "LEN": case "CHARINDEX": case "DATEDIFF": case "DATEPART": case "YEAR": case "MONTH": case "DAY": return SqlType.Int;
-                case "GETDATE": case "DATEADD": return SqlType.DateTime;
-                case "SCOPE_IDENTITY": case "IDENT_CURRENT": return SqlType.Decimal(38, 0);
-                case "SUBSTRING": case "LEFT": case "RIGHT": case "REPLACE": case "UPPER": case "LOWER": case "LTRIM": case "RTRIM":
-                case "DATENAME": case "NEWID": return SqlType.Text;
-                case "CONVERT": return SqlType.Parse(string.Concat(first.Select(x => x.Kind == Tk.Quoted ? x.Text : x.ToString())));
-                case "CAST":
-                    int asAt = e.FindLastIndex(c, x => x.Is("AS"));
-                    return asAt < 0 ? null : SqlType.Parse(string.Concat(e.GetRange(asAt + 1, c - asAt - 1).Select(x => x.ToString())));
-                case "SUM": case "MAX": case "MIN": case "AVG": case "ABS": case "ISNULL": case "COALESCE": case "ROUND":
-                case "FLOOR": case "CEILING": case "NULLIF":
-                    return Infer(first, st, cat);
+                case "ROW_NUMBER": return SqlType.BigInt;
+                case "SUM": case "MAX": case "ABS": case "ISNULL": return Infer(first, st, cat);
                 default: return null;
             }
         }

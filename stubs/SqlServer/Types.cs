@@ -11,7 +11,7 @@ namespace SqlServerStandIn;
 public sealed class SqlType
 {
     public const byte IntN = 0x26, BitN = 0x68, DecimalN = 0x6A, NumericN = 0x6C, FltN = 0x6D, MoneyN = 0x6E,
-        DateTimeN = 0x6F, Guid = 0x24, NVarChar = 0xE7, VarChar = 0xA7, VarBinary = 0xA5;
+        DateTimeN = 0x6F, NVarChar = 0xE7, VarChar = 0xA7, VarBinary = 0xA5;
     public static readonly byte[] DefaultCollation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
     static readonly DateTime Epoch = new(1900, 1, 1);
 
@@ -29,7 +29,7 @@ public sealed class SqlType
         DateTime = Of(DateTimeN, 8), Text = Of(NVarChar, 8000), MaxText = Of(NVarChar, 0xFFFF), Binary = Of(VarBinary, 0xFFFF);
     public static SqlType Decimal(int p, int s) => Of(DecimalN, 17, p, s);
 
-    /// <summary>The type of a column declared as e.g. "decimal(18,2)", "[nvarchar](max)", "int"; null if unknown.</summary>
+    /// <summary>The type of a column declared as e.g. "decimal(18,2)", "nvarchar(max)", "int"; null if unknown.</summary>
     public static SqlType Parse(string declared)
     {
         string d = declared.Replace("[", "").Replace("]", "").Replace(" ", "").ToLowerInvariant();
@@ -39,16 +39,11 @@ public sealed class SqlType
         int Arg(int i, int dflt) => args.Length > i && int.TryParse(args[i], out int v) ? v : dflt;
         return name switch
         {
-            "int" => Int, "bigint" => BigInt, "smallint" => Of(IntN, 2), "tinyint" => Of(IntN, 1), "bit" => Bit,
+            "int" => Int, "bigint" => BigInt, "tinyint" => Of(IntN, 1),
             "decimal" or "numeric" => Decimal(Arg(0, 18), Arg(1, 0)),
-            "money" or "smallmoney" => Of(MoneyN, 8),
-            "float" => Float, "real" => Of(FltN, 4),
-            "datetime" or "smalldatetime" or "date" or "datetime2" => DateTime,
-            "nvarchar" or "varchar" or "nchar" or "char" or "sysname" =>
-                args.Length > 0 && args[0] == "max" ? MaxText : Of(NVarChar, Math.Min(8000, 2 * Arg(0, 4000))),
-            "ntext" or "text" or "xml" => MaxText,
-            "varbinary" or "binary" or "image" or "timestamp" or "rowversion" => Binary,
-            "uniqueidentifier" => Of(NVarChar, 72),
+            "float" => Float, "datetime" => DateTime,
+            "nvarchar" => args.Length > 0 && args[0] == "max" ? MaxText : Of(NVarChar, Math.Min(8000, 2 * Arg(0, 4000))),
+            "image" => Binary,
             _ => null,
         };
     }
@@ -81,7 +76,7 @@ public sealed class SqlType
             case 0x3E: return Float;
             case 0x3D: return DateTime;
             case 0x3C: return Of(MoneyN, 8);
-            case IntN: case BitN: case FltN: case MoneyN: case DateTimeN: case Guid:
+            case IntN: case BitN: case FltN: case MoneyN: case DateTimeN:
                 return Of(code, r.ReadByte());
             case DecimalN: case NumericN:
                 r.ReadByte(); byte p = r.ReadByte(), s = r.ReadByte();
@@ -125,7 +120,6 @@ public sealed class SqlType
                 var mag = new BigInteger(b.AsSpan(1), isUnsigned: true);
                 decimal dec = (decimal)mag / (decimal)BigInteger.Pow(10, Scale);
                 return b[0] == 1 ? dec : -dec;
-            case Guid: return new Guid(b);
         }
         return null;
     }
@@ -181,7 +175,6 @@ public sealed class SqlType
                 mag.ToByteArray(isUnsigned: true).AsSpan().CopyTo(bytes);
                 w.Write((byte)(1 + bytes.Length)); w.Write((byte)(x < 0 ? 0 : 1)); w.Write(bytes);
                 break;
-            case Guid: w.Write((byte)16); w.Write((v is Guid g ? g : System.Guid.Parse(ToText(v))).ToByteArray()); break;
             default:
                 byte[] data = Code == VarBinary ? (v as byte[] ?? Encoding.UTF8.GetBytes(ToText(v)))
                     : Code == VarChar ? Encoding.Latin1.GetBytes(ToText(v)) : Encoding.Unicode.GetBytes(ToText(v));
@@ -231,7 +224,6 @@ public sealed class SqlType
         System.DateTime d => d.ToString(DateFormat, Inv),
         decimal m => (double)m,
         bool b => b ? 1L : 0L,
-        System.Guid g => g.ToString(),
         int or short or byte => Convert.ToInt64(v),
         float f => (double)f,
         _ => v,
@@ -309,7 +301,6 @@ public sealed class SqlType
 public sealed class TableInfo
 {
     public string Db, Name;
-    public long IdentitySeed = 1;
     public readonly List<(string Name, SqlType Type)> Columns = new();
     public SqlType Column(string name) =>
         Columns.FirstOrDefault(c => c.Name.Equals(name, StringComparison.OrdinalIgnoreCase)).Type;
@@ -320,7 +311,6 @@ public sealed class Catalog
 {
     readonly Dictionary<string, Dictionary<string, TableInfo>> dbs = new(StringComparer.OrdinalIgnoreCase);
 
-    public IEnumerable<string> Databases => dbs.Keys;
     public void AddDatabase(string db) => dbs.TryAdd(db, new Dictionary<string, TableInfo>(StringComparer.OrdinalIgnoreCase));
     /// <summary>The database's name as the server spells it, or null if there is no such database.</summary>
     public string Canonical(string db) => dbs.Keys.FirstOrDefault(k => k.Equals(db, StringComparison.OrdinalIgnoreCase));

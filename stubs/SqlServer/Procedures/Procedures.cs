@@ -1,24 +1,7 @@
 // Procedures.cs: part of a stand-in for Microsoft SQL Server, for the site's development and tests.
-// The stored-procedure framework: every procedure that the site calls is a C# method of the partial class
-// Procedures (one file per area in this folder), found by its name, and given a ProcContext.
-//
-// Writing one:
-//     [Database("CXTreasureDB")]                                // optional: the procedure's own database
-//     public static int NET_PW_Example(ProcContext p)          // the method's name is the procedure's name
-//     {
-//         string accounts = p.Str("@strAccounts");             // inputs by name: case, '@' and trailing spaces don't matter
-//         var row = p.QueryRow("SELECT UserID, Score FROM CXGameUserDB..AccountsInfo WHERE Accounts = @strAccounts");
-//         if (row == null) { p.Out("@strErrorDescribe", "帐号不存在"); return 1; }
-//         p.Exec("UPDATE CXGameUserDB..AccountsInfo SET Score = Score + @add WHERE UserID = @id", ("@add", 10L), ("@id", row["UserID"]));
-//         p.Select("SELECT Score FROM CXGameUserDB..AccountsInfo WHERE UserID = @id", ("@id", row["UserID"]));  // a result set for the client
-//         return 0;                                             // the procedure's return value
-//     }
-// SQL given to Query/QueryRow/Scalar/Exec/Select is T-SQL (translated like the site's own SQL); unqualified table
-// names mean the procedure's database (see DatabaseAttribute). Its @names are bound from the explicit (name, value) pairs first, then from
-// the procedure's own parameters. Throw new SqlError("text") to fail like RAISERROR; a failing procedure's changes
-// are rolled back.
+// The stored procedures that the site calls are C# methods of the partial class Procedures (one file per area in
+// this folder), found by name; each reads its parameters and runs T-SQL through its ProcContext.
 using System.Reflection;
-using Microsoft.Data.Sqlite;
 
 namespace SqlServerStandIn;
 
@@ -41,12 +24,6 @@ public sealed class ProcContext
     {
         this.engine = engine; this.scope = scope; this.parameters = parameters; this.reply = reply;
     }
-
-    /// <summary>The database that the procedure belongs to (from "db..name", else the connection's).</summary>
-    public string Database => scope.Database;
-
-    /// <summary>The SQLite connection itself, for plain SQLite SQL (tables are [Database].[Table]).</summary>
-    public SqliteConnection Sqlite => engine.Sqlite;
 
     RpcParam Param(string name) => parameters.FirstOrDefault(p => Engine.ParamKey(p.Name) == Engine.ParamKey(name));
 
