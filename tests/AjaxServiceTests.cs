@@ -24,7 +24,9 @@ namespace Tests
         /// <summary>A new game kind with one room of it; returns both ids.</summary>
         public static (int Kind, int Room) NewRoom(string name, long cellScore = 0)
         {
-            int kind = Convert.ToInt32(Db.Scalar("CXServerInfoDB", "SELECT ISNULL(MAX(KindID), 0) + 1 FROM GameKindItem"));
+            // above every kind in use: other tests' rooms name kinds that GameKindItem lacks
+            int kind = Math.Max(Convert.ToInt32(Db.Scalar("CXServerInfoDB", "SELECT ISNULL(MAX(KindID), 0) + 1 FROM GameKindItem")),
+                Convert.ToInt32(Db.Scalar("CXServerInfoDB", "SELECT ISNULL(MAX(KindID), 0) + 1 FROM GameRoomList")));
             int room = Convert.ToInt32(Db.Scalar("CXServerInfoDB", "SELECT ISNULL(MAX(ServerID), 0) + 1 FROM GameRoomList"));
             Db.Exec("CXServerInfoDB", "INSERT INTO GameKindItem (KindID, KindName, TypeID) VALUES (@k, @n, 2)", ("@k", kind), ("@n", "kind-" + name));
             Db.Exec("CXServerInfoDB", "INSERT INTO GameRoomList (StartStatus, KindID, ServerID, ServerName, CellScore) VALUES (1, @k, @r, @n, @c)",
