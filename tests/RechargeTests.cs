@@ -35,21 +35,6 @@ namespace Tests
                 .First(e => (string)e.Attribute("key") == key).Attribute("value").Value;
         }
 
-        /// <summary>A gateway's RechargeConfig row, column by name.</summary>
-        private static Dictionary<string, string> Gateway(string name, int types)
-        {
-            using var connection = Db.Open("CXGameUserDB");
-            using var command = new System.Data.SqlClient.SqlCommand("SELECT * FROM RechargeConfig WHERE Name = @n AND Types = @t", connection);
-            command.Parameters.AddWithValue("@n", name);
-            command.Parameters.AddWithValue("@t", types);
-            using var reader = command.ExecuteReader();
-            Assert.True(reader.Read(), $"no RechargeConfig row {name}/{types}");
-            var row = new Dictionary<string, string>();
-            for (int i = 0; i < reader.FieldCount; i++)
-                row[reader.GetName(i)] = Convert.ToString(reader.GetValue(i));
-            return row;
-        }
-
         /// <summary>Runs body with only this gateway switched on (Isable 0) among the rows of its Types, then switches them back.</summary>
         private static async Task WithGateway(string name, int types, Func<Task> body)
         {
@@ -169,7 +154,7 @@ namespace Tests
         public async Task R3_YB_HandsASignedOrderToTheGateway()
         {
             var (site, account) = await Player();
-            var yb = Gateway("YB", 0);
+            var yb = Db.Gateway("YB", 0);
             await WithGateway("YB", 0, async () =>
             {
                 var (_, body, _) = await site.Post("/UserCenter/PartialBanktransfer", ("confirm_username", account), ("recharge_amount", "50"), ("channel_id", "ICBC-NET"));
@@ -187,7 +172,7 @@ namespace Tests
         public async Task R3_HX_HandsASignedOrderToTheGateway()
         {
             var (site, account) = await Player();
-            var hx = Gateway("HX", 0);
+            var hx = Db.Gateway("HX", 0);
             await WithGateway("HX", 0, async () =>
             {
                 var (_, body, _) = await site.Post("/UserCenter/PartialBanktransferHuanXun", ("confirm_username", account), ("recharge_amount", "60"), ("channel_id", "00004"));
@@ -205,7 +190,7 @@ namespace Tests
         public async Task R3_BF_HandsASignedOrderToTheGateway()
         {
             var (site, account) = await Player();
-            var bf = Gateway("BF", 0);
+            var bf = Db.Gateway("BF", 0);
             await WithGateway("BF", 0, async () =>
             {
                 var (_, body, _) = await site.Post("/UserCenter/PartialBanktransferBF", ("confirm_username", account), ("recharge_amount", "70"), ("rblBankList", ""));
@@ -226,7 +211,7 @@ namespace Tests
         public async Task R3_GFB_HandsASignedOrderWithTheGatewaysTime()
         {
             var (site, account) = await Player();
-            var gfb = Gateway("GFB", 0);
+            var gfb = Db.Gateway("GFB", 0);
             await WithGateway("GFB", 0, async () =>
             {
                 var (_, body, _) = await site.Post("/UserCenter/PartialBanktransferGFB", ("confirm_username", account), ("recharge_amount", "80"), ("rblBankList", ""));
@@ -246,7 +231,7 @@ namespace Tests
         public async Task R3_SQ_HandsASignedOrderToTheGateway()
         {
             var (site, account) = await Player();
-            var sq = Gateway("SQ", 0);
+            var sq = Db.Gateway("SQ", 0);
             await WithGateway("SQ", 0, async () =>
             {
                 var (_, body, _) = await site.Post("/UserCenter/PartialBanktransferSQ", ("confirm_username", account), ("recharge_amount", "90"), ("channel_id", ""));
@@ -262,7 +247,7 @@ namespace Tests
         public async Task R3_ZF_HandsASignedOrderToTheGateway()
         {
             var (site, account) = await Player();
-            var zf = Gateway("ZF", 0);
+            var zf = Db.Gateway("ZF", 0);
             await WithGateway("ZF", 0, async () =>
             {
                 var (_, body, _) = await site.Post("/UserCenter/PartialBanktransferZhiFu", ("confirm_username", account), ("recharge_amount", "100"), ("channel_id", ""));
@@ -281,7 +266,7 @@ namespace Tests
         public async Task R3_BB_HandsAnOrderSignedLikeTheMerPaySdk()
         {
             var (site, account) = await Player();
-            var bb = Gateway("BB", 0);
+            var bb = Db.Gateway("BB", 0);
             await WithGateway("BB", 0, async () =>
             {
                 var (_, body, _) = await site.Post("/UserCenter/PartialBanktransferBiBiZhiFu", ("confirm_username", account), ("recharge_amount", "110"), ("channel_id", ""));
@@ -364,7 +349,7 @@ namespace Tests
         public async Task R4_YBCard_HandsTheSignedCardToTheGateway()
         {
             var (site, account) = await Player();
-            var card = Gateway("YB", 1);
+            var card = Db.Gateway("YB", 1);
             await WithGateway("YB", 1, async () =>
             {
                 var (_, body, _) = await site.Post("/UserCenter/PartialCardPay", ("card_confirm_username", account), ("card_recharge_select_amount", "100"),
@@ -396,7 +381,7 @@ namespace Tests
         public async Task R4_BFCard_HandsTheSignedCardOrderToTheGateway()
         {
             var (site, account) = await Player();
-            var card = Gateway("BF", 1);
+            var card = Db.Gateway("BF", 1);
             await WithGateway("BF", 1, async () =>
             {
                 var (_, body, _) = await site.Post("/UserCenter/PartialBaoFuCardPay", ("card_confirm_username", account), ("card_cardamount", "50"), ("channel_token", "3"));
@@ -449,12 +434,12 @@ namespace Tests
         public async Task R5_SignedReturnPagesCheckTheSignature()
         {
             var site = new Site();
-            var sq = Gateway("SQ", 0);
+            var sq = Db.Gateway("SQ", 0);
             string sqSign = Md5($"Amount=90&BillNo=SQ9&MerNo={sq["MerNo"]}&Succeed=88&{Md5(sq["KeyValue"])}");
             Assert.Contains("订单提交成功", await site.Page($"/UserCenter/SQPayResult?MerNo={sq["MerNo"]}&BillNo=SQ9&Amount=90&Succeed=88&MD5info={sqSign}"));
             Assert.Contains("验证失败", await site.Page($"/UserCenter/SQPayResult?MerNo={sq["MerNo"]}&BillNo=SQ9&Amount=900&Succeed=88&MD5info={sqSign}"));
 
-            var zfRow = Gateway("ZF", 0);
+            var zfRow = Db.Gateway("ZF", 0);
             var zf = new (string Name, string Value)[] { ("interface_version", "V3.0"), ("merchant_code", zfRow["MerNo"]), ("order_amount", "100.00"),
                 ("order_no", "ZF9"), ("order_time", "2024-05-01 10:00:00"), ("trade_no", "T9"), ("trade_status", "SUCCESS") };
             string zfSign = Md5(string.Concat(zf.Select(p => p.Name + "=" + p.Value + "&")) + "key=" + zfRow["KeyValue"]).ToLower();

@@ -158,6 +158,16 @@ namespace Tests
             return reader.Read() ? string.Join("|", Enumerable.Range(0, reader.FieldCount).Select(i => Convert.ToString(reader[i]))) : null;
         }
 
+        /// <summary>A gateway's RechargeConfig row (Types 0 web bank, 1 card, 2 mobile), column by name.</summary>
+        public static Dictionary<string, string> Gateway(string name, int types)
+        {
+            using var connection = Open("CXGameUserDB");
+            using var command = Command(connection, "SELECT * FROM RechargeConfig WHERE Name = @n AND Types = @t", new (string, object)[] { ("@n", name), ("@t", types) });
+            using var reader = command.ExecuteReader();
+            Assert.True(reader.Read(), $"no RechargeConfig row {name}/{types}");
+            return Enumerable.Range(0, reader.FieldCount).ToDictionary(reader.GetName, i => Convert.ToString(reader[i]));
+        }
+
         public static int Exec(string database, string sql, params (string Name, object Value)[] parameters)
         {
             using var connection = Open(database);

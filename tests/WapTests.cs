@@ -37,17 +37,6 @@ namespace Tests
             XDocument.Load(Path.Combine(Root, "src", "Web.config")).Descendants("add")
                 .First(e => (string)e.Attribute("key") == key).Attribute("value").Value;
 
-        /// <summary>A RechargeConfig row: Types 2 and the name, or with a null name the first usable Types 2 row (GetRechargeConfig(2)).</summary>
-        private static Dictionary<string, string> Gateway(string name)
-        {
-            using var connection = Db.Open("CXGameUserDB");
-            using var command = new System.Data.SqlClient.SqlCommand("SELECT * FROM RechargeConfig WHERE Types = 2 AND Name = @n", connection);
-            command.Parameters.AddWithValue("@n", name);
-            using var reader = command.ExecuteReader();
-            Assert.True(reader.Read());
-            return Enumerable.Range(0, reader.FieldCount).ToDictionary(reader.GetName, i => Convert.ToString(reader[i]));
-        }
-
         private static NameValueCollection Query(string location) =>
             HttpUtility.ParseQueryString(new Uri(new Uri(Site.Url), location).Query);
 
@@ -148,7 +137,7 @@ namespace Tests
             Assert.StartsWith("YB", orderId);
             Assert.Equal((50m, userId), Order(orderId));
             Assert.Equal(5000, json.GetProperty("amount").GetInt32());
-            var row = Gateway("YB");
+            var row = Db.Gateway("YB", 2);
             Assert.Equal((row["PayBackURL"], row["WapReturnURL"]), (json.GetProperty("callbackurl").GetString(), json.GetProperty("fcallbackurl").GetString()));
 
             using RSA merchant = Pem("src/App_Data/Keys/yeepay_merchant_public.pem");
@@ -240,7 +229,7 @@ namespace Tests
         public async Task W1_BiBi_OrderAndTheSignedTransfer()
         {
             var (userId, _, _, _, location) = await Deposit("/Wap/BankPayFormBiBiZhiFu", "", "30");
-            var row = Gateway("BB");
+            var row = Db.Gateway("BB", 2);
             Assert.StartsWith(row["TransferURL"] + "/PayTransferBank.aspx?", location);
             var q = Query(location);
             Assert.Equal((30m, userId), Order(q["p2_xn"]));
@@ -254,7 +243,7 @@ namespace Tests
         public async Task W1_ZhiFu_OrderAndTheSignedTransfer()
         {
             var (userId, _, _, _, location) = await Deposit("/Wap/BankPayFormZhiFu", "", "40");
-            var row = Gateway("ZF");
+            var row = Db.Gateway("ZF", 2);
             Assert.StartsWith(row["TransferURL"] + "/PayTransferBank.aspx?", location);
             var q = Query(location);
             Assert.StartsWith("ZFM", q["order_no"]);
@@ -270,11 +259,11 @@ namespace Tests
             string orderId = "ZFM" + Guid.NewGuid().ToString("N").Substring(0, 12);
             var form = new Dictionary<string, string>
             {
-                ["merchant_code"] = Gateway("ZF")["MerNo"], ["notify_type"] = "page_notify", ["notify_id"] = "n1", ["interface_version"] = "V3.0",
+                ["merchant_code"] = Db.Gateway("ZF", 2)["MerNo"], ["notify_type"] = "page_notify", ["notify_id"] = "n1", ["interface_version"] = "V3.0",
                 ["sign_type"] = "MD5", ["order_no"] = orderId, ["order_time"] = "2026-01-02 03:04:05", ["order_amount"] = "40.00",
                 ["trade_no"] = "T1", ["trade_time"] = "2026-01-02 03:05:00", ["trade_status"] = "SUCCESS",
             };
-            form["sign"] = LowerMd5(SortedPairs(form, "&") + "&key=" + Gateway("ZF")["KeyValue"]);
+            form["sign"] = LowerMd5(SortedPairs(form, "&") + "&key=" + Db.Gateway("ZF", 2)["KeyValue"]);
             var site = new Site();
             var (_, page, _) = await site.Post("/Wap/ZhiFuPayResult", form.Select(f => (f.Key, f.Value)).ToArray());
             Assert.Contains("订单提交成功", page);
@@ -348,7 +337,7 @@ namespace Tests
                 .ToDictionary(m => m.Groups[1].Value, m => HttpUtility.HtmlDecode(m.Groups[2].Value));
             Assert.StartsWith("ZFB", fields["out_trade_no"]);
             Assert.Equal((80m, userId), Order(fields["out_trade_no"]));
-            var row = Gateway("ZFB");
+            var row = Db.Gateway("ZFB", 2);
             Assert.Equal((Setting("Alipay_Partner"), row["PayBackURL"], row["WapReturnURL"]), (fields["partner"], fields["notify_url"], fields["return_url"]));
             Assert.Equal(LowerMd5(SortedPairs(fields, "&") + Setting("Alipay_Key")), fields["sign"]);
         }
