@@ -1,8 +1,7 @@
 using System;
 using System.Configuration;
-using System.Net;
-using System.Text;
 using System.Web;
+using Common;
 using JaldeTra.Controllers;
 
 namespace JaldeTra.Models
@@ -29,12 +28,9 @@ namespace JaldeTra.Models
             {
                 string form = "account=" + HttpUtility.UrlEncode(ConfigurationManager.AppSettings["SMS_Account"])
                     + "&mobile=" + HttpUtility.UrlEncode(mobile) + "&content=" + HttpUtility.UrlEncode(content);
-                using (WebClient client = new WebClient())
-                {
-                    client.Encoding = Encoding.UTF8;
-                    client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-                    return client.UploadString(ConfigurationManager.AppSettings["SMS_URL"], form).Trim() == "ok";
-                }
+                string answer;
+                CoNetHelper.HttpPost(ConfigurationManager.AppSettings["SMS_URL"], form, CoNetHelper.EncodeFormat.EF_UTF8, out answer);
+                return answer.Trim() == "ok";
             }
             catch (Exception ex)
             {

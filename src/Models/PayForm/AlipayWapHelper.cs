@@ -68,7 +68,6 @@ namespace JaldeTra.Models.PayForm
         private static Dictionary<string, string> Filter(SortedDictionary<string, string> parameters)
         {
             return parameters.Where(p => p.Key != "sign" && p.Key != "sign_type" && !string.IsNullOrEmpty(p.Value))
-                .OrderBy(p => p.Key, StringComparer.Ordinal)
                 .ToDictionary(p => p.Key, p => p.Value);
         }
 
