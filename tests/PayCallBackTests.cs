@@ -10,8 +10,8 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading.Tasks;
-using System.Xml.Linq;
 using Xunit;
+using static Tests.Repo;
 
 namespace Tests
 {
@@ -22,15 +22,6 @@ namespace Tests
     /// </summary>
     public class PayCallBackTests
     {
-        private static readonly string Root = FindRoot(AppContext.BaseDirectory);
-        private static readonly XDocument WebConfig = XDocument.Load(Path.Combine(Root, "src", "Web.config"));
-
-        private static string FindRoot(string dir) =>
-            File.Exists(Path.Combine(dir, "src", "Web.config")) ? dir : FindRoot(Path.GetDirectoryName(dir.TrimEnd('/')));
-
-        private static string Setting(string key) =>
-            WebConfig.Descendants("add").First(e => (string)e.Attribute("key") == key).Attribute("value").Value;
-
         private static string Config(string column, string name, int types) => Convert.ToString(Db.Scalar("CXGameUserDB",
             $"SELECT {column} FROM RechargeConfig WHERE Name = @n AND Types = @t", ("@n", name), ("@t", types)));
 
@@ -41,13 +32,7 @@ namespace Tests
         private static string Md5Lower(string text) => Db.Md5(text).ToLowerInvariant();
 
         /// <summary>The gateway's RSA key from a PEM file, or a key of nobody's for a forged notice.</summary>
-        private static RSA PemKey(string path, bool forged)
-        {
-            RSA rsa = RSA.Create(2048);
-            if (!forged)
-                rsa.ImportFromPem(File.ReadAllText(Path.Combine(Root, path)));
-            return rsa;
-        }
+        private static RSA PemKey(string path, bool forged) => forged ? RSA.Create(2048) : Pem(path);
 
         /// <summary>A new player's unpaid order of 50.00 through NET_PW_AddOnLineOrder, worth Gold.</summary>
         private static (string OrderId, int UserId, long Gold) NewOrder()
@@ -103,7 +88,7 @@ namespace Tests
 
         /// <summary>YB's hmac: lower-case hex HMAC-MD5 of the values joined.</summary>
         private static string Hmac(string key, params (string Name, string Value)[] fields) =>
-            Convert.ToHexStringLower(HMACMD5.HashData(Encoding.UTF8.GetBytes(key), Encoding.UTF8.GetBytes(string.Concat(fields.Select(f => f.Value)))));
+            Db.HmacMd5(key, fields.Select(f => f.Value).ToArray());
 
         private static (string, string)[] YbBank(string order, string bType, bool forged)
         {
@@ -124,22 +109,10 @@ namespace Tests
         }
 
         [Fact]
-        public Task N1_YBBankCallBackWap() => CreditsOnce(async (order, forged) =>
+        public Task N1_YBBankCallBackWap() => CreditsOnce((order, forged) =>
         {
-            // The JSON is signed with the gateway's key (RSA-SHA1 of its values in name order), AES-encrypted,
-            // and the AES key is RSA-encrypted for the merchant.
-            var values = new SortedDictionary<string, string>(StringComparer.Ordinal)
-                { ["amount"] = "5000", ["orderid"] = order, ["status"] = "1", ["yborderid"] = "Y" + order };
-            using RSA gateway = PemKey("tests/Keys/yeepay_gateway_private.pem", forged);
-            string sign = Convert.ToBase64String(gateway.SignData(Encoding.UTF8.GetBytes(string.Concat(values.Values)), HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1));
-            string json = $"{{\"amount\":5000,\"orderid\":\"{order}\",\"status\":1,\"yborderid\":\"Y{order}\",\"sign\":\"{sign}\"}}";
-            string aesKey = Guid.NewGuid().ToString("N").Substring(0, 16);
-            using Aes aes = Aes.Create();
-            aes.Key = Encoding.ASCII.GetBytes(aesKey);
-            string data = Convert.ToBase64String(aes.EncryptEcb(Encoding.UTF8.GetBytes(json), PaddingMode.PKCS7));
-            using RSA merchant = PemKey(Path.Combine("src", Setting("YB_MerchantPublicKey")), false);
-            string encryptkey = Convert.ToBase64String(merchant.Encrypt(Encoding.ASCII.GetBytes(aesKey), RSAEncryptionPadding.Pkcs1));
-            return await Post("YBBankCallBackWap", ("data", data), ("encryptkey", encryptkey));
+            var (data, encryptkey) = YbNotice(new Dictionary<string, object> { ["amount"] = 5000, ["orderid"] = order, ["status"] = 1, ["yborderid"] = "Y" + order }, forged);
+            return Post("YBBankCallBackWap", ("data", data), ("encryptkey", encryptkey));
         }, "SUCCESS", "验签未通过！");
 
         [Fact]

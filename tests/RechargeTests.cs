@@ -8,8 +8,8 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web;
-using System.Xml.Linq;
 using Xunit;
+using static Tests.Repo;
 
 namespace Tests
 {
@@ -23,16 +23,6 @@ namespace Tests
         {
             var (_, account) = Db.NewPlayer();
             return (await Site.LoggedIn(account), account);
-        }
-
-        /// <summary>An appSettings value of the site's src/Web.config.</summary>
-        private static string Setting(string key)
-        {
-            string dir = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "src", "Web.config")))
-                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-            return XDocument.Load(Path.Combine(dir, "src", "Web.config")).Descendants("add")
-                .First(e => (string)e.Attribute("key") == key).Attribute("value").Value;
         }
 
         /// <summary>Runs body with only this gateway switched on (Isable 0) among the rows of its Types, then switches them back.</summary>
@@ -97,9 +87,6 @@ namespace Tests
 
         private static string Md5(string text) => Db.Md5(text);
 
-        private static string HmacMd5(string key, params string[] values) =>
-            Convert.ToHexString(HMACMD5.HashData(Encoding.UTF8.GetBytes(key), Encoding.UTF8.GetBytes(string.Concat(values)))).ToLower();
-
         /// <summary>"k=v&amp;" for the non-empty fields in ordinal order of name, as ZF, THK and BB sign them.</summary>
         private static string Sorted(NameValueCollection fields, params string[] names) =>
             string.Concat(names.OrderBy(n => n, StringComparer.Ordinal).Where(n => !string.IsNullOrEmpty(fields[n])).Select(n => n + "=" + fields[n] + "&"));
@@ -161,7 +148,7 @@ namespace Tests
                 var f = HandOff(body, yb["TransferURL"] + "/PayTransferBank.aspx");
                 Assert.Equal(new[] { "Buy", yb["MerNo"], "50", "CNY", "50", yb["PayBackURL"], account, "ICBC-NET", "1", yb["AuthorizationURL"] },
                     new[] { f["p0_Cmd"], f["p1_MerId"], f["p3_Amt"], f["p4_Cur"], f["p5_Pid"], f["p8_Url"], f["pa_MP"], f["pd_FrpId"], f["pr_NeedResponse"], f["postUrl"] });
-                Assert.Equal(HmacMd5(yb["KeyValue"], f["p0_Cmd"], f["p1_MerId"], f["p2_Order"], f["p3_Amt"], f["p4_Cur"], f["p5_Pid"], f["p6_Pcat"],
+                Assert.Equal(Db.HmacMd5(yb["KeyValue"], f["p0_Cmd"], f["p1_MerId"], f["p2_Order"], f["p3_Amt"], f["p4_Cur"], f["p5_Pid"], f["p6_Pcat"],
                     f["p7_Pdesc"], f["p8_Url"], f["p9_SAF"], f["pa_MP"], f["pd_FrpId"], f["pr_NeedResponse"]), f["hmac"]);
                 Assert.StartsWith("YB", f["p2_Order"]);
                 AssertOrder(account, f["p2_Order"], 3, 50m, 1m);
@@ -357,7 +344,7 @@ namespace Tests
                 var f = HandOff(body, card["TransferURL"] + "/PayYeepayCard.aspx");
                 Assert.Equal(new[] { "ChargeCardDirect", card["MerNo"], "100", "true", card["PayBackURL"], account, "100", "1234567890", "9876543210", "SZX" },
                     new[] { f["p0_Cmd"], f["p1_MerId"], f["p3_Amt"], f["p4_verifyAmt"], f["p8_Url"], f["pa_MP"], f["pa7_cardAmt"], f["pa8_cardNo"], f["pa9_cardPwd"], f["pd_FrpId"] });
-                Assert.Equal(HmacMd5(card["KeyValue"], new[] { "p0_Cmd", "p1_MerId", "p2_Order", "p3_Amt", "p4_verifyAmt", "p5_Pid", "p6_Pcat", "p7_Pdesc", "p8_Url", "pa_MP",
+                Assert.Equal(Db.HmacMd5(card["KeyValue"], new[] { "p0_Cmd", "p1_MerId", "p2_Order", "p3_Amt", "p4_verifyAmt", "p5_Pid", "p6_Pcat", "p7_Pdesc", "p8_Url", "pa_MP",
                     "pa7_cardAmt", "pa8_cardNo", "pa9_cardPwd", "pd_FrpId", "pr_NeedResponse", "pz_userId", "pz1_userRegTime" }.Select(n => f[n]).ToArray()), f["hmac"]);
                 // A 神州行 (SZX) card is worth its amount less the channel's 4% fee.
                 AssertOrder(account, f["p2_Order"], 1, 100m, 0.96m);

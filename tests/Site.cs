@@ -2,11 +2,16 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -101,12 +106,56 @@ namespace Tests
         }
     }
 
+    /// <summary>The checkout the tests run from: its root folder, the appSettings of src/Web.config and its key files.</summary>
+    public static class Repo
+    {
+        public static readonly string Root = FindRoot(AppContext.BaseDirectory);
+        private static readonly XDocument WebConfig = XDocument.Load(Path.Combine(Root, "src", "Web.config"));
+
+        private static string FindRoot(string dir) =>
+            File.Exists(Path.Combine(dir, "src", "Web.config")) ? dir : FindRoot(Path.GetDirectoryName(dir.TrimEnd('/')));
+
+        public static string Setting(string key) =>
+            WebConfig.Descendants("add").First(e => (string)e.Attribute("key") == key).Attribute("value").Value;
+
+        /// <summary>An RSA key from a PEM file of the checkout.</summary>
+        public static RSA Pem(string path)
+        {
+            RSA rsa = RSA.Create();
+            rsa.ImportFromPem(File.ReadAllText(Path.Combine(Root, path)));
+            return rsa;
+        }
+
+        /// <summary>
+        /// A YB mobile notice as the gateway sends it: the values as JSON with "sign", the gateway's RSA-SHA1
+        /// signature of the values joined in name order (a stranger's key's when forged), AES-encrypted (Data),
+        /// and the AES key encrypted for the merchant (EncryptKey).
+        /// </summary>
+        public static (string Data, string EncryptKey) YbNotice(Dictionary<string, object> values, bool forged)
+        {
+            using RSA gateway = forged ? RSA.Create(2048) : Pem("tests/Keys/yeepay_gateway_private.pem");
+            string text = string.Concat(values.OrderBy(v => v.Key, StringComparer.Ordinal).Select(v => Convert.ToString(v.Value, CultureInfo.InvariantCulture)));
+            var signed = new Dictionary<string, object>(values)
+                { ["sign"] = Convert.ToBase64String(gateway.SignData(Encoding.UTF8.GetBytes(text), HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1)) };
+            string key = Guid.NewGuid().ToString("N").Substring(0, 16);
+            using Aes aes = Aes.Create();
+            aes.Key = Encoding.ASCII.GetBytes(key);
+            using RSA merchant = Pem(Path.Combine("src", Setting("YB_MerchantPublicKey")));
+            return (Convert.ToBase64String(aes.EncryptEcb(Encoding.UTF8.GetBytes(JsonSerializer.Serialize(signed)), PaddingMode.PKCS7)),
+                Convert.ToBase64String(merchant.Encrypt(Encoding.ASCII.GetBytes(key), RSAEncryptionPadding.Pkcs1)));
+        }
+    }
+
     /// <summary>Rows put in and read back through the SQL Server stand-in.</summary>
     public static class Db
     {
         /// <summary>The hash that the site keeps for a password: upper-case hex MD5 of its UTF-8 bytes.</summary>
         public static string Md5(string text) =>
-            Convert.ToHexString(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(text)));
+            Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(text)));
+
+        /// <summary>YB's hmac: lower-case hex HMAC-MD5 (UTF-8) of the values joined.</summary>
+        public static string HmacMd5(string key, params string[] values) =>
+            Convert.ToHexStringLower(HMACMD5.HashData(Encoding.UTF8.GetBytes(key), Encoding.UTF8.GetBytes(string.Concat(values))));
 
         /// <summary>A new player with a unique account name, password "pass123" and safe password "safe123".</summary>
         /// <summary>A player's gold, in the database's units.</summary>

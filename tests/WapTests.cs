@@ -12,8 +12,8 @@ using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Web;
-using System.Xml.Linq;
 using Xunit;
+using static Tests.Repo;
 
 namespace Tests
 {
@@ -21,21 +21,6 @@ namespace Tests
     public class WapTests
     {
         // ---- helpers ----
-
-        private static readonly string Root = FindRoot();
-
-        private static string FindRoot()
-        {
-            string dir = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "src", "Web.config")))
-                dir = Path.GetDirectoryName(dir);
-            return dir;
-        }
-
-        /// <summary>An appSettings value of the site's Web.config.</summary>
-        private static string Setting(string key) =>
-            XDocument.Load(Path.Combine(Root, "src", "Web.config")).Descendants("add")
-                .First(e => (string)e.Attribute("key") == key).Attribute("value").Value;
 
         private static NameValueCollection Query(string location) =>
             HttpUtility.ParseQueryString(new Uri(new Uri(Site.Url), location).Query);
@@ -53,13 +38,6 @@ namespace Tests
                 .OrderBy(v => v.Key, StringComparer.Ordinal).Select(v => v.Key + "=" + v.Value));
 
         private static Dictionary<string, string> Pairs(NameValueCollection q) => q.AllKeys.ToDictionary(k => k, k => q[k]);
-
-        private static RSA Pem(string path)
-        {
-            RSA rsa = RSA.Create();
-            rsa.ImportFromPem(File.ReadAllText(Path.Combine(Root, path)));
-            return rsa;
-        }
 
         private static string Ordered(JsonElement json) =>
             string.Concat(json.EnumerateObject().Where(p => p.Name != "sign").OrderBy(p => p.Name, StringComparer.Ordinal)
@@ -145,18 +123,10 @@ namespace Tests
                 HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1));
         }
 
-        /// <summary>A YB return as the gateway sends it: JSON signed with its key, AES-encrypted, the AES key encrypted for us.</summary>
+        /// <summary>The YB return page for a result as the gateway sends it (Repo.YbNotice).</summary>
         private static string YbReturn(Dictionary<string, object> values, bool signRight)
         {
-            JsonElement unsigned = JsonSerializer.SerializeToElement(values);
-            using RSA gateway = Pem("tests/Keys/yeepay_gateway_private.pem");
-            values["sign"] = Convert.ToBase64String(gateway.SignData(Encoding.UTF8.GetBytes(Ordered(unsigned) + (signRight ? "" : "x")), HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1));
-            string key = Guid.NewGuid().ToString("N").Substring(0, 16);
-            using Aes aes = Aes.Create();
-            aes.Key = Encoding.UTF8.GetBytes(key);
-            string data = Convert.ToBase64String(aes.EncryptEcb(Encoding.UTF8.GetBytes(JsonSerializer.Serialize(values)), PaddingMode.PKCS7));
-            using RSA merchant = Pem("src/App_Data/Keys/yeepay_merchant_public.pem");
-            string encryptKey = Convert.ToBase64String(merchant.Encrypt(Encoding.UTF8.GetBytes(key), RSAEncryptionPadding.Pkcs1));
+            var (data, encryptKey) = YbNotice(values, !signRight);
             return $"/Wap/ResultYB?data={HttpUtility.UrlEncode(data)}&encryptkey={HttpUtility.UrlEncode(encryptKey)}";
         }
 
@@ -171,7 +141,6 @@ namespace Tests
             Assert.Contains($"<span id=\"orderid\">{orderId}</span>", page);
             Assert.Contains("<span id=\"amount\">88</span>", page);
 
-            values.Remove("sign");
             Assert.Equal("支付失败！", await site.Page(YbReturn(values, false)));
             Assert.Equal("参数不正确！", await site.Page("/Wap/ResultYB?data=x"));
         }
