@@ -10,7 +10,6 @@ SITE_PORT=${SITE_PORT:-8080}
 FCGI_PORT=${FCGI_PORT:-9000}
 SQL_PORT=$(grep -oP 'Data Source=127\.0\.0\.1,\K[0-9]+' "$root/src/Web.config" | head -1)
 GATEWAY_PORT=18080   # the gateway addresses in src/Web.config name this port
-export MONO_IOMAP=all   # read by Mono's System.Web: its build manager then matches a view asked as "dl" to DL.cshtml (the provider in Global.asax finds the file)
 
 build() {
     dotnet build "$root/src/JaldeTra.csproj" -nologo -v q

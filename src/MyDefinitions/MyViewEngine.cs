@@ -24,5 +24,14 @@ namespace MyDefinitions
         {
             return base.FindView(controllerContext, viewName, masterName, useCache);
         }
+
+        /// <summary>
+        /// Builds a view under the case of its file, as the path provider in Global.asax finds it
+        /// ("dl" is DL.cshtml): Mono's build manager keeps a compiled view under that path.
+        /// </summary>
+        protected override IView CreateView(ControllerContext controllerContext, string viewPath, string masterPath)
+        {
+            return base.CreateView(controllerContext, VirtualPathProvider.GetFile(viewPath).VirtualPath, masterPath);
+        }
     }
 }
