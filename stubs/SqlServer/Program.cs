@@ -17,12 +17,6 @@ static class Program
             if (args[i] == "--port") int.TryParse(args[i + 1], out port);
             else if (args[i] == "--data") data = Path.GetFullPath(args[i + 1]);
         }
-        if (port <= 0 || !Directory.Exists(data))
-        {
-            Console.Error.WriteLine("usage: SqlServer --port <N> --data <folder of <Database>.sql files>");
-            return 2;
-        }
-
         var engine = new Engine(Directory.GetFiles(data, "*.sql").Select(Path.GetFileNameWithoutExtension));
         engine.Load(data);
 
