@@ -135,13 +135,21 @@ namespace Tests
 
         /// <summary>A normal QW notice has no ext and errtype (paycallback.md C5); the answer is "ok" whatever the signature.</summary>
         [Fact]
-        public Task N1_QWCardCallBack() => CreditsOnce((order, forged) =>
+        public async Task N1_QWCardCallBack()
         {
-            var fields = new[] { ("returncode", "1"), ("userid", Config("MerNo", "QW", 0)), ("orderid", order), ("typeid", "1"), ("productid", "50"),
-                ("cardno", "C123"), ("cardpwd", "P456"), ("money", "50"), ("realmoney", "50"), ("cardstatus", "1") };
-            string text = string.Join("&", fields.Select(f => f.Item1 + "=" + f.Item2)) + "&keyvalue=" + Key("QW", 0, forged);
-            return Get("QWCardCallBack", fields.Append(("sign", Md5Lower(text.ToLowerInvariant()))).ToArray());
-        }, "ok", "ok");
+            string last = null;
+            await CreditsOnce((order, forged) =>
+            {
+                last = order;
+                var fields = new[] { ("returncode", "1"), ("userid", Config("MerNo", "QW", 0)), ("orderid", order), ("typeid", "1"), ("productid", "50"),
+                    ("cardno", "C123"), ("cardpwd", "P456"), ("money", "50"), ("realmoney", "50"), ("cardstatus", "1") };
+                string text = string.Join("&", fields.Select(f => f.Item1 + "=" + f.Item2)) + "&keyvalue=" + Key("QW", 0, forged);
+                return Get("QWCardCallBack", fields.Append(("sign", Md5Lower(text.ToLowerInvariant()))).ToArray());
+            }, "ok", "ok");
+            // the notice, card number included, is kept where the site does not serve it
+            foreach (string folder in new[] { "/", "/App_Data/" })
+                Assert.Equal(HttpStatusCode.NotFound, (await new Site().Get(folder + last.ToLower() + "QW_Retrun.txt")).Status);
+        }
 
         /// <summary>retencodetype 16: RSA-MD5 with the gateway's key (checked by the COM library); 17: MD5 with the row's key.</summary>
         [Theory]

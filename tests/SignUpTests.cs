@@ -11,7 +11,7 @@ namespace Tests
         private static string NewName() => "u" + Guid.NewGuid().ToString("N").Substring(0, 11);
 
         private static (string, string)[] RegisterForm(string name, string captcha, string trueName = "张三", string qq = "12345678") =>
-            new[] { ("login_name", name), ("true_name", trueName), ("login_pwd", "secret1"), ("player_sex", "2"),
+            new[] { ("login_name", name), ("true_name", trueName), ("login_pwd", "secret1"), ("Insure_pwd", "safe12"), ("player_sex", "2"),
                     ("extra_qq", qq), ("verify_code", captcha), ("agentVal", "") };
 
         [Fact]
@@ -38,6 +38,7 @@ namespace Tests
             Assert.Equal("/DownLoad/dl", location);
             Assert.Contains("<title>游戏下载</title>", await site.Page(location));
             Assert.Equal(Db.Md5("secret1"), Db.Scalar("CXGameUserDB", "SELECT LogonPass FROM AccountsInfo WHERE Accounts = @a", ("@a", name)));
+            Assert.Equal(Db.Md5("safe12"), Db.Scalar("CXGameUserDB", "SELECT InsurePass FROM AccountsInfo WHERE Accounts = @a", ("@a", name)));
             Assert.Equal("张三", Db.Scalar("CXGameUserDB",
                 "SELECT Compellation FROM IndividualDatum I JOIN AccountsInfo A ON A.UserID = I.UserID WHERE Accounts = @a", ("@a", name)));
             Assert.Contains("<title>代理申请</title>", await site.Page("/Spread/game"));   // a page that needs a login

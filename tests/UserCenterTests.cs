@@ -239,7 +239,9 @@ namespace Tests
             Assert.Contains("金币不足。", await Sell("501"));
             Assert.Contains("出售金额不正确。", await Sell("99"));
             int hour = DateTime.Now.Hour + 1;
-            Assert.Contains("不在交易时间内。", await Sell("100", open: $"{hour}-{hour}"));
+            Db.Exec("CXTreasureDB", "UPDATE TradeSet SET OpenTime = @o", ("@o", $"{hour}-{hour}"));
+            try { Assert.Contains("不在交易时间内。", await Sell("100")); }   // the form's "0-23" doesn't open it
+            finally { Db.Exec("CXTreasureDB", "UPDATE TradeSet SET OpenTime = N'0-23'"); }
             Assert.Contains("登录密码不正确。", await Sell("100", login: "wrong1"));
             Assert.Contains("保险柜密码不正确。", await Sell("100", safe: "wrong1"));
             Db.Exec("CXTreasureDB", "UPDATE TradeSet SET LeastCount = 1");

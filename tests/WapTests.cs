@@ -121,6 +121,9 @@ namespace Tests
             using RSA merchant = Pem("src/App_Data/Keys/yeepay_merchant_public.pem");
             Assert.True(merchant.VerifyData(Encoding.UTF8.GetBytes(Ordered(json)), Convert.FromBase64String(json.GetProperty("sign").GetString()),
                 HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1));
+
+            var (_, _, _, _, cents) = await Deposit("/Wap/BankPayForm", "", "50.5");   // an amount with cents, which the checks take
+            Assert.StartsWith(Setting("YB_PayMobilePrefix") + Setting("YB_WebpayURI") + "?", cents);
         }
 
         /// <summary>The YB return page for a result as the gateway sends it (Repo.YbNotice).</summary>
@@ -568,6 +571,10 @@ namespace Tests
             Assert.Contains("出售金额不正确。", await Sell((least / unit - 1).ToString()));
             Assert.Contains("出售金额不正确。", await Sell("many"));
             Assert.Contains("登录密码不正确。", await Sell((least / unit).ToString(), "wrong12"));
+            int hour = DateTime.Now.Hour + 1;
+            Db.Exec("CXTreasureDB", "UPDATE TradeSet SET OpenTime = @o", ("@o", $"{hour}-{hour}"));
+            try { Assert.Contains("不在交易时间内。", await Sell((least / unit).ToString())); }   // the page's hours in the form don't open it
+            finally { Db.Exec("CXTreasureDB", "UPDATE TradeSet SET OpenTime = N'0-23'"); }
             Assert.Equal(score, Db.Score(userId));
 
             Assert.Contains("出售成功。", await Sell((least / unit).ToString()));

@@ -292,9 +292,9 @@ namespace JaldeTra.Controllers
             catch (Exception e)
             {
                 CoSysLog.WriteErrorLog("BaseController-AddOrder", e);
+                parameters[0].Value = -1;
+                parameters[1].Value = WebSitMessage.GetString("ServerError");
             }
-            // If the procedure call threw, both values stay unset. Convert turns them into an
-            // empty message and a return of 0, so 0 does not by itself mean success.
             message = Convert.ToString(parameters[1].Value);
 
             return Convert.ToInt32(parameters[0].Value);
@@ -309,9 +309,9 @@ namespace JaldeTra.Controllers
         //金币兑换比获取
         public decimal GetGoldRatioFromDB()
         {
-            // Only the first row is read, across databases in CXTreasureDB. An empty table or a
-            // failed query gives null, which converts to 0, and that makes every order worth 0
-            // coins.
+            // Only the first row is read, across databases in CXTreasureDB. An empty table gives
+            // null, which converts to 0, and that makes every order worth 0 coins. A failed query
+            // is logged and thrown, so no order is saved.
             string strQueryString = "SELECT TOP 1 [configscore] FROM CXTreasureDB..[Setscore]";
             object obj = null;
             try
@@ -321,6 +321,7 @@ namespace JaldeTra.Controllers
             catch (Exception e)
             {
                 CoSysLog.WriteErrorLog("BaseController-GetGoldRatioFromDB", e);
+                throw;
             }
             return Convert.ToDecimal(obj);
         }

@@ -79,9 +79,19 @@ namespace JaldeTra.Controllers
             this.command.CommandType = CommandType.Text;
             this.command.CommandText = strSQL;
             this.command.Connection = this.conn;
-            num = this.command.ExecuteNonQuery();
-            this.command.Dispose();
-            this.CloseConnection();
+            if (this.tran != null)
+            {
+                this.command.Transaction = this.tran;
+            }
+            try
+            {
+                num = this.command.ExecuteNonQuery();
+            }
+            finally
+            {
+                this.command.Dispose();
+                this.CloseConnection();
+            }
             return num;
         }
 
@@ -101,12 +111,18 @@ namespace JaldeTra.Controllers
             {
                 this.command.Parameters.Add(arrSqlParam[i]);
             }
-            num = this.command.ExecuteNonQuery();
-            // Detaches the parameters so the same SqlParameter objects can be added to another
-            // command. Adding a parameter that already belongs to another collection throws.
-            this.command.Parameters.Clear();
-            this.command.Dispose();
-            this.CloseConnection();
+            try
+            {
+                num = this.command.ExecuteNonQuery();
+            }
+            finally
+            {
+                // Detaches the parameters so the same SqlParameter objects can be added to another
+                // command. Adding a parameter that already belongs to another collection throws.
+                this.command.Parameters.Clear();
+                this.command.Dispose();
+                this.CloseConnection();
+            }
             return num;
         }
 
@@ -121,8 +137,18 @@ namespace JaldeTra.Controllers
             this.command.CommandType = CommandType.Text;
             this.command.CommandText = strSQL;
             this.command.Connection = this.conn;
-            num = this.command.ExecuteNonQuery();
-            this.command.Dispose();
+            if (this.tran != null)
+            {
+                this.command.Transaction = this.tran;
+            }
+            try
+            {
+                num = this.command.ExecuteNonQuery();
+            }
+            finally
+            {
+                this.command.Dispose();
+            }
             return num;
         }
 
@@ -141,9 +167,15 @@ namespace JaldeTra.Controllers
             {
                 this.command.Parameters.Add(arrSqlParam[i]);
             }
-            num = this.command.ExecuteNonQuery();
-            this.command.Parameters.Clear();
-            this.command.Dispose();
+            try
+            {
+                num = this.command.ExecuteNonQuery();
+            }
+            finally
+            {
+                this.command.Parameters.Clear();
+                this.command.Dispose();
+            }
             return num;
         }
 
@@ -157,9 +189,15 @@ namespace JaldeTra.Controllers
             {
                 this.command.Transaction = this.tran;
             }
-            this.command.ExecuteNonQuery();
-            this.command.Dispose();
-            this.CloseConnection();
+            try
+            {
+                this.command.ExecuteNonQuery();
+            }
+            finally
+            {
+                this.command.Dispose();
+                this.CloseConnection();
+            }
         }
 
         public void ExecuteNonQuerySP(string strSPName, SqlParameter[] arrSqlParam)
@@ -176,16 +214,22 @@ namespace JaldeTra.Controllers
             {
                 this.command.Parameters.Add(arrSqlParam[i]);
             }
-            this.command.ExecuteNonQuery();
-            this.command.Parameters.Clear();
-            this.command.Dispose();
-            this.CloseConnection();
+            try
+            {
+                this.command.ExecuteNonQuery();
+            }
+            finally
+            {
+                this.command.Parameters.Clear();
+                this.command.Dispose();
+                this.CloseConnection();
+            }
         }
 
         /// <summary>
         /// Output and return values are read back from the caller's parameter objects after the
-        /// call. The parameters stay attached to this command, so these objects cannot be added to
-        /// another command.
+        /// call. The parameters are detached from this command afterwards, so these objects can be
+        /// added to another command.
         /// </summary>
         public void ExecuteNonQuerySP(string strSPName, ref SqlParameter[] arrSqlParam)
         {
@@ -201,9 +245,16 @@ namespace JaldeTra.Controllers
             {
                 this.command.Parameters.Add(parameter);
             }
-            this.command.ExecuteNonQuery();
-            this.command.Dispose();
-            this.CloseConnection();
+            try
+            {
+                this.command.ExecuteNonQuery();
+            }
+            finally
+            {
+                this.command.Parameters.Clear();
+                this.command.Dispose();
+                this.CloseConnection();
+            }
         }
 
         public void ExecuteNonQuerySPOpen(string strSPName, SqlParameter[] arrSqlParam)
@@ -220,9 +271,15 @@ namespace JaldeTra.Controllers
             {
                 this.command.Parameters.Add(arrSqlParam[i]);
             }
-            this.command.ExecuteNonQuery();
-            this.command.Parameters.Clear();
-            this.command.Dispose();
+            try
+            {
+                this.command.ExecuteNonQuery();
+            }
+            finally
+            {
+                this.command.Parameters.Clear();
+                this.command.Dispose();
+            }
         }
 
         public void ExecuteNonQuerySPOpen(string strSPName, ref SqlParameter[] arrSqlParam)
@@ -239,8 +296,15 @@ namespace JaldeTra.Controllers
             {
                 this.command.Parameters.Add(parameter);
             }
-            this.command.ExecuteNonQuery();
-            this.command.Dispose();
+            try
+            {
+                this.command.ExecuteNonQuery();
+            }
+            finally
+            {
+                this.command.Parameters.Clear();
+                this.command.Dispose();
+            }
         }
 
         /// <summary>
@@ -271,9 +335,15 @@ namespace JaldeTra.Controllers
             this.adapter.SelectCommand = this.command;
             // Fill opens a closed connection and closes it again, so queries still work after an
             // earlier close.
-            this.adapter.Fill(dataSet);
-            this.command.Dispose();
-            this.CloseConnection();
+            try
+            {
+                this.adapter.Fill(dataSet);
+            }
+            finally
+            {
+                this.command.Dispose();
+                this.CloseConnection();
+            }
             return dataSet;
         }
 
@@ -290,9 +360,16 @@ namespace JaldeTra.Controllers
                 this.command.Parameters.Add(arrSqlParam[i]);
             }
             this.adapter.SelectCommand = this.command;
-            this.adapter.Fill(dataSet);
-            this.command.Dispose();
-            this.CloseConnection();
+            try
+            {
+                this.adapter.Fill(dataSet);
+            }
+            finally
+            {
+                this.command.Parameters.Clear();
+                this.command.Dispose();
+                this.CloseConnection();
+            }
             return dataSet;
         }
 
@@ -305,9 +382,15 @@ namespace JaldeTra.Controllers
             this.command.CommandText = strSPName;
             this.command.Connection = this.conn;
             this.adapter.SelectCommand = this.command;
-            this.adapter.Fill(dataSet);
-            this.command.Dispose();
-            this.CloseConnection();
+            try
+            {
+                this.adapter.Fill(dataSet);
+            }
+            finally
+            {
+                this.command.Dispose();
+                this.CloseConnection();
+            }
             return dataSet.Tables[0];
         }
 
@@ -324,9 +407,16 @@ namespace JaldeTra.Controllers
             {
                 this.command.Parameters.Add(arrSqlParam[i]);
             }
-            this.adapter.Fill(dataSet);
-            this.command.Dispose();
-            this.CloseConnection();
+            try
+            {
+                this.adapter.Fill(dataSet);
+            }
+            finally
+            {
+                this.command.Parameters.Clear();
+                this.command.Dispose();
+                this.CloseConnection();
+            }
             return dataSet.Tables[0];
         }
 
@@ -339,9 +429,15 @@ namespace JaldeTra.Controllers
             this.command.CommandText = strSPName;
             this.command.Connection = this.conn;
             this.adapter.SelectCommand = this.command;
-            this.adapter.Fill(dataSet);
-            this.command.Dispose();
-            this.CloseConnection();
+            try
+            {
+                this.adapter.Fill(dataSet);
+            }
+            finally
+            {
+                this.command.Dispose();
+                this.CloseConnection();
+            }
             return dataSet;
         }
 
@@ -358,9 +454,16 @@ namespace JaldeTra.Controllers
             {
                 this.command.Parameters.Add(arrSqlParam[i]);
             }
-            this.adapter.Fill(dataSet);
-            this.command.Dispose();
-            this.CloseConnection();
+            try
+            {
+                this.adapter.Fill(dataSet);
+            }
+            finally
+            {
+                this.command.Parameters.Clear();
+                this.command.Dispose();
+                this.CloseConnection();
+            }
             return dataSet;
         }
 
@@ -375,9 +478,15 @@ namespace JaldeTra.Controllers
             this.command.CommandType = CommandType.Text;
             this.command.CommandText = strSQL;
             this.command.Connection = this.conn;
-            obj2 = this.command.ExecuteScalar();
-            this.command.Dispose();
-            this.CloseConnection();
+            try
+            {
+                obj2 = this.command.ExecuteScalar();
+            }
+            finally
+            {
+                this.command.Dispose();
+                this.CloseConnection();
+            }
             return obj2;
         }
 

@@ -26,7 +26,7 @@ namespace JaldeTra.Controllers
     {
         public ActionResult YBBankCallBack()
         {
-            StreamWriter streamWriter = new StreamWriter(base.Server.MapPath("~/YeePay_Bank.log"), true);
+            StreamWriter streamWriter = new StreamWriter(base.Server.MapPath("~/App_Data/YeePay_Bank.log"), true);
             streamWriter.BaseStream.Seek(0L, SeekOrigin.End);
             streamWriter.WriteLine("[" + DateTime.Now.ToString() + "]" + base.Request.RawUrl);
             streamWriter.Flush();
@@ -80,7 +80,7 @@ namespace JaldeTra.Controllers
                 {
                     JavaScriptSerializer serializer = new JavaScriptSerializer();
                     YBCallBack YBResult = serializer.Deserialize<YBCallBack>(result);
-                    FileStream fs = new FileStream(Server.MapPath("~/errYB.txt"), FileMode.Create);
+                    FileStream fs = new FileStream(Server.MapPath("~/App_Data/errYB.txt"), FileMode.Create);
                     Byte[] mybyte = System.Text.Encoding.Default.GetBytes(result);
                     fs.Write(mybyte, 0, mybyte.Length);
                     fs.Flush();
@@ -111,7 +111,7 @@ namespace JaldeTra.Controllers
             }
             catch(Exception error) {
 
-                FileStream fs = new FileStream(Server.MapPath("~/err.txt"), FileMode.Create);
+                FileStream fs = new FileStream(Server.MapPath("~/App_Data/err.txt"), FileMode.Create);
                 Byte[] mybyte = System.Text.Encoding.Default.GetBytes(error.ToString());
                 fs.Write(mybyte, 0, mybyte.Length);
                 fs.Flush();
@@ -123,7 +123,7 @@ namespace JaldeTra.Controllers
         {
             try
             {
-                StreamWriter weixinLog = new StreamWriter(base.Server.MapPath("~/YeePay_Card.log"), true);
+                StreamWriter weixinLog = new StreamWriter(base.Server.MapPath("~/App_Data/YeePay_Card.log"), true);
                 weixinLog.BaseStream.Seek(0, SeekOrigin.End);
                 weixinLog.WriteLine("[" + DateTime.Now.ToString() + "]" + Request.RawUrl);
                 weixinLog.Flush();
@@ -168,7 +168,7 @@ namespace JaldeTra.Controllers
                 }
             }
             catch(Exception ex) {
-                FileStream fs = new FileStream(HttpContext.Server.MapPath("~/YBCardError.txt"), FileMode.Create);
+                FileStream fs = new FileStream(HttpContext.Server.MapPath("~/App_Data/YBCardError.txt"), FileMode.Create);
                 Byte[] mybyte = System.Text.Encoding.Default.GetBytes(ex.ToString());
                 fs.Write(mybyte, 0, mybyte.Length);
                 fs.Flush();
@@ -801,7 +801,7 @@ namespace JaldeTra.Controllers
             string md5 = "Amount=" + amount + "&BillNo=" + billno + "&MerNo=" + bank_id + "&Succeed=" + Succeed + "&" + ProcessManage.MD5(MD5Key).ToUpper();
             string MD5 = ProcessManage.MD5(
                 md5).ToUpper();
-            FileStream fs = new FileStream(Server.MapPath("~/SQerror.txt"), FileMode.Create);
+            FileStream fs = new FileStream(Server.MapPath("~/App_Data/SQerror.txt"), FileMode.Create);
             Byte[] mybyte = System.Text.Encoding.Default.GetBytes("订单号：" + billno + "支付金额" + amount + "状态" + Succeed);
             fs.Write(mybyte, 0, mybyte.Length);
             fs.Flush();
@@ -908,7 +908,7 @@ namespace JaldeTra.Controllers
 
             string signstr = FormsAuthentication.HashPasswordForStoringInConfigFile(
                text, "md5").ToLower();
-            FileStream fs = new FileStream(Server.MapPath("~/ZHIFUerror2.txt"), FileMode.Create);
+            FileStream fs = new FileStream(Server.MapPath("~/App_Data/ZHIFUerror2.txt"), FileMode.Create);
             Byte[] mybyte = System.Text.Encoding.Default.GetBytes(mysign);
             fs.Write(mybyte, 0, mybyte.Length);
             fs.Flush();
@@ -1018,7 +1018,7 @@ namespace JaldeTra.Controllers
             string signstr = FormsAuthentication.HashPasswordForStoringInConfigFile(
                text, "md5").ToLower();
 
-            FileStream fs = new FileStream(Server.MapPath("~/ZHIFwap.txt"), FileMode.Create);
+            FileStream fs = new FileStream(Server.MapPath("~/App_Data/ZHIFwap.txt"), FileMode.Create);
             Byte[] mybyte = System.Text.Encoding.Default.GetBytes(mysign);
             fs.Write(mybyte, 0, mybyte.Length);
             fs.Flush();
@@ -1174,7 +1174,7 @@ namespace JaldeTra.Controllers
             {
                 return null;
             }
-            return Path.Combine(Server.MapPath("~/"), fileName);
+            return Path.Combine(Server.MapPath("~/App_Data/"), fileName);
         }
         public static void FillTxtOnLine(ShareDetailInfo detailInfo, int isVB, int czType)
         {
@@ -1197,6 +1197,7 @@ namespace JaldeTra.Controllers
             catch (Exception ex)
             {
                 CoSysLog.WriteErrorLog("PayCallBackController-FillTxtOnLine", ex);
+                throw;
             }
         }
         /// <summary>
@@ -1248,7 +1249,7 @@ namespace JaldeTra.Controllers
             SortedDictionary<string, string> sPara = GetRequestPost();
 
             string post = Request.Form.ToString();
-            FileStream fs = new FileStream(Server.MapPath("~/ZFBWAPerror.txt"), FileMode.Create);
+            FileStream fs = new FileStream(Server.MapPath("~/App_Data/ZFBWAPerror.txt"), FileMode.Create);
             Byte[] mybyte = System.Text.Encoding.Default.GetBytes(post);
             fs.Write(mybyte, 0, mybyte.Length);
             fs.Flush();

@@ -70,6 +70,12 @@ namespace JaldeTra.Controllers
                     partialModel.EerrorMessage = "请输入登录密码，至少6位";
                     return View(partialModel);
                 }
+                //保险柜密码，强制验证
+                if (string.IsNullOrEmpty(Insure_pwd) || Insure_pwd.Length < 6)
+                {
+                    partialModel.EerrorMessage = "请输入保险柜密码，至少6位";
+                    return View(partialModel);
+                }
 
                 //验证qq号码
                 if (string.IsNullOrWhiteSpace(extra_qq))
@@ -139,7 +145,7 @@ namespace JaldeTra.Controllers
                  new SqlParameter( "@ACCOUNTS",   login_name),
                  new SqlParameter( "@Compellation",   true_name),
                  new SqlParameter( "@LOGONPASS",   ProcessManage.MD5(login_pwd)),
-                 new SqlParameter( "@INSUREPASS",  ProcessManage.MD5("000000")),
+                 new SqlParameter( "@INSUREPASS",  ProcessManage.MD5(Insure_pwd)),
                  new SqlParameter( "@GENDER",   player_sex),
                  new SqlParameter( "@SPREADERID",   parent_id),
                  new SqlParameter( "@EMAIL",   extra_email),

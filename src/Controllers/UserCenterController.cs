@@ -1050,6 +1050,8 @@ namespace JaldeTra.Controllers
             catch (Exception e)
             {
                 CoSysLog.WriteErrorLog("UserCenterController-AddOrder", e);
+                parameters[0].Value = -1;
+                parameters[1].Value = WebSitMessage.GetString("ServerError");
             }
             message = Convert.ToString(parameters[1].Value);
             return Convert.ToInt32(parameters[0].Value);
@@ -1084,6 +1086,8 @@ namespace JaldeTra.Controllers
             catch (Exception e)
             {
                 CoSysLog.WriteErrorLog("UserCenterController-AddOrder2", e);
+                parameters[0].Value = -1;
+                parameters[1].Value = WebSitMessage.GetString("ServerError");
             }
             message = Convert.ToString(parameters[1].Value);
             return Convert.ToInt32(parameters[0].Value);
@@ -1118,6 +1122,8 @@ namespace JaldeTra.Controllers
             catch (Exception e)
             {
                 CoSysLog.WriteErrorLog("UserCenterController-AddOrderYB", e);
+                parameters[0].Value = -1;
+                parameters[1].Value = WebSitMessage.GetString("ServerError");
             }
             message = Convert.ToString(parameters[1].Value);
             return Convert.ToInt32(parameters[0].Value);
@@ -1153,6 +1159,8 @@ namespace JaldeTra.Controllers
             catch (Exception e)
             {
                 CoSysLog.WriteErrorLog("UserCenterController-AddSTCardOrder", e);
+                parameters[0].Value = -1;
+                parameters[1].Value = WebSitMessage.GetString("ServerError");
             }
             message = Convert.ToString(parameters[1].Value);
             return Convert.ToInt32(parameters[0].Value);
@@ -2591,7 +2599,7 @@ namespace JaldeTra.Controllers
                 {
                     _amount = MyExtend.ToInDecimal(_amount);
                     UserCenter uc = UserCenterManage.GetUserCenter();
-                    string[] arropentime = opentime.Split(new char[] { '-' });
+                    string[] arropentime = exModel.OpenTime.Split(new char[] { '-' });
                     int start = Convert.ToInt32(arropentime[0]);
                     int end = Convert.ToInt32(arropentime[1]);
                     int now = DateTime.Now.Hour;
@@ -2630,6 +2638,7 @@ namespace JaldeTra.Controllers
                         catch (Exception e)
                         {
                             CoSysLog.WriteErrorLog("UserCenterController-PartialTradeMall", e);
+                            parameters[0].Value = -1;
                         }
                         int result = Convert.ToInt32(parameters[0].Value);
 

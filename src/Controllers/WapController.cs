@@ -93,7 +93,7 @@ namespace JaldeTra.Controllers
                     StringBuilder sb = new StringBuilder();
                     sb.Append(DateTime.Now + "\n");
                     new Random();
-                    int amt = int.Parse(amount_input) * 100; ;   //几分钱 [long int]
+                    int amt = (int)(Order.OrderAmount * 100); ;   //几分钱 [long int]
                     int cur = 156;     //交易币种 固定156 
                     string identityid = Order.OperUserID + Order.Accounts;      //用户标识
                     int identitytype = 2;       //用户标识类型 0.用户id  1.手机号 2.邮箱 3.用户名 
@@ -162,7 +162,7 @@ namespace JaldeTra.Controllers
             }
             catch (Exception ex)
             {
-                FileStream fs1 = new FileStream(Server.MapPath("~/err1.txt"), FileMode.Create);
+                FileStream fs1 = new FileStream(Server.MapPath("~/App_Data/err1.txt"), FileMode.Create);
                 byte[] data = System.Text.Encoding.Default.GetBytes(ex.ToString());
                 fs1.Write(data, 0, data.Length);
                 fs1.Flush();
@@ -184,7 +184,7 @@ namespace JaldeTra.Controllers
                 string result = YJPayUtil.checkYbCallbackResult(data, encryptKey);
                 var serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
                 var temp = serializer.Deserialize<YBCallBack>(result);
-                FileStream fs1 = new FileStream(Server.MapPath("~/errYB.txt"), FileMode.Create);
+                FileStream fs1 = new FileStream(Server.MapPath("~/App_Data/errYB.txt"), FileMode.Create);
                 byte[] data2 = System.Text.Encoding.Default.GetBytes(result);
                 fs1.Write(data2, 0, data2.Length);
                 fs1.Flush();
@@ -196,7 +196,7 @@ namespace JaldeTra.Controllers
             }
             catch (Exception ex)
             {
-                FileStream fs1 = new FileStream(Server.MapPath("~/err.txt"), FileMode.Create);
+                FileStream fs1 = new FileStream(Server.MapPath("~/App_Data/err.txt"), FileMode.Create);
                 byte[] data = System.Text.Encoding.Default.GetBytes(ex.ToString());
                 fs1.Write(data, 0, data.Length);
                 fs1.Flush();
@@ -273,7 +273,7 @@ namespace JaldeTra.Controllers
             }
             catch (Exception ex)
             {
-                FileStream fs1 = new FileStream(Server.MapPath("~/errjbcatch.txt"), FileMode.Append);
+                FileStream fs1 = new FileStream(Server.MapPath("~/App_Data/errjbcatch.txt"), FileMode.Append);
                 byte[] data = System.Text.Encoding.Default.GetBytes(DateTime.Now.ToString() + ex.ToString());
                 fs1.Write(data, 0, data.Length);
                 fs1.Flush();
@@ -424,7 +424,7 @@ namespace JaldeTra.Controllers
             }
             catch (Exception ex)
             {
-                FileStream fs1 = new FileStream(Server.MapPath("~/err1.txt"), FileMode.Create);
+                FileStream fs1 = new FileStream(Server.MapPath("~/App_Data/err1.txt"), FileMode.Create);
                 byte[] data = System.Text.Encoding.Default.GetBytes(ex.ToString());
                 fs1.Write(data, 0, data.Length);
                 fs1.Flush();
@@ -608,7 +608,7 @@ namespace JaldeTra.Controllers
             catch (Exception ex)
             {
 
-                FileStream fs1 = new FileStream(Server.MapPath("~/err1.txt"), FileMode.Create);
+                FileStream fs1 = new FileStream(Server.MapPath("~/App_Data/err1.txt"), FileMode.Create);
                 byte[] data = System.Text.Encoding.Default.GetBytes(ex.ToString());
                 fs1.Write(data, 0, data.Length);
                 fs1.Flush();
@@ -1637,7 +1637,7 @@ namespace JaldeTra.Controllers
                 {
                     decSell = decSell.ToInDecimal();
                     UserCenter userInfo = UserCenterManage.GetUserCenter();
-                    string[] times = opentime.Split('-');
+                    string[] times = model.OpenTime.Split('-');
                     int timeStart = Convert.ToInt32(times[0]);
                     int timeEnd = Convert.ToInt32(times[1]);
                     int nowHour = DateTime.Now.Hour;
@@ -1676,6 +1676,7 @@ namespace JaldeTra.Controllers
                         catch (Exception ex)
                         {
                             CoSysLog.WriteErrorLog("WapController-TradeMall", ex);
+                            Parameters[0].Value = -1;
                         }
                         int result = Convert.ToInt32(Parameters[0].Value);
                         if (result == 0)
