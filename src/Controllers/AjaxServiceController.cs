@@ -917,8 +917,8 @@ RU.userid = " + UserCenterManage.GetUserID() + " and LeaveTime>= " + stime + " a
             {
                 CoSysLog.WriteErrorLog("AjaxServiceController-GetRechargeAward", ex);
             }
-            int Insure = int.Parse(BankDs.Tables[0].Rows[0]["InsureScore"].ToString());
-            int Score = int.Parse(BankDs.Tables[0].Rows[0]["Score"].ToString());
+            long Insure = long.Parse(BankDs.Tables[0].Rows[0]["InsureScore"].ToString());
+            long Score = long.Parse(BankDs.Tables[0].Rows[0]["Score"].ToString());
 
             string upStr = "update CXGameUserDB..AccountsInfo set Score=Score+ " + RandomNu + " where UserID=" + UserID;
             // This score-log row is written before the three writes below and no matter how they

@@ -90,7 +90,8 @@ namespace JaldeTra.Controllers
                                     redirectResult = RedirectToAction("index", "ActivityCenter");
                                     break;
                                 }
-                                int at = Convert.ToInt32(activtype);
+                                int at;
+                                if (!int.TryParse(activtype, out at)) at = -1;
                                 switch (at)
                                 {
                                     case 0:    //新手指引

@@ -120,7 +120,7 @@ namespace JaldeTra.Controllers
                    //需求说明：客户登录成功后查询消息，检查是否作弊
                     DateTime dingdan = DateTime.MinValue;
                     string str = "select top 1 usetime from usercheatList where userId=@userId order by id desc";
-                    object obj = "";
+                    object obj = null;
                     try
                     {
                         obj = DBHelper.ExecuteScalar(DBHelper.TreasureDBConnStr, CommandType.Text, str, new SqlParameter("@userId", oUC.Userid));
@@ -131,7 +131,7 @@ namespace JaldeTra.Controllers
                     }
                    
                     string cheatmessage = "";
-                    if (obj != null) {
+                    if (obj != null && obj != DBNull.Value) {
                         dingdan = Convert.ToDateTime(obj);
                     }
                     if(dingdan != DateTime.MinValue){

@@ -51,7 +51,8 @@ namespace JaldeTra.Controllers
             ViewData["minmoney"] = ProcessManage.BanktransferMin;
             ViewData["uid"] = puserid;
             ViewData["account"] = accounts_input;
-            if (string.IsNullOrEmpty(amount_input))
+            decimal _amount_parse;
+            if (!decimal.TryParse(amount_input, out _amount_parse))
             {
                 return RedirectToAction("BankPay", new { userid = puserid.Value, account = accounts_input, error = "充值金额不正确" });
             }
@@ -886,7 +887,8 @@ namespace JaldeTra.Controllers
             ViewData["minmoney"] = ProcessManage.BanktransferMin;
             ViewData["uid"] = puserid;
             ViewData["account"] = accounts_input;
-            if (string.IsNullOrEmpty(amount_input))
+            decimal _amount_parse;
+            if (!decimal.TryParse(amount_input, out _amount_parse))
             {
                 return RedirectToAction("BankPay", new { userid = puserid.Value, account = accounts_input, error = "充值金额不正确" });
             }
