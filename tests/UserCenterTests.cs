@@ -230,8 +230,8 @@ namespace Tests
         public async Task A13_EachTradeMallRuleRefuses()
         {
             var (site, userId, _) = await LoggedIn(5000000);
-            async Task<string> Sell(string amount, string login = "pass123", string safe = "safe123", string open = "0-23") =>
-                await Partial(site, "PartialTradeMall", ("amount", amount), ("login_pwd", login), ("account_pwd", safe), ("opentime", open));
+            async Task<string> Sell(string amount, string login = "pass123", string safe = "safe123") =>
+                await Partial(site, "PartialTradeMall", ("amount", amount), ("login_pwd", login), ("account_pwd", safe), ("opentime", "0-23"));
 
             Assert.Contains("您还没有绑定银行卡，请先绑定银行卡。", await Sell("100"));
             BindBank(userId);
