@@ -313,17 +313,17 @@ namespace JaldeTra.Controllers
             // null, which converts to 0, and that makes every order worth 0 coins. A failed query
             // is logged and thrown, so no order is saved.
             string strQueryString = "SELECT TOP 1 [configscore] FROM CXTreasureDB..[Setscore]";
-            object obj = null;
+            object ratio = null;
             try
             {
-                obj = DBHelper.ExecuteScalar(DBHelper.TreasureDBConnStr, CommandType.Text, strQueryString);
+                ratio = DBHelper.ExecuteScalar(DBHelper.TreasureDBConnStr, CommandType.Text, strQueryString);
             }
             catch (Exception e)
             {
                 CoSysLog.WriteErrorLog("BaseController-GetGoldRatioFromDB", e);
                 throw;
             }
-            return Convert.ToDecimal(obj);
+            return Convert.ToDecimal(ratio);
         }
 
         /// <summary>

@@ -74,7 +74,7 @@ namespace JaldeTra.Controllers
         /// </summary>
         public int ExecuteNonQuery(string strSQL)
         {
-            int num = 0;
+            int rows = 0;
             this.command = new SqlCommand();
             this.command.CommandType = CommandType.Text;
             this.command.CommandText = strSQL;
@@ -85,19 +85,19 @@ namespace JaldeTra.Controllers
             }
             try
             {
-                num = this.command.ExecuteNonQuery();
+                rows = this.command.ExecuteNonQuery();
             }
             finally
             {
                 this.command.Dispose();
                 this.CloseConnection();
             }
-            return num;
+            return rows;
         }
 
         public int ExecuteNonQuery(string strSQL, SqlParameter[] arrSqlParam)
         {
-            int num = 0;
+            int rows = 0;
             this.command = new SqlCommand();
             this.command.CommandType = CommandType.Text;
             this.command.CommandText = strSQL;
@@ -113,7 +113,7 @@ namespace JaldeTra.Controllers
             }
             try
             {
-                num = this.command.ExecuteNonQuery();
+                rows = this.command.ExecuteNonQuery();
             }
             finally
             {
@@ -123,7 +123,7 @@ namespace JaldeTra.Controllers
                 this.command.Dispose();
                 this.CloseConnection();
             }
-            return num;
+            return rows;
         }
 
         /// <summary>
@@ -132,7 +132,7 @@ namespace JaldeTra.Controllers
         /// </summary>
         public int ExecuteNonQueryOpen(string strSQL)
         {
-            int num = 0;
+            int rows = 0;
             this.command = new SqlCommand();
             this.command.CommandType = CommandType.Text;
             this.command.CommandText = strSQL;
@@ -143,18 +143,18 @@ namespace JaldeTra.Controllers
             }
             try
             {
-                num = this.command.ExecuteNonQuery();
+                rows = this.command.ExecuteNonQuery();
             }
             finally
             {
                 this.command.Dispose();
             }
-            return num;
+            return rows;
         }
 
         public int ExecuteNonQueryOpen(string strSQL, SqlParameter[] arrSqlParam)
         {
-            int num = 0;
+            int rows = 0;
             this.command = new SqlCommand();
             this.command.CommandType = CommandType.Text;
             this.command.CommandText = strSQL;
@@ -169,14 +169,14 @@ namespace JaldeTra.Controllers
             }
             try
             {
-                num = this.command.ExecuteNonQuery();
+                rows = this.command.ExecuteNonQuery();
             }
             finally
             {
                 this.command.Parameters.Clear();
                 this.command.Dispose();
             }
-            return num;
+            return rows;
         }
 
         public void ExecuteNonQuerySP(string strSPName)
@@ -473,21 +473,21 @@ namespace JaldeTra.Controllers
         /// </summary>
         public object ExecuteScalar(string strSQL)
         {
-            object obj2 = null;
+            object value = null;
             this.command = new SqlCommand();
             this.command.CommandType = CommandType.Text;
             this.command.CommandText = strSQL;
             this.command.Connection = this.conn;
             try
             {
-                obj2 = this.command.ExecuteScalar();
+                value = this.command.ExecuteScalar();
             }
             finally
             {
                 this.command.Dispose();
                 this.CloseConnection();
             }
-            return obj2;
+            return value;
         }
 
         /// <summary>

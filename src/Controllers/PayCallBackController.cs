@@ -32,16 +32,16 @@ namespace JaldeTra.Controllers
             streamWriter.Flush();
             streamWriter.Close();
             Buy.logstr(FormatQueryString.GetQueryString("r6_Order"), base.Request.Url.Query, "");
-            BuyCallbackResult request = Buy.VerifyCallback(FormatQueryString.GetQueryString("p1_MerId"), FormatQueryString.GetQueryString("r0_Cmd"), FormatQueryString.GetQueryString("r1_Code"), FormatQueryString.GetQueryString("r2_TrxId"), FormatQueryString.GetQueryString("r3_Amt"), FormatQueryString.GetQueryString("r4_Cur"), FormatQueryString.GetQueryString("r5_Pid"), FormatQueryString.GetQueryString("r6_Order"), FormatQueryString.GetQueryString("r7_Uid"), FormatQueryString.GetQueryString("r8_MP"), FormatQueryString.GetQueryString("r9_BType"), FormatQueryString.GetQueryString("rp_PayDate"), FormatQueryString.GetQueryString("hmac"));
-            if (string.IsNullOrEmpty(request.ErrMsg))
+            BuyCallbackResult callbackResult = Buy.VerifyCallback(FormatQueryString.GetQueryString("p1_MerId"), FormatQueryString.GetQueryString("r0_Cmd"), FormatQueryString.GetQueryString("r1_Code"), FormatQueryString.GetQueryString("r2_TrxId"), FormatQueryString.GetQueryString("r3_Amt"), FormatQueryString.GetQueryString("r4_Cur"), FormatQueryString.GetQueryString("r5_Pid"), FormatQueryString.GetQueryString("r6_Order"), FormatQueryString.GetQueryString("r7_Uid"), FormatQueryString.GetQueryString("r8_MP"), FormatQueryString.GetQueryString("r9_BType"), FormatQueryString.GetQueryString("rp_PayDate"), FormatQueryString.GetQueryString("hmac"));
+            if (string.IsNullOrEmpty(callbackResult.ErrMsg))
             {
-                if (request.R1_Code == "1")
+                if (callbackResult.R1_Code == "1")
                 {
-                    if (request.R9_BType == "1")
+                    if (callbackResult.R9_BType == "1")
                     {
-                        return Content("支付成功!<br>商品ID:" + request.R5_Pid + "<br>商户订单号:" + request.R6_Order + "<br>支付金额:" + request.R3_Amt + "<br>易宝支付交易流水号:" + request.R2_TrxId + "<BR>");
+                        return Content("支付成功!<br>商品ID:" + callbackResult.R5_Pid + "<br>商户订单号:" + callbackResult.R6_Order + "<br>支付金额:" + callbackResult.R3_Amt + "<br>易宝支付交易流水号:" + callbackResult.R2_TrxId + "<BR>");
                     }
-                    if (request.R9_BType == "2")
+                    if (callbackResult.R9_BType == "2")
                     {
                         ShareDetailInfo detailInfo = new ShareDetailInfo
                         {
@@ -93,7 +93,7 @@ namespace JaldeTra.Controllers
                         {
                             OrderID = YBResult.orderid,
                             IPAddress = ProcessManage.UIP(),
-                            PayAmount = Convert.ToDecimal(YBResult.amount) / 100
+                            PayAmount = YBResult.amount / 100
                         };
                         FillTxtOnLine(detailInfo, 0, 0);
                         return Content("SUCCESS");
@@ -123,11 +123,11 @@ namespace JaldeTra.Controllers
         {
             try
             {
-                StreamWriter weixinLog = new StreamWriter(base.Server.MapPath("~/App_Data/YeePay_Card.log"), true);
-                weixinLog.BaseStream.Seek(0, SeekOrigin.End);
-                weixinLog.WriteLine("[" + DateTime.Now.ToString() + "]" + Request.RawUrl);
-                weixinLog.Flush();
-                weixinLog.Close();
+                StreamWriter cardLog = new StreamWriter(base.Server.MapPath("~/App_Data/YeePay_Card.log"), true);
+                cardLog.BaseStream.Seek(0, SeekOrigin.End);
+                cardLog.WriteLine("[" + DateTime.Now.ToString() + "]" + Request.RawUrl);
+                cardLog.Flush();
+                cardLog.Close();
                 SZXCallbackResult szxCallback = SZX.VerifyCallback(
                  FormatQueryString.GetQueryString("r0_Cmd"),
                  FormatQueryString.GetQueryString("r1_Code"),
@@ -861,53 +861,52 @@ namespace JaldeTra.Controllers
             string bank_seq_no = Request.Form["bank_seq_no"];
             #endregion
 
-            string text = "";
+            string signSource = "";
 
             #region 拼接
 
             if (bank_seq_no != null && bank_seq_no != "")
             {
-                text = text + "bank_seq_no=" + bank_seq_no.ToString().Trim() + "&";
+                signSource = signSource + "bank_seq_no=" + bank_seq_no.ToString().Trim() + "&";
             }
 
             if (extra_return_param != null && extra_return_param != "")
             {
-                text = text + "extra_return_param=" + extra_return_param + "&";
+                signSource = signSource + "extra_return_param=" + extra_return_param + "&";
             }
 
-            text = text + "interface_version=V3.0&";
+            signSource = signSource + "interface_version=V3.0&";
 
-            text = text + "merchant_code=" + merchant_code + "&";
+            signSource = signSource + "merchant_code=" + merchant_code + "&";
 
             if (notify_id != null && notify_id != "")
             {
-                text = text + "notify_id=" + notify_id + "&notify_type=" + notify_type + "&";
+                signSource = signSource + "notify_id=" + notify_id + "&notify_type=" + notify_type + "&";
             }
 
-            text = text + "order_amount=" + order_amount + "&";
+            signSource = signSource + "order_amount=" + order_amount + "&";
 
-            text = text + "order_no=" + order_no + "&";
+            signSource = signSource + "order_no=" + order_no + "&";
 
-            text = text + "order_time=" + order_time + "&";
+            signSource = signSource + "order_time=" + order_time + "&";
 
-            text = text + "trade_no=" + trade_no + "&";
+            signSource = signSource + "trade_no=" + trade_no + "&";
 
-            text = text + "trade_status=" + trade_status + "&";
+            signSource = signSource + "trade_status=" + trade_status + "&";
 
             if (trade_time != null && trade_time != "")
             {
-                text = text + "trade_time=" + trade_time + "&";
+                signSource = signSource + "trade_time=" + trade_time + "&";
             }
 
-            string k = MD5Key;
-            string mysign = text;
+            string mysign = signSource;
 
-            text = text + "key=" + k;
+            signSource = signSource + "key=" + MD5Key;
 
 
 
             string signstr = FormsAuthentication.HashPasswordForStoringInConfigFile(
-               text, "md5").ToLower();
+               signSource, "md5").ToLower();
             FileStream fs = new FileStream(Server.MapPath("~/App_Data/ZHIFUerror2.txt"), FileMode.Create);
             Byte[] mybyte = System.Text.Encoding.Default.GetBytes(mysign);
             fs.Write(mybyte, 0, mybyte.Length);
@@ -971,52 +970,51 @@ namespace JaldeTra.Controllers
 
             #endregion
 
-            string text = "";
+            string signSource = "";
 
             #region 拼接
 
             if (bank_seq_no != null && bank_seq_no != "")
             {
-                text = text + "bank_seq_no=" + bank_seq_no.ToString().Trim() + "&";
+                signSource = signSource + "bank_seq_no=" + bank_seq_no.ToString().Trim() + "&";
             }
 
             if (extra_return_param != null && extra_return_param != "")
             {
-                text = text + "extra_return_param=" + extra_return_param + "&";
+                signSource = signSource + "extra_return_param=" + extra_return_param + "&";
             }
 
-            text = text + "interface_version=V3.0&";
+            signSource = signSource + "interface_version=V3.0&";
 
-            text = text + "merchant_code=" + merchant_code + "&";
+            signSource = signSource + "merchant_code=" + merchant_code + "&";
 
             if (notify_id != null && notify_id != "")
             {
-                text = text + "notify_id=" + notify_id + "&notify_type=" + notify_type + "&";
+                signSource = signSource + "notify_id=" + notify_id + "&notify_type=" + notify_type + "&";
             }
 
-            text = text + "order_amount=" + order_amount + "&";
+            signSource = signSource + "order_amount=" + order_amount + "&";
 
-            text = text + "order_no=" + order_no + "&";
+            signSource = signSource + "order_no=" + order_no + "&";
 
-            text = text + "order_time=" + order_time + "&";
+            signSource = signSource + "order_time=" + order_time + "&";
 
-            text = text + "trade_no=" + trade_no + "&";
+            signSource = signSource + "trade_no=" + trade_no + "&";
 
-            text = text + "trade_status=" + trade_status + "&";
+            signSource = signSource + "trade_status=" + trade_status + "&";
 
             if (trade_time != null && trade_time != "")
             {
-                text = text + "trade_time=" + trade_time + "&";
+                signSource = signSource + "trade_time=" + trade_time + "&";
             }
-            string k = MD5Key;
-            string mysign = text;
+            string mysign = signSource;
 
-            text = text + "key=" + k;
+            signSource = signSource + "key=" + MD5Key;
 
 
 
             string signstr = FormsAuthentication.HashPasswordForStoringInConfigFile(
-               text, "md5").ToLower();
+               signSource, "md5").ToLower();
 
             FileStream fs = new FileStream(Server.MapPath("~/App_Data/ZHIFwap.txt"), FileMode.Create);
             Byte[] mybyte = System.Text.Encoding.Default.GetBytes(mysign);
@@ -1475,7 +1473,7 @@ namespace JaldeTra.Controllers
             string post = Request.Form.ToString();
             string get = Request.QueryString.ToString();
             //支付通知地址中接收到的数据      
-            string text = p1_usercode + "&"
+            string signSource = p1_usercode + "&"
                  + p2_order + "&"
                  + p3_money + "&"
                  + p4_status + "&"
@@ -1485,7 +1483,7 @@ namespace JaldeTra.Controllers
                  + p8_charset + "&"
                  + p9_signtype + "&" + KEY;
 
-            string pwd = FormsAuthentication.HashPasswordForStoringInConfigFile(text, "MD5");
+            string pwd = FormsAuthentication.HashPasswordForStoringInConfigFile(signSource, "MD5");
 
             if (pwd.ToUpper() == p10_sign.ToUpper())
             {
