@@ -118,12 +118,12 @@ namespace JaldeTra.Controllers
 
                     //判断是否作弊
                    //需求说明：客户登录成功后查询消息，检查是否作弊
-                    DateTime dingdan = DateTime.MinValue;
+                    DateTime cheatTime = DateTime.MinValue;
                     string str = "select top 1 usetime from usercheatList where userId=@userId order by id desc";
-                    object obj = null;
+                    object cheatTimeValue = null;
                     try
                     {
-                        obj = DBHelper.ExecuteScalar(DBHelper.TreasureDBConnStr, CommandType.Text, str, new SqlParameter("@userId", oUC.Userid));
+                        cheatTimeValue = DBHelper.ExecuteScalar(DBHelper.TreasureDBConnStr, CommandType.Text, str, new SqlParameter("@userId", oUC.Userid));
                     }
                     catch (Exception e)
                     {
@@ -131,21 +131,21 @@ namespace JaldeTra.Controllers
                     }
                    
                     string cheatmessage = "";
-                    if (obj != null && obj != DBNull.Value) {
-                        dingdan = Convert.ToDateTime(obj);
+                    if (cheatTimeValue != null && cheatTimeValue != DBNull.Value) {
+                        cheatTime = Convert.ToDateTime(cheatTimeValue);
                     }
-                    if(dingdan != DateTime.MinValue){
+                    if(cheatTime != DateTime.MinValue){
                         //获取时间戳
-                        long luid = MyExtend.ToLongTime(dingdan);
+                        long cheatTimestamp = MyExtend.ToLongTime(cheatTime);
                         
                         //得到时间戳
-                        string getValue = GetCookie("pj_alterCheat");
-                        long id;
-                        long.TryParse(getValue, out id);
-                        if (id != luid)
+                        string cookieValue = GetCookie("pj_alterCheat");
+                        long shownTimestamp;
+                        long.TryParse(cookieValue, out shownTimestamp);
+                        if (shownTimestamp != cheatTimestamp)
                         {
-                            cheatmessage = string.Format("您有一次作弊记录，记录时间：{0}请遵守游戏规则",dingdan.ToString("yyyy-MM-dd"));
-                            WriteCookie("pj_alterCheat", luid.ToString(), 365);
+                            cheatmessage = string.Format("您有一次作弊记录，记录时间：{0}请遵守游戏规则",cheatTime.ToString("yyyy-MM-dd"));
+                            WriteCookie("pj_alterCheat", cheatTimestamp.ToString(), 365);
                         }
                     
                     }
@@ -213,8 +213,8 @@ namespace JaldeTra.Controllers
                     if (reader.Read())
                     {
                         UserCenter uc = UserCenterManage.GetUserCenter();
-                        uc.Score = (decimal)(MyExtend.ToOutDecimal(Convert.ToDecimal(reader["Score"])));
-                        uc.InsureScore = (decimal)(MyExtend.ToOutDecimal(Convert.ToDecimal(reader["InsureScore"])));
+                        uc.Score = MyExtend.ToOutDecimal(Convert.ToDecimal(reader["Score"]));
+                        uc.InsureScore = MyExtend.ToOutDecimal(Convert.ToDecimal(reader["InsureScore"]));
                         UserCenterManage.SaveService(uc);
                     }
                 }
@@ -478,22 +478,22 @@ namespace JaldeTra.Controllers
             string sql = "select IsInsureOperate from IndividualDatum where UserID=@UserId";
             SqlParameter param = new SqlParameter("@UserId", UserCenterManage.GetUserID());
             int isInsureOperate = 0;
-            object obj = "";
+            object insureOperateValue = "";
             try
             {
-                obj = DBHelper.ExecuteScalar(DBHelper.GameUserDBConnStr, CommandType.Text, sql, param);
+                insureOperateValue = DBHelper.ExecuteScalar(DBHelper.GameUserDBConnStr, CommandType.Text, sql, param);
             }
             catch (Exception e)
             {
                 CoSysLog.WriteErrorLog("GameapiController-PartialGetScore", e);
             }
-            if (obj == null || obj == DBNull.Value)
+            if (insureOperateValue == null || insureOperateValue == DBNull.Value)
             {
                 isInsureOperate = 1;
             }
             else
             {
-                isInsureOperate = Convert.ToInt32(obj);
+                isInsureOperate = Convert.ToInt32(insureOperateValue);
             }
             if (isInsureOperate == 0)
             {
@@ -804,7 +804,7 @@ namespace JaldeTra.Controllers
             exModel.RechargeConfig = GetRechargeConfig(0);
             exModel.RechargeConfigCard = GetRechargeConfig(1);
             exModel.PayOrTradeDescription = GetPayOrTradeDescription();
-            if ((decimal)ProcessManage.BanktransferMin > Convert.ToDecimal(recharge_amount))
+            if (ProcessManage.BanktransferMin > Convert.ToDecimal(recharge_amount))
             {
                 exModel.EerrorMessage = "充值金额不能少于" + ProcessManage.BanktransferMin.ToString();
                 return PartialView("_PayTotal", exModel);
@@ -955,7 +955,7 @@ namespace JaldeTra.Controllers
             exModel.RechargeConfig = GetRechargeConfig(0);
             exModel.RechargeConfigCard = GetRechargeConfig(1);
             exModel.PayOrTradeDescription = GetPayOrTradeDescription();
-            if ((decimal)ProcessManage.BanktransferMin > Convert.ToDecimal(card_cardamount))
+            if (ProcessManage.BanktransferMin > Convert.ToDecimal(card_cardamount))
             {
                 exModel.PayAccount = UserCenterManage.GetUserCenter().Accounts;
                 exModel.EerrorMessage = "充值金额不能少于" + ProcessManage.BanktransferMin.ToString();
@@ -977,7 +977,7 @@ namespace JaldeTra.Controllers
             oLineOrder.CardTypeID = 0;
 
             oLineOrder.OrderAmount = Convert.ToDecimal(card_cardamount);
-            oLineOrder.CardGold = MyExtend.ToInLong(Convert.ToDecimal(card_cardamount) * (decimal)0.8);
+            oLineOrder.CardGold = MyExtend.ToInLong(Convert.ToDecimal(card_cardamount) * 0.8m);
             oLineOrder.IPAddress = ProcessManage.UIP();
             string ErrorMessage = string.Empty;
 
@@ -990,7 +990,7 @@ namespace JaldeTra.Controllers
                 bankdf.PayID = channel_token;//支付方式
                 bankdf.TradeDate = System.DateTime.Now.ToString("yyyyMMddHHmmss");
                 bankdf.TransID = oLineOrder.OrderID.ToLower();
-                bankdf.OrderMoney = ((decimal)(oLineOrder.OrderAmount * 100)).ToString();
+                bankdf.OrderMoney = (oLineOrder.OrderAmount * 100).ToString();
                 bankdf.ProductName = oLineOrder.OrderAmount.ToString("f0");
                 bankdf.Amount = "1";
                 bankdf.UserName = card_confirm_username;
@@ -1072,7 +1072,7 @@ namespace JaldeTra.Controllers
                         new SqlParameter("@dwShareID",oLineOrder.ShareID),
                         new SqlParameter("@strAccounts",oLineOrder.Accounts),
                         new SqlParameter("@dwCardTypeID",oLineOrder.CardTypeID),
-                        new SqlParameter("@orderScore",MyExtend.ToInLong(GetGoldRatioFromDB() * oLineOrder.OrderAmount * (decimal)0.8)),
+                        new SqlParameter("@orderScore",MyExtend.ToInLong(GetGoldRatioFromDB() * oLineOrder.OrderAmount * 0.8m)),
                         new SqlParameter("@dwCardTotal",oLineOrder.CardTotal),
                         new SqlParameter("@dcOrderAmount",oLineOrder.OrderAmount),
                         new SqlParameter("@strIPAddress",oLineOrder.IPAddress)
@@ -1185,7 +1185,7 @@ namespace JaldeTra.Controllers
             exModel.RechargeConfigCard = GetRechargeConfig(1);
             exModel.PayOrTradeDescription = GetPayOrTradeDescription();
 
-            if ((decimal)ProcessManage.BanktransferMin > Convert.ToDecimal(recharge_amount))
+            if (ProcessManage.BanktransferMin > Convert.ToDecimal(recharge_amount))
             {
                 exModel.EerrorMessage = "充值金额不能少于" + ProcessManage.BanktransferMin.ToString();
                 return PartialView("_PayTotal", exModel);
@@ -1215,9 +1215,9 @@ namespace JaldeTra.Controllers
                 bankdf.Billno = oLineOrder.OrderID;
                 bankdf.Amount = oLineOrder.OrderAmount.ToString("f2");
                 bankdf.Date = DateTime.Now.ToString("yyyyMMdd");
-                string[] s = exModel.RechargeConfig.ReturnURL.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
-                bankdf.Merchanturl = s[0];
-                bankdf.FailUrl = s[1];
+                string[] returnUrls = exModel.RechargeConfig.ReturnURL.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+                bankdf.Merchanturl = returnUrls[0];
+                bankdf.FailUrl = returnUrls[1];
                 bankdf.Attach = confirm_username;
 
                 bankdf.ServerUrl = exModel.RechargeConfig.PayBackURL;
@@ -1259,7 +1259,7 @@ namespace JaldeTra.Controllers
             exModel.RechargeConfigCard = GetRechargeConfig(1);
             exModel.PayOrTradeDescription = GetPayOrTradeDescription();
 
-            if ((decimal)ProcessManage.BanktransferMin > Convert.ToDecimal(recharge_amount))
+            if (ProcessManage.BanktransferMin > Convert.ToDecimal(recharge_amount))
             {
                 exModel.PayAccount = UserCenterManage.GetUserCenter().Accounts;
                 exModel.EerrorMessage = "充值金额不能少于" + ProcessManage.BanktransferMin.ToString();
@@ -1292,7 +1292,7 @@ namespace JaldeTra.Controllers
                 bankdf.PayID = "";//支付方式
                 bankdf.TradeDate = System.DateTime.Now.ToString("yyyyMMddHHmmss");
                 bankdf.TransID = oLineOrder.OrderID.ToLower();
-                bankdf.OrderMoney = ((decimal)(oLineOrder.OrderAmount * 100)).ToString();
+                bankdf.OrderMoney = (oLineOrder.OrderAmount * 100).ToString();
                 bankdf.ProductName = oLineOrder.OrderAmount.ToString("f0");
                 bankdf.Amount = "1";
                 bankdf.UserName = confirm_username;
@@ -1337,7 +1337,7 @@ namespace JaldeTra.Controllers
             exModel.RechargeConfigCard = GetRechargeConfig(1);
             exModel.PayOrTradeDescription = GetPayOrTradeDescription();
 
-            if ((decimal)ProcessManage.BanktransferMin > Convert.ToDecimal(recharge_amount))
+            if (ProcessManage.BanktransferMin > Convert.ToDecimal(recharge_amount))
             {
                 exModel.EerrorMessage = "充值金额不能少于" + ProcessManage.BanktransferMin.ToString();
                 return PartialView("_PayTotal", exModel);
@@ -1426,7 +1426,7 @@ namespace JaldeTra.Controllers
                 exModel.EerrorMessage = "双乾网银充值没有启用";
                 return PartialView("_PayTotal", exModel);
             }
-            if ((decimal)ProcessManage.BanktransferMin > Convert.ToDecimal(recharge_amount))
+            if (ProcessManage.BanktransferMin > Convert.ToDecimal(recharge_amount))
             {
                 exModel.PayAccount = UserCenterManage.GetUserCenter().Accounts;
                 exModel.EerrorMessage = "充值金额不能少于" + ProcessManage.BanktransferMin.ToString();
@@ -1455,9 +1455,9 @@ namespace JaldeTra.Controllers
                 bankdf.postUrl = exModel.RechargeConfig.AuthorizationURL;
                 bankdf.PayType = "CSPAY";
                 string KeyValue = exModel.RechargeConfig.KeyValue;
-                string value1 = FormsAuthentication.HashPasswordForStoringInConfigFile(KeyValue, "MD5").ToUpper();
-                string value = "Amount=" + bankdf.Amount + "&BillNo=" + bankdf.BillNo + "&MerNo=" + bankdf.MerNo + "&ReturnURL=" + bankdf.ReturnURL + "&" + value1;
-                bankdf.MD5info = FormsAuthentication.HashPasswordForStoringInConfigFile(value, "MD5").ToUpper();
+                string keyMd5 = FormsAuthentication.HashPasswordForStoringInConfigFile(KeyValue, "MD5").ToUpper();
+                string signSource = "Amount=" + bankdf.Amount + "&BillNo=" + bankdf.BillNo + "&MerNo=" + bankdf.MerNo + "&ReturnURL=" + bankdf.ReturnURL + "&" + keyMd5;
+                bankdf.MD5info = FormsAuthentication.HashPasswordForStoringInConfigFile(signSource, "MD5").ToUpper();
                 //提交表单请求
                 string url = exModel.RechargeConfig.TransferURL;
                 if (url.Length > 0)
@@ -1500,7 +1500,7 @@ namespace JaldeTra.Controllers
                 exModel.EerrorMessage = "智付网银充值没有启用";
                 return PartialView("_PayTotal", exModel);
             }
-            if ((decimal)ProcessManage.BanktransferMin > Convert.ToDecimal(recharge_amount))
+            if (ProcessManage.BanktransferMin > Convert.ToDecimal(recharge_amount))
             {
                 exModel.PayAccount = UserCenterManage.GetUserCenter().Accounts;
                 exModel.EerrorMessage = "充值金额不能少于" + ProcessManage.BanktransferMin.ToString();
@@ -1675,7 +1675,7 @@ namespace JaldeTra.Controllers
                 exModel.EerrorMessage = "充值金额应为整数，例如100，不要包含小数点";
                 return PartialView("_PayTotal", exModel);
             }
-            if ((decimal)ProcessManage.BanktransferMin > Convert.ToDecimal(recharge_amount))
+            if (ProcessManage.BanktransferMin > Convert.ToDecimal(recharge_amount))
             {
                 exModel.PayAccount = UserCenterManage.GetUserCenter().Accounts;
                 exModel.EerrorMessage = "充值金额不能少于" + ProcessManage.BanktransferMin.ToString();
@@ -1787,7 +1787,7 @@ namespace JaldeTra.Controllers
             {
                 return Content("<script>alert('充值金额精确到元，例如：10');window.close();</script>");
             }
-            if ((decimal)PayConfig.WangYinMin > Convert.ToDecimal(thc_recharge_amount))
+            if (PayConfig.WangYinMin > Convert.ToDecimal(thc_recharge_amount))
             {
                 return Content("<script>alert('充值金额不能少于" + PayConfig.WangYinMin + "');window.close();</script>");
             }
@@ -1889,7 +1889,7 @@ namespace JaldeTra.Controllers
             {
                 return Content("<script>alert('充值金额精确到元，例如：10');window.close();</script>");
             }
-            if ((decimal)PayConfig.WangYinMin > Convert.ToDecimal(qyf_recharge_amount))
+            if (PayConfig.WangYinMin > Convert.ToDecimal(qyf_recharge_amount))
             {
                 return Content("<script>alert('充值金额不能少于" + PayConfig.WangYinMin + "');window.close();</script>");
             }
@@ -1979,7 +1979,7 @@ namespace JaldeTra.Controllers
             {
                 return Content("<script>alert('充值金额精确到元，例如：10');window.close();</script>");
             }
-            if ((decimal)PayConfig.WangYinMin > Convert.ToDecimal(jft_recharge_amount))
+            if (PayConfig.WangYinMin > Convert.ToDecimal(jft_recharge_amount))
             {
                 return Content("<script>alert('充值金额不能少于" + PayConfig.WangYinMin + "');window.close();</script>");
             }
@@ -2064,12 +2064,12 @@ namespace JaldeTra.Controllers
             ViewData["orderid"] = BillNo;
             ViewData["amount"] = Amount;
             //tttt
-            string hh = string.Empty;
+            string formValues = string.Empty;
             for (int i = 0; i < Request.Form.Count; i++)
             {
-                hh = hh + Request.Form[i];
+                formValues = formValues + Request.Form[i];
             }
-            ViewData["tttt"] = hh;
+            ViewData["tttt"] = formValues;
             return View();
         }
         public ActionResult HuiChaoPayResult()
@@ -2202,13 +2202,13 @@ namespace JaldeTra.Controllers
 
 
             string KeyValue = config.KeyValue;
-            string value1 = FormsAuthentication.HashPasswordForStoringInConfigFile(KeyValue, "MD5").ToUpper();
+            string keyMd5 = FormsAuthentication.HashPasswordForStoringInConfigFile(KeyValue, "MD5").ToUpper();
 
-            string value = "Amount=" + Amount + "&BillNo=" + BillNo + "&MerNo=" + MerNo + "&Succeed=" + Succeed + "&" + value1;
+            string signSource = "Amount=" + Amount + "&BillNo=" + BillNo + "&MerNo=" + MerNo + "&Succeed=" + Succeed + "&" + keyMd5;
 
-            string md51 = FormsAuthentication.HashPasswordForStoringInConfigFile(value, "MD5").ToUpper();
+            string expectedSign = FormsAuthentication.HashPasswordForStoringInConfigFile(signSource, "MD5").ToUpper();
 
-            if (MD5info == md51)
+            if (MD5info == expectedSign)
             {
                 if (Succeed == "88")
                 {
@@ -2428,9 +2428,9 @@ namespace JaldeTra.Controllers
                 {
                     if (reader.Read())
                     {
-                        exModel.Score = (decimal)(MyExtend.ToOutDecimal(Convert.ToDecimal(reader["Score"])));
-                        exModel.InsureScore = (decimal)(MyExtend.ToOutDecimal(Convert.ToDecimal(reader["InsureScore"])));
-                        exModel.RegisterScore = (decimal)(MyExtend.ToOutDecimal(Convert.ToDecimal(reader["RegisterScore"])));
+                        exModel.Score = MyExtend.ToOutDecimal(Convert.ToDecimal(reader["Score"]));
+                        exModel.InsureScore = MyExtend.ToOutDecimal(Convert.ToDecimal(reader["InsureScore"]));
+                        exModel.RegisterScore = MyExtend.ToOutDecimal(Convert.ToDecimal(reader["RegisterScore"]));
 
                         UserCenter uc = UserCenterManage.GetUserCenter();
                         uc.InsureScore = exModel.InsureScore;
@@ -2464,7 +2464,7 @@ namespace JaldeTra.Controllers
                     if (reader.Read())
                     {
                         exModel.ServerChargeRatio = Convert.ToInt32(reader["ServerChargeRatio"]);
-                        exModel.LeastScore = (decimal)(MyExtend.ToOutDecimal(Convert.ToDecimal(reader["LeastScore"])));
+                        exModel.LeastScore = MyExtend.ToOutDecimal(Convert.ToDecimal(reader["LeastScore"]));
                         exModel.SaleTimes = reader["SaleTimes"].ToString() == "0" ? "无限" : reader["SaleTimes"].ToString();
                         exModel.OpenTime = reader["OpenTime"].ToString();
                     }
@@ -2477,10 +2477,9 @@ namespace JaldeTra.Controllers
             if (!string.IsNullOrEmpty(amount))
             {
                 //变量保存在服务器上
-                int ichongcizengsong = 0;
+                int izengsongzhouqi = 0;
                 int istreamrate = 0;
                 int iszhouqishouci = 0;//获取周期参与活动是一自然月还是30天
-                DateTime dtzhouqishoucistart = DateTime.MaxValue;//活动期限
                 string sql = "select top 1 * from rechargesetting";
                 try
                 {
@@ -2496,7 +2495,7 @@ namespace JaldeTra.Controllers
                             {
                                 Convert.ToInt32(reader["WangYinZengSong"]);
                             }
-                            ichongcizengsong = reader["ZengSongZhouQi"] == DBNull.Value ? 0 : Convert.ToInt32(reader["ZengSongZhouQi"]);
+                            izengsongzhouqi = reader["ZengSongZhouQi"] == DBNull.Value ? 0 : Convert.ToInt32(reader["ZengSongZhouQi"]);
                             istreamrate = reader["LiuShuiBeiShu"] == DBNull.Value ? 0 : Convert.ToInt32(reader["LiuShuiBeiShu"]);
                             iszhouqishouci = reader["IsEnable"] == DBNull.Value ? 0 : Convert.ToInt32(reader["IsEnable"]);
                             if (reader["StartTime"] != DBNull.Value)
@@ -2516,7 +2515,7 @@ namespace JaldeTra.Controllers
                 }
                 ///检查是否参与过首次充值活动
                 #region
-                if (iszhouqishouci == 1 && ichongcizengsong > 0)//周期内首次充值赠送
+                if (iszhouqishouci == 1 && izengsongzhouqi > 0)//周期内首次充值赠送
                 {
                     decimal rechargeAmountsum = 0;//首次赠送时的充值金额
                     decimal wangyinzengsong = 0;//首次赠送的赠送金额
@@ -2549,7 +2548,7 @@ namespace JaldeTra.Controllers
 
                         TimeSpan interval = CurrentTime.Subtract(StartTime);//时间间隔
                         double TotalDays = interval.TotalDays;//时间间隔 天
-                        if (TotalDays <= ichongcizengsong && TotalDays >= 0)//周期内
+                        if (TotalDays <= izengsongzhouqi && TotalDays >= 0)//周期内
                         {
                             //获取用户流水
                             decimal streamScore = 0;//某段时间的流水
@@ -2574,11 +2573,11 @@ namespace JaldeTra.Controllers
                             {
                                 streamScore = MyExtend.ToOutDecimal(Convert.ToDecimal(getScore));
                             }
-                            decimal dqds = rechargeAmountsum * istreamrate;//周期内要达到的打码量
+                            decimal requiredStreamScore = rechargeAmountsum * istreamrate;//周期内要达到的打码量
 
-                            if (streamScore < dqds)
+                            if (streamScore < requiredStreamScore)
                             {
-                                exModel.EerrorMessage = string.Format("流水({0}金币)未达到兑换要求({1}金币),请您继续游戏", streamScore, dqds);
+                                exModel.EerrorMessage = string.Format("流水({0}金币)未达到兑换要求({1}金币),请您继续游戏", streamScore, requiredStreamScore);
                                 return PartialView("_TradeMall", exModel);
                             }
                         }
