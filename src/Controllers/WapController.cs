@@ -79,8 +79,8 @@ namespace JaldeTra.Controllers
                 Order.OrderAmount = Convert.ToDecimal(amount_input);
                 Order.CardGold = Int64.Parse(Convert.ToDecimal(amount_input).ToInLong().ToString());
                 Order.IPAddress = ProcessManage.UIP();
-                string recordNO = string.Empty;
-                int result = AddOrder(Order, out recordNO, false);
+                string errorMessage = string.Empty;
+                int result = AddOrder(Order, out errorMessage, false);
                 if (result == 0)
                 {
 
@@ -93,7 +93,6 @@ namespace JaldeTra.Controllers
                     string aesKey = AES.GenerateAESKey();
                     StringBuilder sb = new StringBuilder();
                     sb.Append(DateTime.Now + "\n");
-                    new Random();
                     int amt = (int)(Order.OrderAmount * 100); ;   //几分钱 [long int]
                     int cur = 156;     //交易币种 固定156 
                     string identityid = Order.OperUserID + Order.Accounts;      //用户标识
@@ -184,15 +183,15 @@ namespace JaldeTra.Controllers
                 string encryptKey = Request.QueryString["encryptkey"].ToString();
                 string result = YJPayUtil.checkYbCallbackResult(data, encryptKey);
                 var serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
-                var temp = serializer.Deserialize<YBCallBack>(result);
+                var callback = serializer.Deserialize<YBCallBack>(result);
                 FileStream fs1 = new FileStream(Server.MapPath("~/App_Data/errYB.txt"), FileMode.Create);
-                byte[] data2 = System.Text.Encoding.Default.GetBytes(result);
-                fs1.Write(data2, 0, data2.Length);
+                byte[] resultBytes = System.Text.Encoding.Default.GetBytes(result);
+                fs1.Write(resultBytes, 0, resultBytes.Length);
                 fs1.Flush();
                 fs1.Close();
-                ViewData["status"] = temp.status == 1 ? "支付成功" : "支付失败 错误号";
-                ViewData["orderid"] = temp.orderid;
-                ViewData["amount"] = (temp.amount / 100);
+                ViewData["status"] = callback.status == 1 ? "支付成功" : "支付失败 错误号";
+                ViewData["orderid"] = callback.orderid;
+                ViewData["amount"] = (callback.amount / 100);
                 return View("PayResult");
             }
             catch (Exception ex)
@@ -243,12 +242,11 @@ namespace JaldeTra.Controllers
                 Order.CardGold = Int64.Parse(Convert.ToDecimal(amount_input).ToInLong().ToString());
                 Order.IPAddress = ProcessManage.UIP();
 
-                string recordNO = string.Empty;
-                int result = AddOrder(Order, out recordNO, false);
+                string errorMessage = string.Empty;
+                int result = AddOrder(Order, out errorMessage, false);
                 if (result == 0)
                 {
                     JubaoPay jubao = new JubaoPay(ConfigurationManager.AppSettings["JB_KeyFolder"]);
-                    Random rand = new Random();
                     jubao.setEncrypt("partnerid", ConfigurationManager.AppSettings["JB_MerNo"]);
                     jubao.setEncrypt("payid", Order.OrderID);
                     jubao.setEncrypt("amount", Order.OrderAmount.ToString());
@@ -267,9 +265,9 @@ namespace JaldeTra.Controllers
                     forms.signature = jubao.Signature;
 
                     string tansferURL = ConfigurationManager.AppSettings["JB_TransferURL"];
-                    string tosign = string.Format("{0}/PayJuBaoYunTransferBank.aspx?{1}", tansferURL, Common.PayBuilder.CreateTransferParms<JBForm>(forms));
+                    string redirectUrl = string.Format("{0}/PayJuBaoYunTransferBank.aspx?{1}", tansferURL, Common.PayBuilder.CreateTransferParms<JBForm>(forms));
 
-                    return Redirect(tosign);
+                    return Redirect(redirectUrl);
                 }
             }
             catch (Exception ex)
@@ -348,8 +346,8 @@ namespace JaldeTra.Controllers
                 Order.CardGold = Int64.Parse(Convert.ToDecimal(amount_input).ToInLong().ToString());
                 Order.IPAddress = ProcessManage.UIP();
 
-                string recordNO = string.Empty;
-                int result = AddOrder(Order, out recordNO, false);
+                string errorMessage = string.Empty;
+                int result = AddOrder(Order, out errorMessage, false);
                 if (result == 0)
                 {
                     var mMode = GetRechargeConfig("BB", 2);
@@ -412,15 +410,15 @@ namespace JaldeTra.Controllers
                     if (tansferURL.Length > 0)
                     {
                         string content = PayBuilder.CreateTransferParms<JaldeTra.Models.PayForm.BiBiForm>(form);
-                        string clent = string.Format("{0}/PayTransferBank.aspx?{1}", tansferURL, content);
-                        return Redirect(clent);
+                        string redirectUrl = string.Format("{0}/PayTransferBank.aspx?{1}", tansferURL, content);
+                        return Redirect(redirectUrl);
                     }
                     else
                     {
                         return RedirectToAction("BankPay", new { userid = puserid.Value, account = accounts_input, error = "未设置充值中转" });
                     }
                 }
-                return RedirectToAction("BankPay", new { userid = puserid.Value, account = accounts_input, error = recordNO });
+                return RedirectToAction("BankPay", new { userid = puserid.Value, account = accounts_input, error = errorMessage });
 
             }
             catch (Exception ex)
@@ -477,8 +475,8 @@ namespace JaldeTra.Controllers
                 Order.CardGold = Int64.Parse(Convert.ToDecimal(amount_input).ToInLong().ToString());
                 Order.IPAddress = ProcessManage.UIP();
 
-                string recordNO = string.Empty;
-                int result = AddOrder(Order, out recordNO, false);
+                string errorMessage = string.Empty;
+                int result = AddOrder(Order, out errorMessage, false);
                 if (result == 0)
                 {
                     //根据签名页WEB-SIGN支付接口
@@ -595,15 +593,15 @@ namespace JaldeTra.Controllers
                     if (tansferURL.Length > 0)
                     {
                         string content = PayBuilder.CreateTransferParms<JaldeTra.Models.PayForm.ZhiFuForm>(from);
-                        string clent = string.Format("{0}/PayTransferBank.aspx?{1}", tansferURL, content);
-                        return Redirect(clent);
+                        string redirectUrl = string.Format("{0}/PayTransferBank.aspx?{1}", tansferURL, content);
+                        return Redirect(redirectUrl);
                     }
                     else
                     {
                         return RedirectToAction("BankPay", new { userid = puserid.Value, account = accounts_input, error = "未设置充值中转" });
                     }
                 }
-                return RedirectToAction("BankPay", new { userid = puserid.Value, account = accounts_input, error = recordNO });
+                return RedirectToAction("BankPay", new { userid = puserid.Value, account = accounts_input, error = errorMessage });
 
             }
             catch (Exception ex)
@@ -659,8 +657,8 @@ namespace JaldeTra.Controllers
             Order.CardGold = Int64.Parse(Convert.ToDecimal(qyf_amount_input).ToInLong().ToString());
             Order.IPAddress = ProcessManage.UIP();
 
-            string recordNO = string.Empty;
-            int result = AddOrder(Order, out recordNO, false);
+            string errorMessage = string.Empty;
+            int result = AddOrder(Order, out errorMessage, false);
             if (result == 0)  //没有错误
             {
                 QianYiFu QianYiFu = new QianYiFu();
@@ -671,8 +669,8 @@ namespace JaldeTra.Controllers
                 QianYiFu.url = string.Format("http://{0}/{1}", HttpContext.Request.Url.Authority, "PayCallBack/QianYiFuBankCallBack");
                 QianYiFu.bankid = bankid;
                 string key = System.Configuration.ConfigurationManager.AppSettings["QianYiFu_Key"];
-                string temp = string.Format("userid={0}&orderid={1}&bankid={2}&keyvalue={3}", QianYiFu.userid, QianYiFu.orderid, QianYiFu.bankid, key);
-                string tempSign = System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(temp, "MD5");
+                string signSource = string.Format("userid={0}&orderid={1}&bankid={2}&keyvalue={3}", QianYiFu.userid, QianYiFu.orderid, QianYiFu.bankid, key);
+                string tempSign = System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(signSource, "MD5");
                 QianYiFu.sign = tempSign.ToLower();
                 QianYiFu.ext = bankid;
                 QianYiFu.postUrl = System.Configuration.ConfigurationManager.AppSettings["QianYiFu_authorizationURL"];
@@ -681,7 +679,7 @@ namespace JaldeTra.Controllers
             }
             else   //错误
             {
-                return Content("<script>alert('" + HttpUtility.JavaScriptStringEncode(recordNO) + "');window.close();</script>");
+                return Content("<script>alert('" + HttpUtility.JavaScriptStringEncode(errorMessage) + "');window.close();</script>");
             }
         }
 
@@ -741,8 +739,8 @@ namespace JaldeTra.Controllers
                 Order.CardGold = Int64.Parse(Convert.ToDecimal(_amount_parse).ToInLong().ToString());
                 Order.IPAddress = ProcessManage.UIP();
 
-                string recordNO = string.Empty;
-                int result = AddOrder(Order, out recordNO, false);
+                string errorMessage = string.Empty;
+                int result = AddOrder(Order, out errorMessage, false);
                 if (result == 0)
                 {
                     JunFuTong junFuTong = new JunFuTong();
@@ -767,15 +765,15 @@ namespace JaldeTra.Controllers
                     if (tansferURL.Length > 0)
                     {
                         string content = PayBuilder.CreateTransferParms<JaldeTra.Models.PayForm.JunFuTong>(junFuTong);
-                        string clent = string.Format("<script>window.location.href='{0}'</script>", HttpUtility.JavaScriptStringEncode(string.Format("{0}/PayTransferBank.aspx?{1}", tansferURL, content)));
-                        return Content(clent);
+                        string redirectScript = string.Format("<script>window.location.href='{0}'</script>", HttpUtility.JavaScriptStringEncode(string.Format("{0}/PayTransferBank.aspx?{1}", tansferURL, content)));
+                        return Content(redirectScript);
                     }
                     else
                     {
                         return RedirectToAction("BankPay", new { userid = jft_puserid.Value, account = jft_accounts_input, error = "未设置充值中转" });
                     }
                 }
-                return RedirectToAction("BankPay", new { userid = jft_puserid.Value, account = jft_accounts_input, error = recordNO });
+                return RedirectToAction("BankPay", new { userid = jft_puserid.Value, account = jft_accounts_input, error = errorMessage });
             }
             catch (Exception ex)
             {
@@ -824,8 +822,8 @@ namespace JaldeTra.Controllers
                 Order.OrderAmount = amount;
                 Order.CardGold = Int64.Parse(amount.ToInLong().ToString());
                 Order.IPAddress = ProcessManage.UIP();
-                string recordNO = string.Empty;
-                int result = AddOrder(Order, out recordNO, false);
+                string errorMessage = string.Empty;
+                int result = AddOrder(Order, out errorMessage, false);
                 if (result == 0)
                 {
                     string returnUrl = System.Configuration.ConfigurationManager.AppSettings["JunFuTong_WapReturnUrl"];
@@ -915,9 +913,9 @@ namespace JaldeTra.Controllers
                 Order.OrderAmount = Convert.ToDecimal(amount_input);
                 Order.CardGold = Int64.Parse(Convert.ToDecimal(amount_input).ToInLong().ToString());
                 Order.IPAddress = ProcessManage.UIP();
-                string recordNO = string.Empty;
+                string errorMessage = string.Empty;
 
-                int result = AddOrder(Order, out recordNO, false);
+                int result = AddOrder(Order, out errorMessage, false);
                 if (result == 0)
                 {
                     string notify_url = payMode.PayBackURL;
@@ -1079,8 +1077,7 @@ namespace JaldeTra.Controllers
             }
             string md5Key = payMode.KeyValue;
             prestr = prestr + "key=" + md5Key;
-            string signStr = prestr;
-            string newsignStr = System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(signStr, "md5").ToLower();
+            string newsignStr = System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(prestr, "md5").ToLower();
             if (sign == newsignStr)
             {
                 if (trade_status.ToUpper() == "SUCCESS")
@@ -1319,8 +1316,7 @@ namespace JaldeTra.Controllers
                         {
                             int TaskID = Convert.ToInt32(dr["TaskID"]);
                             int KindID = Convert.ToInt32(dr["KindID"]);
-                            string divType;
-                            string Status;
+                            string imgName;
                             string buttonClick;
 
                             string createHtml;
@@ -1336,20 +1332,20 @@ namespace JaldeTra.Controllers
                             int UserStatu = dr["Status"] == DBNull.Value ? -1 : Convert.ToInt32(dr["Status"]);
                             if (UserStatu == 1)
                             {
-                                Status = "jiangli";
+                                imgName = "jiangli";
                                 buttonClick = "onclick=\"DrawDayTask(" + TaskID + ")\"";
                             }
                             else if (UserStatu == -1)
                             {
-                                Status = "renwu1";
+                                imgName = "renwu1";
                                 buttonClick = string.Empty;
                             }
                             else
                             {
-                                Status = "jiangli1";
+                                imgName = "jiangli1";
                                 buttonClick = string.Empty;
                             }
-                            createHtml += string.Format(html, Status, TaskID, buttonClick, dr["TaskName"], dr["Complete"], Convert.ToDecimal(dr["AwardValue"]).ToOutDecimalStr(), dr["TaskCounts"], Convert.ToInt64(dr["StartDate"]).ToDate().ToShortDateString(), dr["Progress"] == DBNull.Value ? "0" : dr["Progress"], TaskID, dr["UserCount"] == DBNull.Value ? "0" : dr["UserCount"]);
+                            createHtml += string.Format(html, imgName, TaskID, buttonClick, dr["TaskName"], dr["Complete"], Convert.ToDecimal(dr["AwardValue"]).ToOutDecimalStr(), dr["TaskCounts"], Convert.ToInt64(dr["StartDate"]).ToDate().ToShortDateString(), dr["Progress"] == DBNull.Value ? "0" : dr["Progress"], TaskID, dr["UserCount"] == DBNull.Value ? "0" : dr["UserCount"]);
                             if (hasGame)
                             {
                                 sbGame[KindID] = createHtml;
@@ -1796,8 +1792,7 @@ namespace JaldeTra.Controllers
                     {
                         if (dr.Read())
                         {
-                            int Status = Convert.ToInt32(dr["Status"]);
-                            return Status;
+                            return Convert.ToInt32(dr["Status"]);
                         }
                         else
                         {
@@ -1846,23 +1841,23 @@ namespace JaldeTra.Controllers
                         string buttonStr = "<a href=\"###\" onclick=\"{0}\" ><img src=\"/images/{1}.png\" width=\"198\" height=\"53\" /></a>";
                         //获取任务状态
                         int TaskStatus = GetTaskStatus(Convert.ToInt32(dr["TaskID"]), model.Userid);
-                        string newText = string.Empty;
+                        string buttonHtml = string.Empty;
                         switch (TaskStatus)
                         {
                             case -1:
-                                newText = string.Format(buttonStr, "GetTask(" + TaskID + ")", "renwu");
+                                buttonHtml = string.Format(buttonStr, "GetTask(" + TaskID + ")", "renwu");
                                 break;
                             case 0:
-                                newText = string.Format(buttonStr, "", "renwu1");
+                                buttonHtml = string.Format(buttonStr, "", "renwu1");
                                 break;
                             case 1:
-                                newText = string.Format(buttonStr, "GetAward(" + TaskID + ")", "jiangli");
+                                buttonHtml = string.Format(buttonStr, "GetAward(" + TaskID + ")", "jiangli");
                                 break;
                             case 2:
-                                newText = string.Format(buttonStr, "", "jiangli1");
+                                buttonHtml = string.Format(buttonStr, "", "jiangli1");
                                 break;
                         }
-                        sbDayTask.AppendFormat(showHtml, Convert.ToString(dr["TaskName"]), Convert.ToDecimal(dr["AwardValue"]).ToOutDecimalStr(), Convert.ToString(dr["DESCRIBE"]), Convert.ToString(dr["Counts"]), Convert.ToString(dr["Progress"]) + "/" + Convert.ToString(dr["Complete"]), newText);
+                        sbDayTask.AppendFormat(showHtml, Convert.ToString(dr["TaskName"]), Convert.ToDecimal(dr["AwardValue"]).ToOutDecimalStr(), Convert.ToString(dr["DESCRIBE"]), Convert.ToString(dr["Counts"]), Convert.ToString(dr["Progress"]) + "/" + Convert.ToString(dr["Complete"]), buttonHtml);
                         sbDayTask.Append("</div>");
                     }
                 }
@@ -1908,23 +1903,23 @@ namespace JaldeTra.Controllers
                         string buttonStr = "<a href=\"###\" onclick=\"{0}\" id=\"btn_" + TaskID + "\" ><img src=\"/images/{1}.png\" width=\"198\" height=\"53\" /></a>";
                         //获取任务状态
                         int TaskStatus = GetTaskStatus(Convert.ToInt32(dr["TaskID"]), model.Userid);
-                        string newText = string.Empty;
+                        string buttonHtml = string.Empty;
                         switch (TaskStatus)
                         {
                             case -1:
-                                newText = string.Format(buttonStr, "GetTask(" + TaskID + ")", "renwu");
+                                buttonHtml = string.Format(buttonStr, "GetTask(" + TaskID + ")", "renwu");
                                 break;
                             case 0:
-                                newText = string.Format(buttonStr, "", "renwu1");
+                                buttonHtml = string.Format(buttonStr, "", "renwu1");
                                 break;
                             case 1:
-                                newText = string.Format(buttonStr, "GetAward(" + TaskID + ")", "jiangli");
+                                buttonHtml = string.Format(buttonStr, "GetAward(" + TaskID + ")", "jiangli");
                                 break;
                             case 2:
-                                newText = string.Format(buttonStr, "", "jiangli1");
+                                buttonHtml = string.Format(buttonStr, "", "jiangli1");
                                 break;
                         }
-                        sbDayTask.AppendFormat(showHtml, Convert.ToString(dr["TaskName"]), Convert.ToDecimal(dr["AwardValue"]).ToOutDecimalStr(), Convert.ToString(dr["DESCRIBE"]), Convert.ToString(dr["Counts"]), Convert.ToString(dr["Progress"]) + "/" + Convert.ToString(dr["Complete"]), newText);
+                        sbDayTask.AppendFormat(showHtml, Convert.ToString(dr["TaskName"]), Convert.ToDecimal(dr["AwardValue"]).ToOutDecimalStr(), Convert.ToString(dr["DESCRIBE"]), Convert.ToString(dr["Counts"]), Convert.ToString(dr["Progress"]) + "/" + Convert.ToString(dr["Complete"]), buttonHtml);
                         sbDayTask.Append("</div>");
                     }
                 }
