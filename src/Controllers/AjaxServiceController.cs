@@ -128,7 +128,6 @@ namespace JaldeTra.Controllers
                 pageindex = 1;
             }
             var forpage = new Admin_ForPage<News>(pagesize, pageindex);
-            var strWhere = string.Empty;
 
             try
             {
@@ -434,17 +433,17 @@ namespace JaldeTra.Controllers
                     // end time in the future becomes now. A reversed range, or one longer than
                     // three days, makes the start three days before now, not three days before the
                     // requested end.
-                    DateTime etime2 = DateTime.Now;
-                    TimeSpan ts2 = etime2.Subtract(etime);
+                    DateTime now = DateTime.Now;
+                    TimeSpan ts2 = now.Subtract(etime);
                     if (ts2.TotalSeconds < 0 || ts2.TotalDays < -3)
                     {
-                        etime = etime2;
+                        etime = now;
                     }
 
                     ts2 = etime.Subtract(stime);
                     if (ts2.TotalSeconds < 0 || ts2.TotalDays > 3)
                     {
-                        stime = etime2.AddDays(-3);
+                        stime = now.AddDays(-3);
                     }
 
                     try
@@ -812,9 +811,9 @@ RU.userid = " + UserCenterManage.GetUserID() + " and LeaveTime>= " + stime + " a
             // status stays 0 on every failure path of this method. It becomes non-zero only after
             // all three writes below succeed.
             decimal status = 0;
-            int num;
+            int taskUserPayId;
             // An ID that does not parse as an integer is rejected here, before any database read.
-            bool bid = int.TryParse(id, out num);
+            bool bid = int.TryParse(id, out taskUserPayId);
             if (!bid)
             {
                 msg = "领奖错误!";
@@ -881,11 +880,7 @@ RU.userid = " + UserCenterManage.GetUserID() + " and LeaveTime>= " + stime + " a
 
 
 
-            DateTime cTime = DateTime.Now;
-            DateTime cDate = cTime.Date;
-            DateTime eDate = cDate.AddDays(1);
-
-            str = string.Format("select * from CXTreasureDB..TaskUserPay where ID={0} AND USERID = {1} AND Status=1 ", num, UserCenterManage.GetUserID());
+            str = string.Format("select * from CXTreasureDB..TaskUserPay where ID={0} AND USERID = {1} AND Status=1 ", taskUserPayId, UserCenterManage.GetUserID());
             DataSet ds = null;
             try
             {
@@ -928,7 +923,7 @@ RU.userid = " + UserCenterManage.GetUserID() + " and LeaveTime>= " + stime + " a
 
 
             string insertSql = "insert into CXTreasureDB..SystemAward (UserID,Reason,Score) values (" + UserID + ",'充值活动奖励'," + RandomNu + ")";
-            string updateState = "update CXTreasureDB..TaskUserPay set Status=2 where ID=" + num + " AND Status=1";
+            string updateState = "update CXTreasureDB..TaskUserPay set Status=2 where ID=" + taskUserPayId + " AND Status=1";
             try
             {
                 // The three writes run in this order and stop at the first one that affects no
@@ -1015,8 +1010,7 @@ RU.userid = " + UserCenterManage.GetUserID() + " and LeaveTime>= " + stime + " a
             {
                 CoSysLog.WriteErrorLog("AjaxServiceController-GetPaiXing", ex);
             }
-            ContentResult contentResult = Content(rtn);
-            return contentResult;
+            return Content(rtn);
         }
 
         /// <summary>
@@ -1170,7 +1164,6 @@ RU.userid = " + UserCenterManage.GetUserID() + " and LeaveTime>= " + stime + " a
                         //随机产生验证码
                         string chars = "1234567890";
                         string vc = string.Empty;
-                        string num = string.Empty;
                         int clen = chars.Length;
                         // Each of the four digits comes from a fresh 4-byte random draw reduced
                         // modulo the ten-character set, so the code is always exactly four
@@ -1227,7 +1220,7 @@ RU.userid = " + UserCenterManage.GetUserID() + " and LeaveTime>= " + stime + " a
             {
                 return Json(new { e = 0, m = "手机号格式不正确，应为11位数字" });
             }
-            var mobj = "";
+            var storedPhone = "";
 
             try
             {
@@ -1235,7 +1228,7 @@ RU.userid = " + UserCenterManage.GetUserID() + " and LeaveTime>= " + stime + " a
                 {
                     if (dr.Read())
                     {
-                        mobj = Convert.ToString(dr["MobilePhone"]);
+                        storedPhone = Convert.ToString(dr["MobilePhone"]);
                     }
                 }
             }
@@ -1246,7 +1239,7 @@ RU.userid = " + UserCenterManage.GetUserID() + " and LeaveTime>= " + stime + " a
             // A phone number is written only while the stored MobilePhone is empty. Once it is
             // set, changes go through support, and the update must touch exactly one row to count
             // as success.
-            if (string.IsNullOrEmpty(mobj))
+            if (string.IsNullOrEmpty(storedPhone))
             {
                 string sql = "update IndividualDatum set MobilePhone = @MobilePhone where  UserID=@USERID";
                 SqlParameter[] sqlpara = new[] { 
@@ -1334,7 +1327,7 @@ RU.userid = " + UserCenterManage.GetUserID() + " and LeaveTime>= " + stime + " a
             {
                 return Json(new { e = 0, m = "邮箱格式不正确" });
             }
-            var mobj = "";
+            var storedEmail = "";
 
             try
             {
@@ -1342,7 +1335,7 @@ RU.userid = " + UserCenterManage.GetUserID() + " and LeaveTime>= " + stime + " a
                 {
                     if (dr.Read())
                     {
-                        mobj = Convert.ToString(dr["Email"]);
+                        storedEmail = Convert.ToString(dr["Email"]);
                     }
                 }
             }
@@ -1352,7 +1345,7 @@ RU.userid = " + UserCenterManage.GetUserID() + " and LeaveTime>= " + stime + " a
             }
             // An email is written only when none is stored yet, and the update must hit exactly
             // one row to count as success.
-            if (string.IsNullOrEmpty(mobj))
+            if (string.IsNullOrEmpty(storedEmail))
             {
                 string sql = "update IndividualDatum set EMail = @EMail where  UserID=@USERID";
                 SqlParameter[] sqlpara = new[] { 

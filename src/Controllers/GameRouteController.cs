@@ -30,8 +30,8 @@ namespace JaldeTra.Controllers
                 string password = Request.QueryString["pwd"];
                 string tag = Request.QueryString["tag"];
 
-                int i = 0; int j = 0;
-                if (int.TryParse(tag, out i) && int.TryParse(username, out j))
+                int tagValue = 0; int userId = 0;
+                if (int.TryParse(tag, out tagValue) && int.TryParse(username, out userId))
                 {
 
                     #region 验证查询数据
@@ -41,7 +41,7 @@ namespace JaldeTra.Controllers
                     {
                         using (SqlDataReader reader = DBHelper.ExecuteReader(DBHelper.GameUserDBConnStr, System.Data.CommandType.Text,
                             "select Accounts,Gender,InsureScore,LastLogonDate,RegisterDate,Score,Nullity FROM AccountsInfo where userid = @uname and LogonPass = @LogonPass",
-                            new SqlParameter("@uname", j),
+                            new SqlParameter("@uname", userId),
                             new SqlParameter("@LogonPass", password)))
                         {
                             if (reader.Read())
@@ -55,7 +55,7 @@ namespace JaldeTra.Controllers
                                 model.Nullity = Convert.ToInt32(reader["Nullity"]) == 0 ? "正常" : "锁定";
                                 model.Accounts = reader["Accounts"].ToString();
                                 model.LogonPass = password;
-                                model.Userid = j;
+                                model.Userid = userId;
                             }
                         }
                     }
@@ -69,7 +69,7 @@ namespace JaldeTra.Controllers
                     {
                         UserCenterManage.SaveService(model);
 
-                        switch (i)
+                        switch (tagValue)
                         {
                             case 0:
                                 redirectResult = RedirectToAction("ShowAwards", "ActivityCenter");

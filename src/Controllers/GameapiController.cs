@@ -319,11 +319,11 @@ namespace JaldeTra.Controllers
             {
                 phonenum = Request.QueryString["phonenum"];
 
-                object obj = null;
+                object boundRow = null;
                 //  查询手机号是否已经绑定
                 try
                 {
-                    obj = DBHelper.ExecuteScalar(DBHelper.GameUserDBConnStr, System.Data.CommandType.Text,
+                    boundRow = DBHelper.ExecuteScalar(DBHelper.GameUserDBConnStr, System.Data.CommandType.Text,
                         "SELECT 1 FROM IndividualDatum WHERE MobilePhone = @MobilePhone", new SqlParameter("@MobilePhone", phonenum));
                 }
                 catch (Exception ex)
@@ -331,7 +331,7 @@ namespace JaldeTra.Controllers
                     CoSysLog.WriteErrorLog("GameapiController-VerifyPhone", ex);
                 }
                 // 发送短信并且记录验证码
-                if (obj == null)
+                if (boundRow == null)
                 {
                     string allChar = "1234567890";
                     string verifycode = String.Empty;
@@ -457,14 +457,14 @@ namespace JaldeTra.Controllers
                     {
                         while (sdrMatch.Read())
                         {
-                            int temp = ProcessManage.RandomId(Convert.ToInt32(sdrMatch["TMUserID"]));
+                            int randomId = ProcessManage.RandomId(Convert.ToInt32(sdrMatch["TMUserID"]));
                             string account = sdrMatch[0] == System.DBNull.Value ? string.Empty : sdrMatch["Accounts"].ToString().Replace("Android_", "");
                             int l = account.Length;
-                            if (temp == userid.Value)
+                            if (randomId == userid.Value)
                             {
                                 myRank = new TempMatch
                                 {
-                                    TMUserID = temp,
+                                    TMUserID = randomId,
                                     Account = account.Substring(0, 1) + "***" + account.Substring(l - 1, 1),
                                     TMScore = (long)Convert.ToDecimal(sdrMatch["TMScore"]).ToOutDecimal(),
                                     RankNum = Convert.ToInt32(sdrMatch["RankNum"])
@@ -473,7 +473,7 @@ namespace JaldeTra.Controllers
                             }
                             data.Add(new TempMatch
                             {
-                                TMUserID = temp,
+                                TMUserID = randomId,
                                 Account = account.Substring(0, 1) + "***" + account.Substring(l - 1, 1),
                                 TMScore = (long)Convert.ToDecimal(sdrMatch["TMScore"]).ToOutDecimal(),
                                 RankNum = Convert.ToInt32(sdrMatch["RankNum"])
