@@ -113,8 +113,8 @@ namespace JaldeTra.Controllers
             try
             {
                 SqlParameter[] prame = new SqlParameter[] { new SqlParameter("@UserID", userId), new SqlParameter("@TaskID", taskId) };
-                int nums = Convert.ToInt32(DBUtility.DBHelper.ExecuteScalar(DBUtility.DBHelper.TreasureDBConnStr, CommandType.StoredProcedure, sql, prame));
-                if (nums == 0)
+                int count = Convert.ToInt32(DBUtility.DBHelper.ExecuteScalar(DBUtility.DBHelper.TreasureDBConnStr, CommandType.StoredProcedure, sql, prame));
+                if (count == 0)
                 {
                     return -1;
                 }
@@ -321,8 +321,8 @@ namespace JaldeTra.Controllers
                             string value;
                             // The first task of a kind opens the block with the server name. Later
                             // tasks of the same kind are separated by a dashed divider.
-                            bool flag = dic.TryGetValue(kindId, out value);
-                            if (!flag)
+                            bool hasBlock = dic.TryGetValue(kindId, out value);
+                            if (!hasBlock)
                             {
                                 value = "<div class=\"full5\"><div class=\"full2\"><span style=\" font-size:16px; font-weight:bold;\">" + Convert.ToString(dr["ServerName"]) + "</span></div>";
                             }
@@ -371,7 +371,7 @@ namespace JaldeTra.Controllers
                                         );
                             // The string grows per row, so an existing entry has to be
                             // overwritten. Calling Add on an existing key would throw.
-                            if (flag)
+                            if (hasBlock)
                             {
                                 dic[kindId] = value;
                             }
@@ -443,7 +443,7 @@ namespace JaldeTra.Controllers
 
                 string btn = "jiangli";
                 string tip = string.Empty;
-                string pram = string.Empty;
+                string onclickAttr = string.Empty;
 
                 // Return codes from YB_CheckTrialActivity_lz: -1 means already claimed and 0 means
                 // the activity is not open. -2 shows the played time without a claim button. Any
@@ -468,7 +468,7 @@ namespace JaldeTra.Controllers
                         }
                         else
                         {
-                            pram = "onclick=\"javascript:GetTrial()\"";
+                            onclickAttr = "onclick=\"javascript:GetTrial()\"";
                         }
                         // A null output time is treated as 0 seconds.
                         int OutPlayerTime = prames[1].Value == DBNull.Value ? 0 : Convert.ToInt32(prames[1].Value);
@@ -481,7 +481,7 @@ namespace JaldeTra.Controllers
                 // Placeholders: {0} is the tip text, {1} is the button image name and {2} is the
                 // onclick attribute, which is empty when the reward cannot be claimed.
                 string str = @" <div class=""full5""><div class=""full2""><span style=" + '"' + @" font-size:16px; font-weight:bold;""></span></div><div class=""full3""><table width=""700"" border=""0""><tr><td width=""29""><img src=""/images/full.png"" width=""31"" height=""31"" /></td><td width=""646"">{0}</td><td width=""211"" rowspan=""2""><a href=""###"" {2} id=""lnkGetReward"" ><img src=""/images/{1}.png"" width=""198"" height=""53"" /></a></td></tr><tr><td>&nbsp;</td><td><span style=""color:#ffa53b; font-style: italic;""> <span ></span> </span></td></tr></table></div></div>";
-                _sb.AppendFormat(str, tip, btn, pram);
+                _sb.AppendFormat(str, tip, btn, onclickAttr);
             }
             else
             {
@@ -569,7 +569,7 @@ namespace JaldeTra.Controllers
                 DateTime nowDate = DateTime.Now.Date;
                 DateTime nextDate = nowDate.AddDays(1);
 
-                StringBuilder _sb2 = new StringBuilder();
+                StringBuilder _awardRows = new StringBuilder();
                 string sql;
                 SqlDataReader dr;
                 int recordId;
@@ -583,7 +583,7 @@ namespace JaldeTra.Controllers
                             recordId = Convert.ToInt32(dr["Id"]);
                             // Each qualifying pay record gets its own row with id li_<Id>. The
                             // claim button passes that Id to GetRechargeAward.
-                            _sb2.AppendFormat(@"<div class=""full5"" id=""li_" + recordId + @"""><div class=""full2""><span style="" font-size:16px; font-weight:bold;""></span></div><div class=""full3""><table width=""700"" border=""0""><tr><td width=""29""><img src=""/images/full.png"" width=""31"" height=""31"" /></td><td width=""646"" id=""td_text"">您成功充值了 {0}  元，已完成活动 系统给您一次抽奖机会，请赶快领取！</td><td width=""211"" rowspan=""2""><a href=""###"" href=""###"" onclick=""GetRechargeAward(" + recordId + @")"" id=""lnkGetReward"" ><img src=""/images/jiangli.png"" width=""198"" height=""53"" /></a></td></tr><tr><td>&nbsp;</td><td><span style=""color:#ffa53b; font-style: italic;""> <span ></span> </span></td></tr></table></div></div>", dr["PayAmount"]);
+                            _awardRows.AppendFormat(@"<div class=""full5"" id=""li_" + recordId + @"""><div class=""full2""><span style="" font-size:16px; font-weight:bold;""></span></div><div class=""full3""><table width=""700"" border=""0""><tr><td width=""29""><img src=""/images/full.png"" width=""31"" height=""31"" /></td><td width=""646"" id=""td_text"">您成功充值了 {0}  元，已完成活动 系统给您一次抽奖机会，请赶快领取！</td><td width=""211"" rowspan=""2""><a href=""###"" href=""###"" onclick=""GetRechargeAward(" + recordId + @")"" id=""lnkGetReward"" ><img src=""/images/jiangli.png"" width=""198"" height=""53"" /></a></td></tr><tr><td>&nbsp;</td><td><span style=""color:#ffa53b; font-style: italic;""> <span ></span> </span></td></tr></table></div></div>", dr["PayAmount"]);
                         }
                     }
                 }
@@ -593,13 +593,13 @@ namespace JaldeTra.Controllers
                 }
 
                 // When nothing qualifies, a single "no reward" row replaces the empty list.
-                if (_sb2.Length == 0)
+                if (_awardRows.Length == 0)
                 {
                     _sb.AppendFormat(@"<div class=""full5""><div class=""full2""><span style="" font-size:16px; font-weight:bold;""></span></div><div class=""full3""><table width=""700"" border=""0""><tr><td width=""29""><img src=""/images/full.png"" width=""31"" height=""31"" /></td><td width=""646"" id=""td_text"">您没有要领取的充值奖励！</td><td width=""211"" rowspan=""2""></td></tr><tr><td>&nbsp;</td><td><span style=""color:#ffa53b; font-style: italic;""> <span ></span> </span></td></tr></table></div></div>");
                 }
                 else
                 {
-                    _sb.Append(_sb2);
+                    _sb.Append(_awardRows);
                 }
             }
             else
@@ -656,7 +656,7 @@ namespace JaldeTra.Controllers
             {
                 UserCenter ucmodel = UserCenterManage.GetUserCenter();
                 Accounts = ucmodel.Accounts;
-                bool flag = true;
+                bool notBound = true;
                 string machineserial = string.Empty;
                 string sql;
                 SqlDataReader dr;
@@ -671,13 +671,13 @@ namespace JaldeTra.Controllers
                         if (dr.Read())
                         {
                             // The account counts as fully bound only if every selected column is
-                            // non-empty. The loop stops at the first empty column and leaves flag
-                            // true. If no row matches, flag keeps its initial true, so an account
+                            // non-empty. The loop stops at the first empty column and leaves notBound
+                            // true. If no row matches, notBound keeps its initial true, so an account
                             // without MoorMachine = 1 is treated as not bound.
                             for (i = 0; i < dr.FieldCount; i++)
                             {
-                                flag = string.IsNullOrEmpty(Convert.ToString(dr[i]));
-                                if (flag)
+                                notBound = string.IsNullOrEmpty(Convert.ToString(dr[i]));
+                                if (notBound)
                                 {
                                     break;
                                 }
@@ -695,16 +695,16 @@ namespace JaldeTra.Controllers
                 string btnTextvalue = string.Empty;
                 string btn;
                 string attr = string.Empty;
-                object obj;
-                // This also runs when the lookup above failed. A failed lookup leaves flag true,
+                object claimedUserId;
+                // This also runs when the lookup above failed. A failed lookup leaves notBound true,
                 // so the "not bound" branch is shown rather than the claim button.
-                if (!flag)
+                if (!notBound)
                 {
-                    obj = DBUtility.DBHelper.ExecuteScalar(DBUtility.DBHelper.GameUserDBConnStr, CommandType.Text, "SELECT USERID FROM YB_BindingActive WHERE MachineSerial = @MachineSerial", new SqlParameter("@MachineSerial", machineserial));
+                    claimedUserId = DBUtility.DBHelper.ExecuteScalar(DBUtility.DBHelper.GameUserDBConnStr, CommandType.Text, "SELECT USERID FROM YB_BindingActive WHERE MachineSerial = @MachineSerial", new SqlParameter("@MachineSerial", machineserial));
                     // No binding record for this machine serial, whether the scalar comes back
                     // null or DBNull, means the reward can still be claimed. Any other value means
                     // the serial has already claimed.
-                    if (obj == DBNull.Value || obj == null)
+                    if (claimedUserId == DBNull.Value || claimedUserId == null)
                     {
                         btn = "jiangli";
                         btnTextvalue = "领取绑定奖励";

@@ -21,7 +21,7 @@ namespace JaldeTra.Controllers
         public static string userEmailRegex = @"^[\w\-\.]+@[\w\-\.]+(\.\w+)+$";
         public static string userQQRegex = @"^\d{5,16}$";
         public static string userMobileRegex = @"^\d{11,16}$";
-        public static string userTrueName = @"^([A-Za-z]|[一-龥]){2,10}$";
+        public static string userTrueNameRegex = @"^([A-Za-z]|[一-龥]){2,10}$";
 
 
         public ActionResult Index(string id, string login_name, string true_name, string login_pwd, string Insure_pwd,
@@ -59,7 +59,7 @@ namespace JaldeTra.Controllers
                     partialModel.EerrorMessage = "请输入正确的真实姓名。";
                     return View(partialModel);
                 }
-                if (!Regex.IsMatch(true_name, userTrueName, RegexOptions.IgnoreCase | RegexOptions.Compiled))
+                if (!Regex.IsMatch(true_name, userTrueNameRegex, RegexOptions.IgnoreCase | RegexOptions.Compiled))
                 {
                     partialModel.EerrorMessage = "真是姓名格式不正确。";
                     return View(partialModel);

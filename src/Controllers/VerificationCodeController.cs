@@ -11,10 +11,10 @@ namespace JaldeTra.Controllers
             JaldeTra.Models.WebSiteVerificationCode D_VerificationCode = new Models.WebSiteVerificationCode();
             // A new instance is created per request, so each call yields a freshly generated
             // image.
-            byte[] pp = D_VerificationCode.CreateWebVCode();
+            byte[] image = D_VerificationCode.CreateWebVCode();
             // The MIME type must match CreateWebVCode's output, or browsers may misrender the
             // bytes.
-            return this.File(pp, "image/jpeg");
+            return this.File(image, "image/jpeg");
         }
         #endregion
     }
