@@ -11,7 +11,7 @@ namespace JaldeTra.Models
         /// <returns></returns>
         public List<BankCardInfo> GetzhuanhuanInfo()
         {
-            List<BankCardInfo> belList = new List<BankCardInfo>();
+            List<BankCardInfo> cards = new List<BankCardInfo>();
             // SELECT * ties the reader to column order: index 1 is the bank name, 2 the card
             // number and 3 the holder.
             string str = "SELECT * from CXTreasureDB..BankCardInfo ";
@@ -24,10 +24,10 @@ namespace JaldeTra.Models
                     c.BankName = sdr[1].ToString();
                     c.BankCardId = sdr[2].ToString();
                     c.AcountName = sdr[3].ToString();
-                    belList.Add(c);
+                    cards.Add(c);
                 }
             }
-            return belList;
+            return cards;
         }
     }
 }

@@ -44,9 +44,9 @@ namespace JaldeTra.Models
                     MatchRankInfo mri = new MatchRankInfo();
                     // Android_ is removed, then the first half, rounded up, is kept and ***
                     // appended. "abcde" gives "abc***", and an empty account gives "***".
-                    string toStr = sdr[0] == DBNull.Value ? string.Empty : sdr[0].ToString().Replace("Android_", "");
-                    int tolen = toStr.Length;
-                    mri.Account = toStr.Substring(0, tolen - tolen / 2) + "***";
+                    string account = sdr[0] == DBNull.Value ? string.Empty : sdr[0].ToString().Replace("Android_", "");
+                    int length = account.Length;
+                    mri.Account = account.Substring(0, length - length / 2) + "***";
                     mri.Reward = MyExtend.ToOutDecimal(Convert.ToDecimal(sdr[1]));
                     mri.RankNum = sdr.GetInt32(2);
                     mri.Progress = MyExtend.ToOutDecimal(Convert.ToInt64(sdr[3]));
@@ -108,10 +108,10 @@ namespace JaldeTra.Models
                 while (sdr.Read())
                 {
                     MatchRankInfo mri = new MatchRankInfo();
-                    string toStr = sdr[0] == DBNull.Value ? string.Empty : sdr["Accounts"].ToString().Replace("Android_", "");
-                    int tolen = toStr.Length;
+                    string account = sdr[0] == DBNull.Value ? string.Empty : sdr["Accounts"].ToString().Replace("Android_", "");
+                    int length = account.Length;
                     // Same masking as in GetMatchRankInfo: the first half, rounded up, plus ***.
-                    mri.Account = toStr.Substring(0, tolen - tolen / 2) + "***";
+                    mri.Account = account.Substring(0, length - length / 2) + "***";
                     mri.Reward = MyExtend.ToOutDecimal(Convert.ToDecimal(sdr["TopScore"] == DBNull.Value ? 0 : sdr["TopScore"]));
                     mri.RankNum = Convert.ToInt32(sdr["Counts"]);
                     // The long cast drops any fraction ToOutDecimal produces, so Progress is a
@@ -142,10 +142,10 @@ namespace JaldeTra.Models
                 while (sdr.Read())
                 {
                     MatchRankInfo mri = new MatchRankInfo();
-                    string toStr = sdr[0] == DBNull.Value ? string.Empty : sdr[0].ToString().Replace("Android_", "");
-                    int tolen = toStr.Length;
+                    string account = sdr[0] == DBNull.Value ? string.Empty : sdr[0].ToString().Replace("Android_", "");
+                    int length = account.Length;
                     // Same masking as above: "abcd" gives "ab***".
-                    mri.Account = toStr.Substring(0, tolen - tolen / 2) + "***";
+                    mri.Account = account.Substring(0, length - length / 2) + "***";
                     mri.Reward = MyExtend.ToOutDecimal(Convert.ToDecimal(sdr[1] == DBNull.Value ? 0 : sdr[1]));
                     mri.RankNum = sdr.GetInt32(2);
                     mri.Progress = Convert.ToInt64(sdr[3]);

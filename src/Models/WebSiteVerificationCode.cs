@@ -25,9 +25,9 @@ namespace JaldeTra.Models
                 for (int i = 0; i < code.Length; i++)
                     code[i] = Characters[random.Next(Characters.Length)];
             }
-            string text = new string(code);
-            HttpContext.Current.Session[SessionKey] = text;
-            CoSysLog.WriteDebugLog("VerifCode " + HttpContext.Current.Session.SessionID + " " + text, null);
+            string codeText = new string(code);
+            HttpContext.Current.Session[SessionKey] = codeText;
+            CoSysLog.WriteDebugLog("VerifCode " + HttpContext.Current.Session.SessionID + " " + codeText, null);
 
             using (Bitmap image = new Bitmap(80, 28))
             using (Graphics graphics = Graphics.FromImage(image))
@@ -40,7 +40,7 @@ namespace JaldeTra.Models
                     for (int i = 0; i < 6; i++)
                         graphics.DrawLine(Pens.Silver, random.Next(80), random.Next(28), random.Next(80), random.Next(28));
                 }
-                graphics.DrawString(text, font, Brushes.DarkBlue, 6, 3);
+                graphics.DrawString(codeText, font, Brushes.DarkBlue, 6, 3);
                 image.Save(stream, ImageFormat.Jpeg);
                 return stream.ToArray();
             }

@@ -73,8 +73,8 @@ namespace JaldeTra.Models.PayForm
 
         private static string Sign(Dictionary<string, string> parameters)
         {
-            string text = string.Join("&", parameters.OrderBy(p => p.Key, StringComparer.Ordinal).Select(p => p.Key + "=" + p.Value));
-            return ProcessManage.MD5(text + Config.Key).ToLower();
+            string signSource = string.Join("&", parameters.OrderBy(p => p.Key, StringComparer.Ordinal).Select(p => p.Key + "=" + p.Value));
+            return ProcessManage.MD5(signSource + Config.Key).ToLower();
         }
     }
 }

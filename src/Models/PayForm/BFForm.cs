@@ -62,10 +62,10 @@ namespace JaldeTra.Models.PayForm
         /// </summary>
         public static string GetErrorInfo(string result, string resultDesc)
         {
-            string text;
-            if (result == null || !results.TryGetValue(result, out text))
+            string message;
+            if (result == null || !results.TryGetValue(result, out message))
                 return null;
-            return result != "1" && !string.IsNullOrEmpty(resultDesc) ? text + "：" + resultDesc : text;
+            return result != "1" && !string.IsNullOrEmpty(resultDesc) ? message + "：" + resultDesc : message;
         }
     }
 }
